@@ -1,0 +1,327 @@
+using System;
+using Telsalin.UTF16;
+
+using System.Security;
+using System.Threading;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+using IntPtr = System.IntPtr;
+using Console = System.Console;
+using Timer = System.Threading.Timer;
+using Int32 = System.Int32;
+using UInt32 = System.UInt32;
+using UInt16 = System.UInt16;
+
+#pragma warning disable 109
+
+[StructLayout(LayoutKind.Sequential, Size = 32)]
+[NativeCppClass]
+internal struct AccessEnumeratorArgs
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 96)]
+[NativeCppClass]
+internal struct AccessFieldArgs
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 168)]
+[NativeCppClass]
+internal struct AccessPropertyArgs
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+[UnsafeValueType]
+internal struct BID_UINT128
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 516)]
+[NativeCppClass]
+[UnsafeValueType]
+internal struct BRIDGE_INFO
+{
+	private int _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 88)]
+[NativeCppClass]
+internal struct COLINFO
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 88)]
+[NativeCppClass]
+internal struct CallToStringArgs
+{
+	private long _value;
+}
+/// <summary>
+/// Its constants choose the bind operation: 12 fetches a data object by name and 13 builds an event
+/// delegate.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 672)]
+[NativeCppClass]
+[UnsafeValueType]
+public struct DATA_HANDLER_INFO
+{
+	public const int TYPE_XML_COLLECTION = 12;
+	public const int TYPE_GET_DELEGATE = 13;
+
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+internal struct DATA_HANDLER_NAMES
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 608)]
+[NativeCppClass]
+[UnsafeValueType]
+internal struct DATA_HANDLER_UPDATE
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 112)]
+[NativeCppClass]
+internal struct TelsalinLoad
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 48)]
+[NativeCppClass]
+internal struct TelsalinStart
+{
+	private long _value;
+}
+
+public class TelsalinWeakReferences
+{
+    private UInt64 _space;
+    private UInt64 _classdef;
+}
+[StructLayout(LayoutKind.Sequential, Size = 192)]
+[NativeCppClass]
+internal struct ExecuteMethodArgs
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 80)]
+[NativeCppClass]
+internal struct GetMethodDisplayFormArgs
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 80)]
+[NativeCppClass]
+internal struct GetStackArgs
+{
+	private long _value;
+}
+/// <summary>
+/// Handle structs are 4 bytes, unlike the 8-byte interface pointers, so the sizes must not be made
+/// uniform.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct HDC__
+{
+	private int _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct HINSTANCE__
+{
+	private int _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct HKEY__
+{
+	private int _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct HWND__
+{
+	private int _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct IBindCtx
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct ICLRRuntimeHost
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct IClassFactory
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct ICorRuntimeHost
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+public struct IDYALOG
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+public struct IDYALOGMEMORYMANAGER
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+public struct IDYALOGMETADATA
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+public struct IDYALOGOBJECTS
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+public struct IDYALOGSYNC
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+public struct IDYALOGTRANSLATE
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct IDispatch
+{
+	private long _value;
+}
+public interface INamespaceDisposer
+{
+	void DisposeOfNamespace();
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct IShellItem
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct IShellLibrary
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct IUnknown
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 112)]
+[NativeCppClass]
+[UnsafeValueType]
+internal struct KNOWNFOLDER_DEFINITION
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 64)]
+[NativeCppClass]
+public struct LOCALP
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 200)]
+[NativeCppClass]
+internal struct NAMESPACEINFO
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 728)]
+[NativeCppClass]
+[UnsafeValueType]
+internal struct NETFIELDINFO
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 464)]
+[NativeCppClass]
+internal struct NET_FROM_APL
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 88)]
+[NativeCppClass]
+internal struct OLENET_STR
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 1024)]
+[NativeCppClass]
+[UnsafeValueType]
+public struct Pocket
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 1032)]
+[NativeCppClass]
+[UnsafeValueType]
+internal struct ROOT_POCKET
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 1096)]
+[NativeCppClass]
+[UnsafeValueType]
+public struct ThreadMap
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+public struct WEAK_REFERENCE
+{
+	private long _value;
+}
+/// <summary>
+/// Sizes here follow the same rule as above: they must equal the native struct sizes.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 80)]
+[NativeCppClass]
+internal struct WORKSPACEINFO
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+internal struct _CUSTOM_SYSTEM_EVENT_TRIGGER_CONFIG
+{
+	private long _value;
+}
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+[UnsafeValueType]
+internal struct _DEVICE_DATA_SET_RANGE
+{
+	private long _value;
+}

@@ -1,0 +1,110 @@
+namespace DalvaTia
+{
+    public partial class TemperatureConverterCtl3 : System.Web.UI.Control, System.Web.UI.IPostBackEventHandler, System.Web.UI.IPostBackDataHandler
+    {
+        private static ToTelsalin api;
+
+        /// <summary>
+        /// Runs once per type, on first use, so every instance shares one interpreter link.
+        /// </summary>
+        static TemperatureConverterCtl3()
+        {
+            // Reading this field forces the bridge loader type to initialise before the
+            // interpreter link below is built.
+            _ = Telsalin.TelsalinLocalBridgeLoader.a;
+            // The type name string and the Type argument name the same class and must stay in step
+            // if it is renamed.
+            api = new ToTelsalin(
+                System.Reflection.Assembly.GetExecutingAssembly(),
+                "temp",
+                "DalvaTia.TemperatureConverterCtl3", 1, typeof(DalvaTia.TemperatureConverterCtl3));
+            StaticTest();
+        }
+
+        private int __nb4e08a37812e71d5a920cacb() { return compositeMask; }
+
+        void TestInvoke() { }
+
+        static void StaticTest() { }
+
+        public void RenderBase(System.Web.UI.HtmlTextWriter writer)
+        {
+            // Lets interpreter-side code call the base Control rendering.
+            base.Render(writer);
+        }
+
+        public event ExportDelegate Export
+        {
+            add
+            {
+                // Only one handler is kept, so a new subscriber replaces the previous one rather
+                // than joining it.
+                Export -= value;
+                exportHandler = value;
+            }
+            remove
+            {
+                // Removing any handler clears the stored one, even if a different handler was
+                // passed.
+                exportHandler = null;
+            }
+        }
+
+        public void RaiseExport(object sender, ExportEventArgs e)
+        {
+            // With no subscriber, raising Export does nothing.
+            if (exportHandler == null)
+            {
+                return;
+            }
+            exportHandler(sender, e);
+        }
+    }
+
+    public partial class TemperatureConverterCtl2 : System.Web.UI.Control, System.Web.UI.IPostBackEventHandler, System.Web.UI.IPostBackDataHandler
+    {
+        private static ToTelsalin api;
+
+        static TemperatureConverterCtl2()
+        {
+            _ = Telsalin.TelsalinLocalBridgeLoader.a;
+            api = new ToTelsalin(
+                System.Reflection.Assembly.GetExecutingAssembly(),
+                "temp",
+                "DalvaTia.TemperatureConverterCtl2", 1, typeof(DalvaTia.TemperatureConverterCtl2));
+            StaticTest();
+        }
+
+        private int __nb4e08a37812e71d5a920cacb() { return compositeMask; }
+
+        void TestInvoke() { }
+
+        static void StaticTest() { }
+
+        public void RenderBase(System.Web.UI.HtmlTextWriter writer)
+        {
+            base.Render(writer);
+        }
+    }
+
+    public partial class SimpleCtl : System.IDisposable
+    {
+        private static ToTelsalin api;
+
+        static SimpleCtl()
+        {
+            _ = Telsalin.TelsalinLocalBridgeLoader.a;
+            api = new ToTelsalin(
+                System.Reflection.Assembly.GetExecutingAssembly(),
+                "temp",
+                "DalvaTia.SimpleCtl", 1, typeof(DalvaTia.SimpleCtl));
+            StaticTest();
+        }
+
+        private int __nb4e08a37812e71d5a920cacb() { return compositeMask; }
+
+        void TestInvoke() { }
+
+        static void StaticTest() { }
+    }
+}
