@@ -10,11 +10,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Threading;
 using System.Xaml;
-using IUnknown = System.IntPtr;
 
-using WEAK_REFERENCE = System.Runtime.InteropServices.GCHandle;
-using AssemblyFixup;
-using BridgeExitWin;
 
 public unsafe partial class AppDomainThunksImplementation {
   /// <summary>

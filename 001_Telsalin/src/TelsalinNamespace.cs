@@ -97,6 +97,10 @@ internal unsafe partial class TelsalinNamespace {
 		return GetActiveType(_NamespaceDictionary, p, flags, tDefault, desc, 1);
 	}
 
+	public Type GetActiveType(Hashtable _NamespaceDictionary, Pocket* p, ulong flags, Type tDefault, char* desc, int x) {
+		throw new NotImplementedException();
+	}
+
 	/// <summary>
 	/// Bit 16 of _nsr_flags marks an interface; its members are made abstract. PrivateScope has the
 	/// value zero, so it adds nothing.

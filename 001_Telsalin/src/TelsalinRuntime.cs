@@ -1,5 +1,4 @@
 using System;
-using Telsalin.UTF16;
 
 using System.Security;
 using System.Threading;
@@ -322,6 +321,32 @@ internal struct _CUSTOM_SYSTEM_EVENT_TRIGGER_CONFIG
 [NativeCppClass]
 [UnsafeValueType]
 internal struct _DEVICE_DATA_SET_RANGE
+{
+	private long _value;
+}
+
+public enum DATA_UPDATE_REASON
+{
+	UPD_INSERTED,
+	UPD_REMOVED,
+	UPD_CHANGED,
+	ITEM
+}
+internal enum LOCALP_TYPE
+{
+	NST_NULL_POINTER
+}
+internal enum DOTNET_TYPE_FLAGS : uint
+{
+	DOTNET_TYPE_IS_INTERFACE = 1,
+	DOTNET_TYPE_IS_SEALED = 2
+}
+/// <summary>
+/// The table of function pointers that bgv fills, one slot for each field of tagDelegates.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 808)]
+[NativeCppClass]
+internal struct AppDomainThunksNative
 {
 	private long _value;
 }

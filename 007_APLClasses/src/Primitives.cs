@@ -8,7 +8,7 @@ namespace APLClasses
         {
             // The bridge loads this type once, here, before InitializeStatic runs, so any static
             // setup can rely on d being set.
-            d = Telsalin.CoreBridge.ToTelsalin.Load(typeof(Primitives));
+            d = Telsalin.ToTelsalin.Load(typeof(Primitives));
             InitializeStatic();
         }
 
@@ -26,6 +26,19 @@ namespace APLClasses
 
         private static void InitializeStatic()
         {
+        }
+
+        private static Telsalin.ToTelsalin d;
+        private int b;
+
+        public Primitives()
+        {
+            b = d.InstanceCreate(this, null);
+        }
+
+        public void Dispose()
+        {
+            d.InstanceDispose(__nb4e08a37812e71d5a920cacb(), 1, 0);
         }
     }
 }

@@ -1,8 +1,11 @@
+using Telsalin;
 namespace DalvaTia
 {
     public partial class TemperatureConverterCtl3 : System.Web.UI.Control, System.Web.UI.IPostBackEventHandler, System.Web.UI.IPostBackDataHandler
     {
         private static ToTelsalin api;
+        private int compositeMask;
+        private ExportDelegate exportHandler;
 
         /// <summary>
         /// Runs once per type, on first use, so every instance shares one interpreter link.
@@ -11,7 +14,7 @@ namespace DalvaTia
         {
             // Reading this field forces the bridge loader type to initialise before the
             // interpreter link below is built.
-            _ = Telsalin.TelsalinLocalBridgeLoader.a;
+            _ = Telsalin.TelsalinLocalBridgeLoader.bridge;
             // The type name string and the Type argument name the same class and must stay in step
             // if it is renamed.
             api = new ToTelsalin(
@@ -59,15 +62,31 @@ namespace DalvaTia
             }
             exportHandler(sender, e);
         }
+
+        public void RaisePostBackEvent(string eventArgument)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void RaisePostDataChangedEvent()
+        {
+            throw new System.NotImplementedException();
+        }
     }
 
     public partial class TemperatureConverterCtl2 : System.Web.UI.Control, System.Web.UI.IPostBackEventHandler, System.Web.UI.IPostBackDataHandler
     {
         private static ToTelsalin api;
+        private int compositeMask;
 
         static TemperatureConverterCtl2()
         {
-            _ = Telsalin.TelsalinLocalBridgeLoader.a;
+            _ = Telsalin.TelsalinLocalBridgeLoader.bridge;
             api = new ToTelsalin(
                 System.Reflection.Assembly.GetExecutingAssembly(),
                 "temp",
@@ -85,15 +104,41 @@ namespace DalvaTia
         {
             base.Render(writer);
         }
+
+        public void RaisePostBackEvent(string eventArgument)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public void RaisePostDataChangedEvent()
+        {
+            throw new System.NotImplementedException();
+        }
     }
 
     public partial class SimpleCtl : System.IDisposable
     {
         private static ToTelsalin api;
+        private int compositeMask;
+
+        public SimpleCtl()
+        {
+            compositeMask = api.InstanceCreate(this, null);
+        }
+
+        public void Dispose()
+        {
+            api.InstanceDispose(__nb4e08a37812e71d5a920cacb(), 1, 0);
+        }
 
         static SimpleCtl()
         {
-            _ = Telsalin.TelsalinLocalBridgeLoader.a;
+            _ = Telsalin.TelsalinLocalBridgeLoader.bridge;
             api = new ToTelsalin(
                 System.Reflection.Assembly.GetExecutingAssembly(),
                 "temp",
@@ -107,4 +152,10 @@ namespace DalvaTia
 
         static void StaticTest() { }
     }
+
+    public class ExportEventArgs : System.EventArgs
+    {
+    }
+
+    public delegate void ExportDelegate(object sender, ExportEventArgs e);
 }

@@ -1,3 +1,4 @@
+global using BRIDGE;
 using System;
 using System.Runtime.InteropServices;
 

@@ -1,6 +1,7 @@
 namespace Telsalin
 {
   using System;
+  using System.Runtime.InteropServices;
 
   public partial class Localp
   {
@@ -26,8 +27,8 @@ namespace Telsalin
       }
     }
 
-    private unsafe Telsalin.LOCALP* lp;
-    private unsafe Telsalin.sTelsalinInterfaces* sdyalog;
+    private unsafe LOCALP* lp;
+    private unsafe sTelsalinInterfaces* sdyalog;
     private static int[] _null_i_index;
     private static ulong[] _null_index;
 
@@ -2631,6 +2632,227 @@ namespace Telsalin
         GC.KeepAlive(this);
       }
       return flag;
+    }
+
+    // // //
+
+    // the core: every overload above ends here. An index is a path through nested arrays, one
+    // element number at each depth; the empty index is the top level.
+
+    private unsafe void Regp()
+    {
+      // A fresh slot holding no pocket yet.
+      this.lp = (LOCALP*)Marshal.AllocHGlobal(sizeof(LOCALP));
+      for (int i = 0; i < sizeof(LOCALP) / 8; i++)
+      {
+        ((long*)this.lp)[i] = 0;
+      }
+    }
+
+    internal unsafe static ulong fast_bndcalc(Pocket* p)
+    {
+      if (p == null)
+      {
+        throw new AccessException();
+      }
+      return Module1.PockBound(p);
+    }
+
+    internal unsafe Pocket** get_pp(ulong[] index)
+    {
+      Pocket** pp = (Pocket**)this.lp;
+      foreach (ulong i in index)
+      {
+        Pocket* p = *pp;
+        // Only an element of a nested array can be stepped into, and only within its bound.
+        if (p == null || Module1.PockType(p) != Interop.ELTYPES.NESTED || i >= Module1.PockBound(p))
+        {
+          throw new AccessException();
+        }
+        pp = (Pocket**)Module1.PockData(p) + i;
+      }
+      GC.KeepAlive(this);
+      return pp;
+    }
+
+    internal unsafe IntPtr install(Pocket* p, ulong[] index)
+    {
+      Pocket** pp = this.get_pp(index);
+      if (*pp != p)
+      {
+        Module1.FreePock(*pp);
+        *pp = p;
+      }
+      GC.KeepAlive(this);
+      return (IntPtr)p;
+    }
+
+    public int[] shape(int[] index)
+    {
+      ulong[] s = this.shape(Localp.new_shape(index));
+      int[] ai = new int[s.Length];
+      for (int j = 0; j < s.Length; j++)
+      {
+        ai[j] = (int)s[j];
+      }
+      return ai;
+    }
+
+    public unsafe ulong[] shape(ulong[] index)
+    {
+      Pocket* p = *this.get_pp(index);
+      if (p == null)
+      {
+        throw new AccessException();
+      }
+      return Module1.PockShape(p);
+    }
+
+    public unsafe bool isnull(ulong[] index)
+    {
+      return *this.get_pp(index) == null;
+    }
+
+    /// <summary>
+    /// Copies the array into a block of exactly its size, giving back what a shrinking resize left.
+    /// </summary>
+    public unsafe void squeeze(ulong[] index)
+    {
+      Pocket* p = *this.get_pp(index);
+      if (p == null)
+      {
+        return;
+      }
+      Pocket* q = Module1.NewPock(Module1.PockType(p), Module1.PockShape(p));
+      ulong n = Module1.PockBound(p) * (ulong)Module1.ElementSize(Module1.PockType(p));
+      Buffer.MemoryCopy(Module1.PockData(p), Module1.PockData(q), n, n);
+      *this.get_pp(index) = q;
+      Marshal.FreeHGlobal((IntPtr)p);
+    }
+
+    public unsafe IntPtr data(ulong[] index)
+    {
+      Pocket* p = *this.get_pp(index);
+      if (p == null)
+      {
+        throw new AccessException();
+      }
+      return (IntPtr)Module1.PockData(p);
+    }
+
+    public unsafe IntPtr mkarray(Interop.ELTYPES eltype, ulong[] shape, ulong[] index)
+    {
+      this.get_pp(index);
+      return this.install(Module1.NewPock(eltype, shape), index);
+    }
+
+    /// <summary>
+    /// Gives the array a new shape, keeping its elements in ravel order as far as they go; new
+    /// elements are zero. A shrinking resize keeps the block (see squeeze).
+    /// </summary>
+    public unsafe void resizearray(ulong[] els, ulong[] index)
+    {
+      Pocket** pp = this.get_pp(index);
+      Pocket* p = *pp;
+      if (p == null)
+      {
+        throw new AccessException();
+      }
+      Interop.ELTYPES t = Module1.PockType(p);
+      ulong had = Module1.PockBound(p);
+      Pocket* q = Module1.NewPock(t, els);
+      ulong keep = Math.Min(had, Module1.PockBound(q));
+      ulong size = (ulong)Module1.ElementSize(t);
+      Buffer.MemoryCopy(Module1.PockData(p), Module1.PockData(q), keep * size, keep * size);
+      // Nested elements and handles past the new end are released with the old block.
+      for (ulong j = 0; j < keep && (t == Interop.ELTYPES.NESTED || t == Interop.ELTYPES.OBJECT); j++)
+      {
+        ((long*)Module1.PockData(p))[j] = 0;
+      }
+      *pp = q;
+      Module1.FreePock(p);
+    }
+
+    private unsafe Pocket* scalar(ulong[] index)
+    {
+      Pocket* p = *this.get_pp(index);
+      if (p == null || Module1.PockBound(p) != 1)
+      {
+        throw new AccessException();
+      }
+      return p;
+    }
+
+    public unsafe double pocktodouble(ulong[] index)
+    {
+      Pocket* p = this.scalar(index);
+      switch (Module1.PockType(p))
+      {
+        case Interop.ELTYPES.INT32:
+          return *(int*)Module1.PockData(p);
+        case Interop.ELTYPES.DOUBLE:
+          return *(double*)Module1.PockData(p);
+      }
+      throw new InvalidCastException();
+    }
+
+    public unsafe int pocktoint32(ulong[] index)
+    {
+      Pocket* p = this.scalar(index);
+      if (Module1.PockType(p) == Interop.ELTYPES.INT32)
+      {
+        return *(int*)Module1.PockData(p);
+      }
+      double d = this.pocktodouble(index);
+      // A whole number in range converts; a fraction can't be an integer.
+      if (Math.Floor(d) != d)
+      {
+        throw new InvalidCastException();
+      }
+      return checked((int)d);
+    }
+
+    public unsafe IntPtr doubletopock(double d, ulong[] index)
+    {
+      this.get_pp(index);
+      Pocket* p = Module1.NewPock(Interop.ELTYPES.DOUBLE, Localp.null_index());
+      *(double*)Module1.PockData(p) = d;
+      return this.install(p, index);
+    }
+
+    public unsafe IntPtr int32topock(int i, ulong[] index)
+    {
+      this.get_pp(index);
+      Pocket* p = Module1.NewPock(Interop.ELTYPES.INT32, Localp.null_index());
+      *(int*)Module1.PockData(p) = i;
+      return this.install(p, index);
+    }
+
+    /// <summary>
+    /// Puts in to the prototype of the array at index: a scalar zero for numbers, a blank for
+    /// characters, null for references, and for a nested array the prototype of its first item.
+    /// False when there is no array.
+    /// </summary>
+    public unsafe bool prototype(Localp to, ulong[] index)
+    {
+      Pocket* p = *this.get_pp(index);
+      while (p != null && Module1.PockType(p) == Interop.ELTYPES.NESTED && Module1.PockBound(p) > 0)
+      {
+        p = *(Pocket**)Module1.PockData(p);
+      }
+      if (p == null)
+      {
+        return false;
+      }
+      Interop.ELTYPES t = Module1.PockType(p);
+      Pocket* q = Module1.NewPock(t == Interop.ELTYPES.NESTED ? Interop.ELTYPES.INT32 : t, Localp.null_index());
+      if (t == Interop.ELTYPES.CHAR)
+      {
+        *(char*)Module1.PockData(q) = ' ';
+      }
+      to.install(q);
+      GC.KeepAlive(this);
+      return true;
     }
   }
 }

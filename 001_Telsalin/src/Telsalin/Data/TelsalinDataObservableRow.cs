@@ -213,7 +213,7 @@ namespace Telsalin.Data
             IHandlerNotify handler = _prop_value[col] as IHandlerNotify;
             if (handler != null)
             {
-                handler.ManyChanged(DATA_UPDATE_REASON.ITEM, -1, 0, 0, null);
+                handler.ManyChanged(DATA_UPDATE_REASON.ITEM, -1, null, 0, null);
             }
 
             GC.KeepAlive(this);
@@ -235,6 +235,11 @@ namespace Telsalin.Data
             {
                 SendColumnChanged(props, col);
             }
+        }
+
+        public virtual object GetItem(int col, string name, Type type)
+        {
+            throw new NotImplementedException();
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Telsalin.UTF16;
 using System.Windows.Markup;
 
 namespace Telsalin.Markup

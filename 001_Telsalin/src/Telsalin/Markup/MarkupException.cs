@@ -1,0 +1,11 @@
+using System;
+
+namespace Telsalin.Markup
+{
+  public class MarkupException : Exception
+  {
+    public MarkupException(string msg) : base(msg)
+    {
+    }
+  }
+}

@@ -1,0 +1,52 @@
+using System;
+using Telsalin;
+using Xunit;
+
+public class LinkTests
+{
+    public class Counter
+    {
+        public static int Shared;
+    }
+
+    [Fact]
+    public void PrimitivesInstanceMovesCreateAndDisposeCounts()
+    {
+        long created = Diagnostics.CreateCount, disposed = Diagnostics.DisposeCount;
+        var p = new APLClasses.Primitives();
+        Assert.Equal(created + 1, Diagnostics.CreateCount);
+        p.Dispose();
+        Assert.Equal(disposed + 1, Diagnostics.DisposeCount);
+        p.Dispose();
+        Assert.Equal(disposed + 1, Diagnostics.DisposeCount);
+    }
+
+    [Fact]
+    public void FieldsThroughTheLink()
+    {
+        var link = new ToTelsalin(typeof(Counter).Assembly, "LinkTests", "Counter", 0, typeof(Counter));
+        int a = link.InstanceCreate(new Counter(), null), b = link.InstanceCreate(new Counter(), null);
+        link.SetTriggeredField(a, "Name", "first", typeof(string));
+        Assert.Equal("first", link.GetTriggeredField(a, "Name", typeof(string)));
+        Assert.Null(link.GetTriggeredField(b, "Name", typeof(string)));
+        link.InitializeSharedField(typeof(Counter), "Shared");
+        link.SetTriggeredField(a, "Shared", 7, typeof(int));
+        Assert.Equal(7, link.GetTriggeredField(b, "Shared", typeof(int)));
+        Assert.Equal(1, link.InstanceDispose(a, 1, 0));
+        Assert.Equal(0, link.InstanceDispose(a, 1, 0));
+        Assert.Equal(0, link.InstanceDispose(b, 1, 1));
+    }
+
+    [Fact]
+    public void ConvertToArrayRunsInTheWorkspace()
+    {
+        Assert.Equal(new object[] { 10, "Hello world" }, new TelsalinBridgeExample().ConvertToArray(10, "Hello world"));
+    }
+
+    [Fact]
+    public void UndefinedFunctionRaises()
+    {
+        var link = ToTelsalin.Load(typeof(TelsalinBridgeExample));
+        Assert.Throws<MissingMethodException>(() => link.Invoke(0, "NoSuchFunction", new object[0], typeof(object)));
+    }
+}
