@@ -114,6 +114,8 @@ namespace Telsalin.Compiler
 							++inquote;
 							sb.Append(",");
 						}
+						else if( justout > 0)
+							sb.Append(",");
 						sb.Append(APLType.Indexed(APLType.I.cr, true));
 						justout = 1;
 						break;
@@ -124,6 +126,8 @@ namespace Telsalin.Compiler
 							++inquote;
 							sb.Append(",");
 						}
+						else if( justout > 0)
+							sb.Append(",");
 						sb.Append(APLType.Indexed(APLType.I.tab, true));
 						justout = 1;
 						break;
@@ -134,6 +138,8 @@ namespace Telsalin.Compiler
 							++inquote;
 							sb.Append(",");
 						}
+						else if( justout > 0)
+							sb.Append(",");
 						sb.Append(APLType.Indexed(APLType.I.nul, true));
 						justout = 1;
 						break;
@@ -144,6 +150,8 @@ namespace Telsalin.Compiler
 							++inquote;
 							sb.Append(",");
 						}
+						else if( justout > 0)
+							sb.Append(",");
 						sb.Append(APLType.Indexed(APLType.I.lf, true));
 						justout = 1;
 						break;
@@ -168,7 +176,7 @@ namespace Telsalin.Compiler
 							sb.Append(APLType.U(APLType.I.quote));
 							++inquote;
 						}
-						sb.Append("\"");
+						sb.Append("''");
 						justout = 0;
 						break;
 					case '\\':
