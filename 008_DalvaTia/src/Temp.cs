@@ -24,6 +24,11 @@ namespace DalvaTia
             StaticTest();
         }
 
+        public TemperatureConverterCtl3()
+        {
+            compositeMask = api.InstanceCreate(this, null);
+        }
+
         private int __nb4e08a37812e71d5a920cacb() { return compositeMask; }
 
         void TestInvoke() { }
@@ -65,17 +70,17 @@ namespace DalvaTia
 
         public void RaisePostBackEvent(string eventArgument)
         {
-            throw new System.NotImplementedException();
+            api.Invoke(__nb4e08a37812e71d5a920cacb(), "RaisePostBackEvent", new object[] { eventArgument }, null);
         }
 
         public bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
         {
-            throw new System.NotImplementedException();
+            return (bool)api.Invoke(__nb4e08a37812e71d5a920cacb(), "LoadPostData", new object[] { postDataKey, postCollection[postDataKey] }, typeof(bool));
         }
 
         public void RaisePostDataChangedEvent()
         {
-            throw new System.NotImplementedException();
+            api.Invoke(__nb4e08a37812e71d5a920cacb(), "RaisePostDataChangedEvent", new object[0], null);
         }
     }
 
@@ -94,6 +99,11 @@ namespace DalvaTia
             StaticTest();
         }
 
+        public TemperatureConverterCtl2()
+        {
+            compositeMask = api.InstanceCreate(this, null);
+        }
+
         private int __nb4e08a37812e71d5a920cacb() { return compositeMask; }
 
         void TestInvoke() { }
@@ -107,17 +117,17 @@ namespace DalvaTia
 
         public void RaisePostBackEvent(string eventArgument)
         {
-            throw new System.NotImplementedException();
+            api.Invoke(__nb4e08a37812e71d5a920cacb(), "RaisePostBackEvent", new object[] { eventArgument }, null);
         }
 
         public bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
         {
-            throw new System.NotImplementedException();
+            return (bool)api.Invoke(__nb4e08a37812e71d5a920cacb(), "LoadPostData", new object[] { postDataKey, postCollection[postDataKey] }, typeof(bool));
         }
 
         public void RaisePostDataChangedEvent()
         {
-            throw new System.NotImplementedException();
+            api.Invoke(__nb4e08a37812e71d5a920cacb(), "RaisePostDataChangedEvent", new object[0], null);
         }
     }
 

@@ -12,7 +12,36 @@ namespace Telsalin.Interpreter
           // ConvertToArray: its arguments as one two-item vector.
           ws.Functions["ConvertToArray"] = (w, i, args) => Module1.ObjectToPock(w.Interfaces, Module1.PockToType(w.Interfaces, args, -1, typeof(object[])));
           break;
+        case "temp":
+          // The postback handlers of the temperature controls: each keeps what it was given in the
+          // instance's fields and says so on the session's output.
+          ws.Functions["LoadPostData"] = (w, i, args) =>
+          {
+            object[] a = Arguments(w, i, "LoadPostData", args);
+            Workspace.Instance inst = w.Instances[i];
+            bool changed = !inst.Fields.ContainsKey("Value") || !Equals(Module1.PockToType(w.Interfaces, (Pocket*)inst.Fields["Value"], -1, typeof(string)), a[1]);
+            Workspace.Keep(inst.Fields, "Value", Module1.ObjectToPock(w.Interfaces, a[1]));
+            return Module1.ObjectToPock(w.Interfaces, changed);
+          };
+          ws.Functions["RaisePostBackEvent"] = (w, i, args) =>
+          {
+            Workspace.Keep(w.Instances[i].Fields, "EventArgument", Module1.ObjectToPock(w.Interfaces, Arguments(w, i, "RaisePostBackEvent", args)[0]));
+            return null;
+          };
+          ws.Functions["RaisePostDataChangedEvent"] = (w, i, args) =>
+          {
+            Arguments(w, i, "RaisePostDataChangedEvent", args);
+            return null;
+          };
+          break;
       }
+    }
+
+    static object[] Arguments(Workspace ws, int instance, string fn, Pocket* args)
+    {
+      object[] a = (object[])Module1.PockToType(ws.Interfaces, args, -1, typeof(object[]));
+      ws.Output.WriteLine("{0}[{1}] {2} {3}", ws.Instances[instance].ClassName, instance, fn, string.Join(" ", a));
+      return a;
     }
   }
 }

@@ -1,0 +1,50 @@
+using System.Collections.Specialized;
+using DalvaTia;
+using Telsalin;
+using Xunit;
+
+public unsafe class ControlTests
+{
+    [Fact]
+    public void ExportKeepsOnlyTheNewestHandler()
+    {
+        var c = new TemperatureConverterCtl3();
+        int first = 0, second = 0;
+        c.RaiseExport(c, new ExportEventArgs());
+        c.Export += (s, e) => first++;
+        c.Export += (s, e) => second++;
+        c.RaiseExport(c, new ExportEventArgs());
+        Assert.Equal(new[] { 0, 1 }, new[] { first, second });
+        c.Export -= (s, e) => { };
+        c.RaiseExport(c, new ExportEventArgs());
+        Assert.Equal(1, second);
+    }
+
+    [Fact]
+    public void PostbackReachesTheLinkWithThePostedValues()
+    {
+        var c = new TemperatureConverterCtl2();
+        var posted = new NameValueCollection { { "celsius", "100" } };
+        Assert.True(c.LoadPostData("celsius", posted));
+        Assert.False(c.LoadPostData("celsius", posted));
+        c.RaisePostBackEvent("convert");
+        c.RaisePostDataChangedEvent();
+        Telsalin.Interpreter.Workspace ws = TelsalinInterpreter.Default.Load("temp");
+        Telsalin.Interpreter.Workspace.Instance i = ws.Instances[ws.Instances.Count - 1];
+        Assert.Equal("DalvaTia.TemperatureConverterCtl2", i.ClassName);
+        Assert.Equal("100", Module1.PockToString((Pocket*)i.Fields["Value"]));
+        Assert.Equal("convert", Module1.PockToString((Pocket*)i.Fields["EventArgument"]));
+    }
+
+    [Fact]
+    public void StaticConstructorsLinkEachClassToItsWorkspace()
+    {
+        new Tutorial.index();
+        var link = (ToTelsalin)typeof(Tutorial.index).GetField("staticInterpreter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        int idx = link.InstanceCreate(null, null);
+        Assert.Equal("Tutorial.index", TelsalinInterpreter.Default.Load("tutorial").Instances[idx].ClassName);
+        new SimpleCtl().Dispose();
+        Telsalin.Interpreter.Workspace temp = TelsalinInterpreter.Default.Load("temp");
+        Assert.Equal("DalvaTia.SimpleCtl", temp.Instances[temp.Instances.Count - 1].ClassName);
+    }
+}
