@@ -11,19 +11,19 @@ public unsafe partial class AppDomainThunksImplementation {
     throw new NotImplementedException();
   }
   static tagGCHANDLE* delPockToTypes(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* lp, tagGCHANDLE* type, int raise) {
-    throw new NotImplementedException();
+    return Module1.delPockToTypes(sdyalog, lp, type, raise);
   }
   static tagGCHANDLE* delPockToType(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* lp, tagGCHANDLE* type, int raise) {
-    throw new NotImplementedException();
+    return Module1.delPockToType(sdyalog, lp, type, raise);
   }
   static int RunmOperator(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* args, tagGCHANDLE* hr, int fn) {
-    throw new NotImplementedException();
+    return Module1.RunmOperator(sdyalog, args, hr, fn);
   }
   static int RunOperator(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* args, tagGCHANDLE* hl, tagGCHANDLE* hr, LOCALP* res, int fn) {
-    throw new NotImplementedException();
+    return Module1.RunOperator(sdyalog, args, hl, hr, res, fn);
   }
   static tagGCHANDLE* GetTypeOf(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, char* name) {
-    throw new NotImplementedException();
+    return Module1.GetTypeOf(handle, name);
   }
   static int GetExceptionMessage(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, char* cp, uint elsize, int mlen) {
     throw new NotImplementedException();

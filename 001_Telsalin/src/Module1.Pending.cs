@@ -4,7 +4,6 @@ using System.Reflection;
 
 internal static unsafe partial class Module1
 {
-	internal static string AssemblyCodeBase(Assembly a) { throw new NotImplementedException(); }
 	internal static sTelsalinInterfaces* LoadDataLibrary(string ws, string data) { throw new NotImplementedException(); }
 	internal static int SyncDoDataBind(sTelsalinInterfaces* s, int action, ref int id, ref int token, string name, int i, int n, Type t, ref object value) { throw new NotImplementedException(); }
 	internal static int SyncDoDataBind(sTelsalinInterfaces* s, int action, ref int id, ref int token, int row, int* pick, int npick, Type t, ref object value) { throw new NotImplementedException(); }
@@ -14,8 +13,6 @@ internal static unsafe partial class Module1
 	internal static void _BridgeStop() { throw new NotImplementedException(); }
 	internal static int _CallBaseConstructor(sTelsalinInterfaces* s, ExecuteMethodArgs* a) { throw new NotImplementedException(); }
 	internal static int _CallDispose(sTelsalinInterfaces* s, tagGCHANDLE** h, ulong n) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _Cast(sTelsalinInterfaces* s, int code, tagGCHANDLE* type, tagGCHANDLE* handle, LOCALP* args) { throw new NotImplementedException(); }
-	internal static int _ClassImplementsMember(tagGCHANDLE* c, tagGCHANDLE* i, char* name, ulong len) { throw new NotImplementedException(); }
 	internal static int _Compact() { throw new NotImplementedException(); }
 	internal static tagGCHANDLE* _CreateException(LOCALP* lp) { throw new NotImplementedException(); }
 	internal static int _CreateNetThread(sTelsalinInterfaces* s, void* map) { throw new NotImplementedException(); }
@@ -30,42 +27,14 @@ internal static unsafe partial class Module1
 	internal static tagGCHANDLE* _EnumeratorCreate(tagGCHANDLE* h) { throw new NotImplementedException(); }
 	internal static int _EnumeratorGetAll(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* lp) { throw new NotImplementedException(); }
 	internal static int _EnumeratorGetNext(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* lp) { throw new NotImplementedException(); }
-	internal static int _ExecuteMethod(sTelsalinInterfaces* s, ExecuteMethodArgs* a) { throw new NotImplementedException(); }
 	internal static int _FinalizeNamespace(tagGCHANDLE* h, NAMESPACEINFO* info) { throw new NotImplementedException(); }
 	internal static tagGCHANDLE* _FinalizeWorkspace(tagGCHANDLE* h, WORKSPACEINFO* info) { throw new NotImplementedException(); }
-	internal static int _FindBaseConstructorMatch(sTelsalinInterfaces* s, NET_FROM_APL* f) { throw new NotImplementedException(); }
-	internal static int _FindMethodMatch(sTelsalinInterfaces* s, NET_FROM_APL* f) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _FindNetDefaultProp(sTelsalinInterfaces* s, object o, Type t, tagGCHANDLE** h, uint* fnsyn) { throw new NotImplementedException(); }
-	internal static uint _FindOverrideTargets(sTelsalinInterfaces* s, tagGCHANDLE* type, tagGCHANDLE* asms, LOCALP* fn) { throw new NotImplementedException(); }
-	internal static int _FindPropMatch(sTelsalinInterfaces* s, NET_FROM_APL* f) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _GetBaseImplementation(sTelsalinInterfaces* s, tagGCHANDLE* h, tagGCHANDLE* type) { throw new NotImplementedException(); }
-	internal static int _GetClassTree(sTelsalinInterfaces* s, tagGCHANDLE* h, tagGCHANDLE* type, LOCALP* rslt) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _GetConstructors(tagGCHANDLE* type, int* flags) { throw new NotImplementedException(); }
 	internal static int _GetDataTableContents(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* data, LOCALP* flags) { throw new NotImplementedException(); }
-	internal static void _GetDefaultProperty(sTelsalinInterfaces* s, object o, Type t, LOCALP* lp) { throw new NotImplementedException(); }
-	internal static int _GetDesc(tagGCHANDLE* h, tagGCHANDLE* type, char* cp, int len, int full) { throw new NotImplementedException(); }
 	internal static int _GetEventArgs(sTelsalinInterfaces* s, tagGCHANDLE* h, char* name, LOCALP* args, tagGCHANDLE** iargs, tagGCHANDLE** imethod) { throw new NotImplementedException(); }
 	internal static int _GetEventHandler(sTelsalinInterfaces* s, tagGCHANDLE* h, int idx, tagGCHANDLE* events, char* name) { throw new NotImplementedException(); }
-	internal static int _GetField(sTelsalinInterfaces* s, tagGCHANDLE* h, tagGCHANDLE* m, LOCALP* args, int x) { throw new NotImplementedException(); }
-	internal static uint _GetMemberFlags(tagGCHANDLE* h, char* name, ulong len) { throw new NotImplementedException(); }
-	internal static int _GetMembers(sTelsalinInterfaces* s, tagGCHANDLE* h, tagGCHANDLE* type, LOCALP* lp, int classes, int nonPublic, char* cp) { throw new NotImplementedException(); }
-	internal static int _GetMethodDisplayForm(sTelsalinInterfaces* s, GetMethodDisplayFormArgs* a) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _GetMyType(sTelsalinInterfaces* s, tagGCHANDLE* ptype, tagGCHANDLE* ac, char* name) { throw new NotImplementedException(); }
 	internal static int _GetNthStackSection(sTelsalinInterfaces* s, LOCALP* lp, int n) { throw new NotImplementedException(); }
-	internal static int _GetProperty(sTelsalinInterfaces* s, AccessPropertyArgs* a) { throw new NotImplementedException(); }
 	internal static object _GetTypeBuilder(tagGCHANDLE* h) { throw new NotImplementedException(); }
 	internal static void _InSysError(sTelsalinInterfaces* s, int code) { throw new NotImplementedException(); }
-	internal static int _InstallMetaDataForType(sTelsalinInterfaces* s, string type) { throw new NotImplementedException(); }
-	internal static int _IsEvent(Type t, char* name) { throw new NotImplementedException(); }
-	internal static int _IsMember(Type t, object o, char* name, int* fnsyn, tagGCHANDLE** list, int flags) { throw new NotImplementedException(); }
-	internal static bool _IsNamespace(sTelsalinInterfaces* s, tagGCHANDLE* ac, char* name) { throw new NotImplementedException(); }
-	internal static Type _IsType(AssemblyCache ac, string name) { throw new NotImplementedException(); }
-	internal static Type _IsType(tagGCHANDLE* ac, char* name) { throw new NotImplementedException(); }
-	internal static int _IsTypeOrNamespace(string list) { throw new NotImplementedException(); }
-	internal static int _ListAllMetaData(sTelsalinInterfaces* s) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _Load(sTelsalinInterfaces* s, tagGCHANDLE* ac, char* name, tagGCHANDLE* type, LOCALP* args, int x) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _LoadAssemblies(sTelsalinInterfaces* s, tagGCHANDLE* domain, tagGCHANDLE* ac, char* names) { throw new NotImplementedException(); }
-	internal static int _LoadAssembly(sTelsalinInterfaces* s, char* file, int read, char* ebuf, ulong elen) { throw new NotImplementedException(); }
 	internal static int _NetControlGetIUnknown(sTelsalinInterfaces* s, tagGCHANDLE* h, IUnknown** ptr) { throw new NotImplementedException(); }
 	internal static tagGCHANDLE* _NetControlLoad(sTelsalinInterfaces* s, tagGCHANDLE* ac, char* name, LOCALP* args, tagGCHANDLE** inner) { throw new NotImplementedException(); }
 	internal static int _NewDataBoundHandler(sTelsalinInterfaces* s, DATA_HANDLER_INFO* info) { throw new NotImplementedException(); }
@@ -74,15 +43,8 @@ internal static unsafe partial class Module1
 	internal static int _RaiseEvent(sTelsalinInterfaces* s, tagGCHANDLE* h, char* name, LOCALP* args) { throw new NotImplementedException(); }
 	internal static Pocket* _ReadUnicodeFile(sTelsalinInterfaces* s, string file, int bytes) { throw new NotImplementedException(); }
 	internal static void _RemoveAllEvents(object o, Hashtable h) { throw new NotImplementedException(); }
-	internal static int _SameReference(tagGCHANDLE* a, tagGCHANDLE* b) { throw new NotImplementedException(); }
-	internal static int _SenseSearch(sTelsalinInterfaces* s, tagGCHANDLE* ac, LOCALP* lp, char* quns, char* cp) { throw new NotImplementedException(); }
 	internal static int _SetDataTableContents(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* data, LOCALP* flags) { throw new NotImplementedException(); }
-	internal static void _SetDefaultProperty(sTelsalinInterfaces* s, object o, Type t, LOCALP* lp) { throw new NotImplementedException(); }
 	internal static int _SetEventHandlerWeak(sTelsalinInterfaces* s, Type t, object o, int idx, Hashtable h, WEAK_REFERENCE space, WEAK_REFERENCE classdef, byte* name, byte* fn) { throw new NotImplementedException(); }
-	internal static int _SetField(sTelsalinInterfaces* s, tagGCHANDLE* h, tagGCHANDLE* m, LOCALP* args, int x) { throw new NotImplementedException(); }
-	internal static int _SetProperty(sTelsalinInterfaces* s, AccessPropertyArgs* a) { throw new NotImplementedException(); }
 	internal static int _SortRefArray(sTelsalinInterfaces* s, tagGCHANDLE** h, ulong len, int up) { throw new NotImplementedException(); }
 	internal static int _doGetVersion(sTelsalinInterfaces* s, LOCALP* lp) { throw new NotImplementedException(); }
-	internal static int _doToString(sTelsalinInterfaces* s, tagGCHANDLE* h, tagGCHANDLE* type, LOCALP* lp) { throw new NotImplementedException(); }
-	internal static AssemblyCache beu(tagGCHANDLE* hac, object x, uint flags) { throw new NotImplementedException(); }
 }

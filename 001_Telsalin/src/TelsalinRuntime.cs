@@ -31,6 +31,14 @@ internal struct AccessFieldArgs
 internal struct AccessPropertyArgs
 {
 	private long _value;
+	// as in ExecuteMethodArgs; args are the index arguments of an indexed property, value the slot
+	// that receives the value read or holds the value to set
+	public unsafe tagGCHANDLE* handle;
+	public unsafe tagGCHANDLE* type;
+	public unsafe char* name;
+	public unsafe LOCALP* args;
+	public unsafe LOCALP* value;
+	public unsafe tagGCHANDLE* exception;
 }
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 [NativeCppClass]
@@ -108,12 +116,24 @@ public class TelsalinWeakReferences
 internal struct ExecuteMethodArgs
 {
 	private long _value;
+	// the object (null for a static method), the type to look in (null: the object's own), the
+	// method's name, its arguments (a nested vector of them, or one simple argument), the slot
+	// that receives the result, and the exception when the call fails
+	public unsafe tagGCHANDLE* handle;
+	public unsafe tagGCHANDLE* type;
+	public unsafe char* name;
+	public unsafe LOCALP* args;
+	public unsafe LOCALP* result;
+	public unsafe tagGCHANDLE* exception;
 }
 [StructLayout(LayoutKind.Sequential, Size = 80)]
 [NativeCppClass]
 internal struct GetMethodDisplayFormArgs
 {
 	private long _value;
+	// the member (a handle to a MemberInfo) and the slot that receives its display form
+	public unsafe tagGCHANDLE* member;
+	public unsafe LOCALP* result;
 }
 [StructLayout(LayoutKind.Sequential, Size = 80)]
 [NativeCppClass]
@@ -268,6 +288,12 @@ internal struct NETFIELDINFO
 internal struct NET_FROM_APL
 {
 	private long _value;
+	// the type, the member's name and the arguments to match; member receives the member chosen
+	public unsafe tagGCHANDLE* type;
+	public unsafe char* name;
+	public unsafe LOCALP* args;
+	public unsafe tagGCHANDLE* member;
+	public unsafe tagGCHANDLE* exception;
 }
 [StructLayout(LayoutKind.Sequential, Size = 88)]
 [NativeCppClass]

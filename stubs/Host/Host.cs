@@ -1,0 +1,89 @@
+// Stand-in for the APL interpreter's side of the bridge's service table. The interpreter can't be
+// had here; this program does its part and no more: it takes the interface block of a workspace of
+// the interpreter stand-in, reads the table at AppDomainThunksImplementation.Thunks, calls services
+// through its function pointers with pockets it builds, and prints what comes back.
+using System;
+using System.Runtime.InteropServices;
+using BRIDGE;
+using Telsalin;
+
+public static unsafe class Host
+{
+    static sTelsalinInterfaces* s = TelsalinInterpreter.Default.Load("host").Interfaces;
+
+    /// <summary>
+    /// The service in the table's slot for the tagDelegates field of that name.
+    /// </summary>
+    public static T Service<T>(string name) where T : class
+    {
+        int slot = Array.FindIndex(typeof(tagDelegates).GetFields(), f => f.Name == name);
+        return (T)(object)Marshal.GetDelegateForFunctionPointer(((IntPtr*)AppDomainThunksImplementation.Thunks)[slot], typeof(T));
+    }
+
+    public static LOCALP* Slot(object value = null)
+    {
+        var lp = (LOCALP*)Marshal.AllocHGlobal(sizeof(LOCALP));
+        *lp = new LOCALP();
+        if (value != null)
+            Module1.ObjectToPock(s, value, lp);
+        return lp;
+    }
+
+    static object Value(LOCALP* lp)
+    {
+        object v = Module1.PockToType(s, *(Pocket**)lp, -1, null);
+        return v is Array ? string.Join(" ", (object[])Module1.PockToType(s, *(Pocket**)lp, -1, typeof(object[]))) : v;
+    }
+
+    static string Error(tagGCHANDLE* exception)
+    {
+        return ((Exception)Module1.GetSavedObject(exception)).Message;
+    }
+
+    static void Main()
+    {
+        fixed (char* names = "System.Xml, System.Drawing", sb = "System.Text.StringBuilder", missing = "System.Text.NoSuchBuilder",
+            append = "Append", insert = "Insert", length = "Length", maxValue = "MaxValue", intType = "System.Int32", nope = "Appendix")
+        {
+            tagGCHANDLE* ac = Service<del_LoadAssemblies>("LoadAssemblies")(null, s, null, null, names);
+            Console.WriteLine("assemblies loaded: {0}", ac != null);
+
+            tagGCHANDLE* type;
+            Service<del_IsType>("IsType")(null, s, ac, sb, &type);
+            Console.WriteLine("type found: {0}", Module1.GetSavedObject(type));
+
+            tagGCHANDLE* obj = Service<del_Load>("Load")(null, s, ac, null, type, Slot("Hello"));
+            var call = new ExecuteMethodArgs { handle = obj, name = append, args = Slot(", world"), result = Slot() };
+            Service<del_ExecuteMethod>("ExecuteMethod")(null, s, &call);
+            call.name = insert;
+            call.args = Slot(new object[] { 0, ">> " });
+            Service<del_ExecuteMethod>("ExecuteMethod")(null, s, &call);
+            LOCALP* text = Slot();
+            Service<del_doToString>("doToString")(null, s, obj, null, text);
+            Console.WriteLine("new StringBuilder(\"Hello\"), Append, Insert(0, \">> \"): {0}", Value(text));
+
+            var prop = new AccessPropertyArgs { handle = obj, name = length, value = Slot() };
+            Service<del_GetProperty>("GetProperty")(null, s, &prop);
+            Console.WriteLine("Length: {0}", Value(prop.value));
+            prop.value = Slot(8);
+            Service<del_SetProperty>("SetProperty")(null, s, &prop);
+            Service<del_doToString>("doToString")(null, s, obj, null, text);
+            Console.WriteLine("Length set to 8: {0}", Value(text));
+
+            tagGCHANDLE* intHandle;
+            Service<del_IsType>("IsType")(null, s, ac, intType, &intHandle);
+            int fnsyn;
+            tagGCHANDLE* field;
+            Service<del_IsMember>("IsMember")(null, s, null, intHandle, maxValue, &fnsyn, &field, 0);
+            LOCALP* max = Slot();
+            Service<del_GetField>("GetField")(null, s, null, field, max);
+            Console.WriteLine("Int32.MaxValue field: {0}", Value(max));
+
+            Console.WriteLine("load of an unknown type gives a handle: {0}", Service<del_Load>("Load")(null, s, ac, missing, null, Slot()) != null);
+            call.name = nope;
+            call.exception = null;
+            int ok = Service<del_ExecuteMethod>("ExecuteMethod")(null, s, &call);
+            Console.WriteLine("call of an unknown method: {0}, {1}", ok, Error(call.exception));
+        }
+    }
+}
