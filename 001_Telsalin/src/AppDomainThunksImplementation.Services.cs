@@ -1,14 +1,12 @@
-using System;
-
 public unsafe partial class AppDomainThunksImplementation {
   static int SendOutput(void* pThis, sTelsalinInterfaces* sdyalog, int* sp, int len) {
-    throw new NotImplementedException();
+    return Module1.SendOutput(sdyalog, sp, len);
   }
   static int CreateTypedDelegate(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* t, LOCALP* lp, int flags) {
-    throw new NotImplementedException();
+    return Module1.CreateTypedDelegate(sdyalog, t, lp, flags);
   }
   static int SetUnicodeTable(void* pThis, sTelsalinInterfaces* sdyalog, char* table) {
-    throw new NotImplementedException();
+    return Module1.SetUnicodeTable(sdyalog, table);
   }
   static tagGCHANDLE* delPockToTypes(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* lp, tagGCHANDLE* type, int raise) {
     return Module1.delPockToTypes(sdyalog, lp, type, raise);
@@ -26,9 +24,12 @@ public unsafe partial class AppDomainThunksImplementation {
     return Module1.GetTypeOf(handle, name);
   }
   static int GetExceptionMessage(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, char* cp, uint elsize, int mlen) {
-    throw new NotImplementedException();
+    return Module1.GetExceptionMessage(handle, cp, elsize, mlen);
   }
   static uint GetBridgeInfo(void* pThis, sTelsalinInterfaces* sdyalog, BRIDGE_INFO* info) {
-    throw new NotImplementedException();
+    return Module1.GetBridgeInfo(info);
+  }
+  internal static void ClearActiveWorkspace() {
+    _activeWS = null;
   }
 }

@@ -9,42 +9,19 @@ internal static unsafe partial class Module1
 	internal static int SyncDoDataBind(sTelsalinInterfaces* s, int action, ref int id, ref int token, int row, int* pick, int npick, Type t, ref object value) { throw new NotImplementedException(); }
 	internal static long WinFormsGetControlHandle(object o) { throw new NotImplementedException(); }
 	internal static void WinForms_Init() { throw new NotImplementedException(); }
-	internal static int _AbortNetThread(void* map, int del) { throw new NotImplementedException(); }
-	internal static void _BridgeStop() { throw new NotImplementedException(); }
 	internal static int _CallBaseConstructor(sTelsalinInterfaces* s, ExecuteMethodArgs* a) { throw new NotImplementedException(); }
-	internal static int _CallDispose(sTelsalinInterfaces* s, tagGCHANDLE** h, ulong n) { throw new NotImplementedException(); }
-	internal static int _Compact() { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _CreateException(LOCALP* lp) { throw new NotImplementedException(); }
-	internal static int _CreateNetThread(sTelsalinInterfaces* s, void* map) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _CreateTelsalinException(int error, char* msg, char* stack, char* source, tagGCHANDLE* inner) { throw new NotImplementedException(); }
 	internal static int _DataBoundSendChanged(sTelsalinInterfaces* s, tagGCHANDLE* h, DATA_HANDLER_UPDATE* info) { throw new NotImplementedException(); }
-	internal static void _DisplayException(sTelsalinInterfaces* s, Exception e, int debug) { throw new NotImplementedException(); }
-	internal static void _DumpObjectsToPocket(sTelsalinInterfaces* s, LOCALP* lp) { throw new NotImplementedException(); }
-	internal static void _EmitClearAppDomain() { throw new NotImplementedException(); }
 	internal static int _EmitEvent(tagGCHANDLE* ws, tagGCHANDLE* ns, LOCALP* ev) { throw new NotImplementedException(); }
 	internal static int _EmitField(tagGCHANDLE* ws, tagGCHANDLE* ns, NETFIELDINFO* fld) { throw new NotImplementedException(); }
 	internal static int _EmitFunction(tagGCHANDLE* ws, tagGCHANDLE* ns, char* name, LOCALP* info) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _EnumeratorCreate(tagGCHANDLE* h) { throw new NotImplementedException(); }
-	internal static int _EnumeratorGetAll(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* lp) { throw new NotImplementedException(); }
-	internal static int _EnumeratorGetNext(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* lp) { throw new NotImplementedException(); }
 	internal static int _FinalizeNamespace(tagGCHANDLE* h, NAMESPACEINFO* info) { throw new NotImplementedException(); }
 	internal static tagGCHANDLE* _FinalizeWorkspace(tagGCHANDLE* h, WORKSPACEINFO* info) { throw new NotImplementedException(); }
 	internal static int _GetDataTableContents(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* data, LOCALP* flags) { throw new NotImplementedException(); }
-	internal static int _GetEventArgs(sTelsalinInterfaces* s, tagGCHANDLE* h, char* name, LOCALP* args, tagGCHANDLE** iargs, tagGCHANDLE** imethod) { throw new NotImplementedException(); }
-	internal static int _GetEventHandler(sTelsalinInterfaces* s, tagGCHANDLE* h, int idx, tagGCHANDLE* events, char* name) { throw new NotImplementedException(); }
-	internal static int _GetNthStackSection(sTelsalinInterfaces* s, LOCALP* lp, int n) { throw new NotImplementedException(); }
 	internal static object _GetTypeBuilder(tagGCHANDLE* h) { throw new NotImplementedException(); }
-	internal static void _InSysError(sTelsalinInterfaces* s, int code) { throw new NotImplementedException(); }
 	internal static int _NetControlGetIUnknown(sTelsalinInterfaces* s, tagGCHANDLE* h, IUnknown** ptr) { throw new NotImplementedException(); }
 	internal static tagGCHANDLE* _NetControlLoad(sTelsalinInterfaces* s, tagGCHANDLE* ac, char* name, LOCALP* args, tagGCHANDLE** inner) { throw new NotImplementedException(); }
 	internal static int _NewDataBoundHandler(sTelsalinInterfaces* s, DATA_HANDLER_INFO* info) { throw new NotImplementedException(); }
 	internal static tagGCHANDLE* _NewNamespace(tagGCHANDLE* hWS, NAMESPACEINFO* info) { throw new NotImplementedException(); }
 	internal static tagGCHANDLE* _NewWorkspace(sTelsalinInterfaces* s, WORKSPACEINFO* info, long ptrs) { throw new NotImplementedException(); }
-	internal static int _RaiseEvent(sTelsalinInterfaces* s, tagGCHANDLE* h, char* name, LOCALP* args) { throw new NotImplementedException(); }
-	internal static Pocket* _ReadUnicodeFile(sTelsalinInterfaces* s, string file, int bytes) { throw new NotImplementedException(); }
-	internal static void _RemoveAllEvents(object o, Hashtable h) { throw new NotImplementedException(); }
 	internal static int _SetDataTableContents(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* data, LOCALP* flags) { throw new NotImplementedException(); }
-	internal static int _SetEventHandlerWeak(sTelsalinInterfaces* s, Type t, object o, int idx, Hashtable h, WEAK_REFERENCE space, WEAK_REFERENCE classdef, byte* name, byte* fn) { throw new NotImplementedException(); }
-	internal static int _SortRefArray(sTelsalinInterfaces* s, tagGCHANDLE** h, ulong len, int up) { throw new NotImplementedException(); }
-	internal static int _doGetVersion(sTelsalinInterfaces* s, LOCALP* lp) { throw new NotImplementedException(); }
 }

@@ -53,6 +53,13 @@ internal struct BID_UINT128
 internal struct BRIDGE_INFO
 {
 	private int _value;
+	// the bridge's version, and the version of the runtime it runs on
+	public int major;
+	public int minor;
+	public int build;
+	public int revision;
+	public int runtimeMajor;
+	public int runtimeMinor;
 }
 [StructLayout(LayoutKind.Sequential, Size = 88)]
 [NativeCppClass]
@@ -321,6 +328,8 @@ internal struct ROOT_POCKET
 public struct ThreadMap
 {
 	private long _value;
+	// the .NET thread made for an APL thread (a handle to its ThreadSync)
+	public unsafe tagGCHANDLE* sync;
 }
 [StructLayout(LayoutKind.Sequential, Size = 8)]
 [NativeCppClass]

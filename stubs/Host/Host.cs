@@ -84,6 +84,39 @@ public static unsafe class Host
             call.exception = null;
             int ok = Service<del_ExecuteMethod>("ExecuteMethod")(null, s, &call);
             Console.WriteLine("call of an unknown method: {0}, {1}", ok, Error(call.exception));
+
+            // an APL function handles a .NET event
+            var list = new System.Collections.ObjectModel.ObservableCollection<int>();
+            var events = new System.Collections.Hashtable();
+            fixed (byte* changed = System.Text.Encoding.ASCII.GetBytes("CollectionChanged\0"), onChanged = System.Text.Encoding.ASCII.GetBytes("OnChanged\0"))
+                Service<del_SetEventHandlerWeak>("SetEventHandlerWeak")(null, s, Module1.SaveObject(list), -1, Module1.SaveObject(events), new WEAK_REFERENCE(), new WEAK_REFERENCE(), changed, onChanged);
+            list.Add(3);
+            list.Add(1);
+            list.Add(2);
+
+            // an exception made in APL, its message read back
+            fixed (char* message = "DOMAIN ERROR", stack = "Convert[3]", cp = new char[64])
+            {
+                tagGCHANDLE* e = Service<del_CreateTelsalinException>("CreateTelsalinException")(null, s, 11, message, stack, null, null);
+                Service<del_GetExceptionMessage>("GetExceptionMessage")(null, s, e, cp, 2, 64);
+                Console.WriteLine("exception message: {0}", new string(cp));
+            }
+
+            // the collection enumerated
+            tagGCHANDLE* en = Service<del_EnumeratorCreate>("EnumeratorCreate")(null, s, Module1.SaveObject(list));
+            LOCALP* item = Slot();
+            Console.Write("enumerated:");
+            while (Service<del_EnumeratorGetNext>("EnumeratorGetNext")(null, s, en, item) != 0)
+                Console.Write(" {0}", Value(item));
+            Console.WriteLine();
+
+            // an array of objects sorted by their operators
+            var times = new[] { TimeSpan.FromHours(3), TimeSpan.FromHours(1), TimeSpan.FromHours(2) };
+            tagGCHANDLE** handles = stackalloc tagGCHANDLE*[3];
+            for (int i = 0; i < 3; i++)
+                handles[i] = Module1.SaveObject(times[i]);
+            Service<del_SortRefArray>("SortRefArray")(null, s, handles, 3, 1);
+            Console.WriteLine("sorted: {0} {1} {2}", Module1.GetSavedObject(handles[0]), Module1.GetSavedObject(handles[1]), Module1.GetSavedObject(handles[2]));
         }
     }
 }

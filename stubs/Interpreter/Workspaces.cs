@@ -12,6 +12,14 @@ namespace Telsalin.Interpreter
           // ConvertToArray: its arguments as one two-item vector.
           ws.Functions["ConvertToArray"] = (w, i, args) => Module1.ObjectToPock(w.Interfaces, Module1.PockToType(w.Interfaces, args, -1, typeof(object[])));
           break;
+        case "host":
+          // The handler stubs/Host gives a .NET event: it says what it was called with.
+          ws.Functions["OnChanged"] = (w, i, args) =>
+          {
+            Arguments(w, i, "OnChanged", args);
+            return null;
+          };
+          break;
         case "temp":
           // The postback handlers of the temperature controls: each keeps what it was given in the
           // instance's fields and says so on the session's output.
@@ -40,7 +48,7 @@ namespace Telsalin.Interpreter
     static object[] Arguments(Workspace ws, int instance, string fn, Pocket* args)
     {
       object[] a = (object[])Module1.PockToType(ws.Interfaces, args, -1, typeof(object[]));
-      ws.Output.WriteLine("{0}[{1}] {2} {3}", ws.Instances[instance].ClassName, instance, fn, string.Join(" ", a));
+      ws.Output.WriteLine("{0}[{1}] {2} {3}", instance < 0 ? ws.Name : ws.Instances[instance].ClassName, instance, fn, string.Join(" ", a));
       return a;
     }
   }
