@@ -9,19 +9,10 @@ internal static unsafe partial class Module1
 	internal static int SyncDoDataBind(sTelsalinInterfaces* s, int action, ref int id, ref int token, int row, int* pick, int npick, Type t, ref object value) { throw new NotImplementedException(); }
 	internal static long WinFormsGetControlHandle(object o) { throw new NotImplementedException(); }
 	internal static void WinForms_Init() { throw new NotImplementedException(); }
-	internal static int _CallBaseConstructor(sTelsalinInterfaces* s, ExecuteMethodArgs* a) { throw new NotImplementedException(); }
 	internal static int _DataBoundSendChanged(sTelsalinInterfaces* s, tagGCHANDLE* h, DATA_HANDLER_UPDATE* info) { throw new NotImplementedException(); }
-	internal static int _EmitEvent(tagGCHANDLE* ws, tagGCHANDLE* ns, LOCALP* ev) { throw new NotImplementedException(); }
-	internal static int _EmitField(tagGCHANDLE* ws, tagGCHANDLE* ns, NETFIELDINFO* fld) { throw new NotImplementedException(); }
-	internal static int _EmitFunction(tagGCHANDLE* ws, tagGCHANDLE* ns, char* name, LOCALP* info) { throw new NotImplementedException(); }
-	internal static int _FinalizeNamespace(tagGCHANDLE* h, NAMESPACEINFO* info) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _FinalizeWorkspace(tagGCHANDLE* h, WORKSPACEINFO* info) { throw new NotImplementedException(); }
 	internal static int _GetDataTableContents(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* data, LOCALP* flags) { throw new NotImplementedException(); }
-	internal static object _GetTypeBuilder(tagGCHANDLE* h) { throw new NotImplementedException(); }
 	internal static int _NetControlGetIUnknown(sTelsalinInterfaces* s, tagGCHANDLE* h, IUnknown** ptr) { throw new NotImplementedException(); }
 	internal static tagGCHANDLE* _NetControlLoad(sTelsalinInterfaces* s, tagGCHANDLE* ac, char* name, LOCALP* args, tagGCHANDLE** inner) { throw new NotImplementedException(); }
 	internal static int _NewDataBoundHandler(sTelsalinInterfaces* s, DATA_HANDLER_INFO* info) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _NewNamespace(tagGCHANDLE* hWS, NAMESPACEINFO* info) { throw new NotImplementedException(); }
-	internal static tagGCHANDLE* _NewWorkspace(sTelsalinInterfaces* s, WORKSPACEINFO* info, long ptrs) { throw new NotImplementedException(); }
 	internal static int _SetDataTableContents(sTelsalinInterfaces* s, tagGCHANDLE* h, LOCALP* data, LOCALP* flags) { throw new NotImplementedException(); }
 }

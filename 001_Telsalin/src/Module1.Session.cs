@@ -62,6 +62,21 @@ internal static unsafe partial class Module1
 		var dm = new DynamicMethod("Callback", invoke.ReturnType, new[] { typeof(AplCallback) }.Concat(ps).ToArray(), typeof(AplCallback), true);
 		ILGenerator il = dm.GetILGenerator();
 		il.Emit(OpCodes.Ldarg_0);
+		EmitArgumentArray(il, ps);
+		il.Emit(OpCodes.Call, typeof(AplCallback).GetMethod("Invoke"));
+		if (invoke.ReturnType == typeof(void))
+			il.Emit(OpCodes.Pop);
+		else
+			il.Emit(OpCodes.Unbox_Any, invoke.ReturnType);
+		il.Emit(OpCodes.Ret);
+		return dm.CreateDelegate(delegateType, cb);
+	}
+
+	/// <summary>
+	/// Pushes an object[] of the arguments 1 to ps.Length, boxed where they are values.
+	/// </summary>
+	internal static void EmitArgumentArray(ILGenerator il, Type[] ps)
+	{
 		il.Emit(OpCodes.Ldc_I4, ps.Length);
 		il.Emit(OpCodes.Newarr, typeof(object));
 		for (int i = 0; i < ps.Length; i++)
@@ -73,13 +88,6 @@ internal static unsafe partial class Module1
 				il.Emit(OpCodes.Box, ps[i]);
 			il.Emit(OpCodes.Stelem_Ref);
 		}
-		il.Emit(OpCodes.Call, typeof(AplCallback).GetMethod("Invoke"));
-		if (invoke.ReturnType == typeof(void))
-			il.Emit(OpCodes.Pop);
-		else
-			il.Emit(OpCodes.Unbox_Any, invoke.ReturnType);
-		il.Emit(OpCodes.Ret);
-		return dm.CreateDelegate(delegateType, cb);
 	}
 
 	/// <summary>

@@ -97,8 +97,19 @@ internal unsafe partial class TelsalinNamespace {
 		return GetActiveType(_NamespaceDictionary, p, flags, tDefault, desc, 1);
 	}
 
+	/// <summary>
+	/// The type p names: one being emitted in this workspace, else one of the assembly cache; an
+	/// empty name gives tDefault, and an unknown one an error when x is non-zero.
+	/// </summary>
 	public Type GetActiveType(Hashtable _NamespaceDictionary, Pocket* p, ulong flags, Type tDefault, char* desc, int x) {
-		throw new NotImplementedException();
+		string name = p == null ? "" : Module1.PockToString(p);
+		if (name.Length == 0)
+			return tDefault;
+		TelsalinNamespace ns = _NamespaceDictionary[name] as TelsalinNamespace;
+		Type t = ns != null ? ns._TypeBuilder : Module1._IsType(_AssemblyCache, name);
+		if (t == null && x != 0)
+			throw new TypeLoadException("Unknown type \"" + name + "\" for " + new string(desc));
+		return t ?? tDefault;
 	}
 
 	/// <summary>
@@ -185,14 +196,16 @@ internal unsafe partial class TelsalinNamespace {
 			ConstructorInfo ptrConstructor = tToTelsalin.GetConstructor(ptrArgTypes);
 			IL.Emit(OpCodes.Ldarg_0);
 			IL.Emit(OpCodes.Ldc_I8, (long)sdyalog);
+			IL.Emit(OpCodes.Conv_I);
 			IL.Emit(OpCodes.Ldc_I8, (long)_ptrs);
+			IL.Emit(OpCodes.Conv_I);
 			IL.Emit(OpCodes.Ldc_I4, _idxTemplate);
 			IL.Emit(OpCodes.Ldc_I4, _debug);
 			IL.Emit(OpCodes.Newobj, ptrConstructor);
 			// A non-negative interpreter_arg_index stores into the static field, otherwise into
 			// the instance field.
 			if (interpreter_arg_index >= 0) {
-				IL.Emit(OpCodes.Stsfld, _StaticToTelsalinField);
+				IL.Emit(OpCodes.Stfld, _StaticToTelsalinField);
 			} else {
 				IL.Emit(OpCodes.Stfld, _InstanceToTelsalinField);
 			}
@@ -209,6 +222,7 @@ internal unsafe partial class TelsalinNamespace {
 			IL.Emit(OpCodes.Ldstr, _Name);
 			IL.Emit(OpCodes.Ldc_I4, _debug);
 			IL.Emit(OpCodes.Ldtoken, _TypeBuilder);
+			IL.Emit(OpCodes.Call, typeof(Type).GetMethod("GetTypeFromHandle"));
 			IL.Emit(OpCodes.Ldnull);
 			IL.Emit(OpCodes.Ldnull);
 			IL.Emit(OpCodes.Ldarg, interpreter_arg_index);
@@ -511,7 +525,7 @@ internal unsafe partial class TelsalinNamespace {
 		MethodInfo getTriggeredField = typeof(ToTelsalin).GetMethod("GetTriggeredField");
 		IL.Emit(OpCodes.Call, getTriggeredField);
 		if (FieldType.IsValueType) {
-			IL.Emit(OpCodes.Unbox, FieldType);
+			IL.Emit(OpCodes.Unbox_Any, FieldType);
 		}
 		IL.Emit(OpCodes.Ret);
 		return getter;
@@ -526,16 +540,15 @@ internal unsafe partial class TelsalinNamespace {
 			MethodAttributes.Public | MethodAttributes.HideBySig | MethodAttributes.SpecialName, null, argTypes);
 		ILGenerator IL = setter.GetILGenerator();
 		EmitToTelsalinFieldGetter(IL, 0);
-		IL.Emit(OpCodes.Ldsfld, _StaticToTelsalinField);
 		EmitIDXGetterCall(IL);
 		IL.Emit(OpCodes.Ldstr, name);
 		IL.Emit(OpCodes.Ldarg_1);
-		MethodInfo getTypeFromHandle = typeof(Type).GetMethod("GetTypeFromHandle");
-		IL.Emit(OpCodes.Ldtoken, FieldType);
-		IL.Emit(OpCodes.Call, getTypeFromHandle);
 		if (FieldType.IsValueType) {
 			IL.Emit(OpCodes.Box, FieldType);
 		}
+		MethodInfo getTypeFromHandle = typeof(Type).GetMethod("GetTypeFromHandle");
+		IL.Emit(OpCodes.Ldtoken, FieldType);
+		IL.Emit(OpCodes.Call, getTypeFromHandle);
 		MethodInfo setTriggeredField = typeof(ToTelsalin).GetMethod("SetTriggeredField");
 		IL.Emit(OpCodes.Call, setTriggeredField);
 		IL.Emit(OpCodes.Ret);

@@ -282,6 +282,15 @@ public struct LOCALP
 internal struct NAMESPACEINFO
 {
 	private long _value;
+	// the class's full name, its base type (null: Object), the assembly cache its types are
+	// looked for in, its flags (bit 16: an interface), its number in the workspace, and its
+	// debug level
+	public unsafe char* name;
+	public unsafe tagGCHANDLE* baseType;
+	public unsafe tagGCHANDLE* ac;
+	public uint flags;
+	public int idxTemplate;
+	public int debug;
 }
 [StructLayout(LayoutKind.Sequential, Size = 728)]
 [NativeCppClass]
@@ -289,6 +298,11 @@ internal struct NAMESPACEINFO
 internal struct NETFIELDINFO
 {
 	private long _value;
+	// the field's name, its type's name, and its flags: 1 shared, 2 triggered (a property whose
+	// value the interpreter keeps), 4 initialised by the interpreter
+	public unsafe char* name;
+	public unsafe LOCALP* type;
+	public int flags;
 }
 [StructLayout(LayoutKind.Sequential, Size = 464)]
 [NativeCppClass]
@@ -345,6 +359,16 @@ public struct WEAK_REFERENCE
 internal struct WORKSPACEINFO
 {
 	private long _value;
+	// the assembly's name, the file it is saved to (null: kept in memory only), the workspace
+	// file it carries (null: none), its version information (a matrix of keys and values, or
+	// null), and the debug, isolation and loader flags
+	public unsafe char* name;
+	public unsafe char* file;
+	public unsafe char* wsid;
+	public unsafe LOCALP* verinfo;
+	public int debug;
+	public int isolation;
+	public int flags;
 }
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 [NativeCppClass]

@@ -118,5 +118,31 @@ public static unsafe class Host
             Service<del_SortRefArray>("SortRefArray")(null, s, handles, 3, 1);
             Console.WriteLine("sorted: {0} {1} {2}", Module1.GetSavedObject(handles[0]), Module1.GetSavedObject(handles[1]), Module1.GetSavedObject(handles[2]));
         }
+
+        // a class of the workspace exported to an assembly file, then loaded and used
+        string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "HostExport.dll");
+        fixed (char* name = "HostExport", path = file, counter = "Demo.Counter", twice = "Twice", start = "Start", count = "Count")
+        {
+            var wi = new WORKSPACEINFO { name = name, file = path };
+            tagGCHANDLE* hws = Service<del_NewWorkspace>("NewWorkspace")(null, s, &wi, 1);
+            var ni = new NAMESPACEINFO { name = counter };
+            tagGCHANDLE* hns = Service<del_NewNamespace>("NewNamespace")(null, s, hws, &ni);
+            Service<del_EmitFunction>("EmitFunction")(null, s, hws, hns, twice, Slot(new object[] { "System.Int32", "System.Int32" }));
+            var fi = new NETFIELDINFO { name = start, type = Slot("System.Int32"), flags = 4 };
+            Service<del_EmitField>("EmitField")(null, s, hws, hns, &fi);
+            fi = new NETFIELDINFO { name = count, type = Slot("System.Int32"), flags = 2 };
+            Service<del_EmitField>("EmitField")(null, s, hws, hns, &fi);
+            Service<del_EmitEvent>("EmitEvent")(null, s, hws, hns, Slot(new object[] { "Changed", "System.EventHandler" }));
+            Service<del_FinalizeNamespace>("FinalizeNamespace")(null, s, hns, &ni);
+            Service<del_FinalizeWorkspace>("FinalizeWorkspace")(null, s, hws, &wi);
+        }
+        Type exported = System.Reflection.Assembly.LoadFrom(file).GetType("Demo.Counter");
+        object c = Activator.CreateInstance(exported);
+        Console.WriteLine("exported {0} from {1}: Start {2}, Twice(21) {3}", exported, exported.Assembly.Location, exported.GetField("Start").GetValue(c), exported.GetMethod("Twice").Invoke(c, new object[] { 21 }));
+        exported.GetProperty("Count").SetValue(c, 5);
+        Console.WriteLine("Count set to 5 reads {0}; event {1}", exported.GetProperty("Count").GetValue(c), exported.GetEvent("Changed").Name);
+        long disposed = Diagnostics.DisposeCount;
+        ((IDisposable)c).Dispose();
+        Console.WriteLine("disposed: {0}", Diagnostics.DisposeCount - disposed);
     }
 }

@@ -19,6 +19,11 @@ namespace Telsalin.Interpreter
             Arguments(w, i, "OnChanged", args);
             return null;
           };
+          // The class stubs/Host exports: Demo.Counter, whose Start begins at 10 and whose Twice
+          // doubles its argument.
+          ws.ClassNames.Add("Demo.Counter");
+          Workspace.Keep(ws.FieldDefaults, "Demo.Counter.Start", Module1.ObjectToPock(ws.Interfaces, 10));
+          ws.Functions["Twice"] = (w, i, args) => Module1.ObjectToPock(w.Interfaces, 2 * (int)Arguments(w, i, "Twice", args)[0]);
           break;
         case "temp":
           // The postback handlers of the temperature controls: each keeps what it was given in the
