@@ -86,6 +86,16 @@ public struct DATA_HANDLER_INFO
 	public const int TYPE_GET_DELEGATE = 13;
 
 	private long _value;
+	// the variable's data index id and token, the kind of handler (0 a list, 1 a matrix of rows,
+	// 2 a namespace), the names of its columns or members (a nested vector), the variable's name,
+	// the parent handler (null: none), and, on return, the new handler
+	public int id;
+	public int token;
+	public int kind;
+	public unsafe LOCALP* columns;
+	public unsafe char* name;
+	public unsafe tagGCHANDLE* parent;
+	public unsafe tagGCHANDLE* handler;
 }
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 [NativeCppClass]
@@ -99,6 +109,12 @@ internal struct DATA_HANDLER_NAMES
 internal struct DATA_HANDLER_UPDATE
 {
 	private long _value;
+	// why the variable changed, the index of the item (-1: the whole), the new number of items
+	// (-1: unchanged) and the name of the member that changed (null: none)
+	public DATA_UPDATE_REASON reason;
+	public int index;
+	public int count;
+	public unsafe char* name;
 }
 [StructLayout(LayoutKind.Sequential, Size = 112)]
 [NativeCppClass]

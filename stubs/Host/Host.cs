@@ -3,6 +3,7 @@
 // the interpreter stand-in, reads the table at AppDomainThunksImplementation.Thunks, calls services
 // through its function pointers with pockets it builds, and prints what comes back.
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using BRIDGE;
 using Telsalin;
@@ -40,8 +41,13 @@ public static unsafe class Host
         return ((Exception)Module1.GetSavedObject(exception)).Message;
     }
 
-    static void Main()
+    static void Main(string[] args)
     {
+        if (args.Length > 0 && args[0] == "binding")
+        {
+            Binding();
+            return;
+        }
         fixed (char* names = "System.Xml, System.Drawing", sb = "System.Text.StringBuilder", missing = "System.Text.NoSuchBuilder",
             append = "Append", insert = "Insert", length = "Length", maxValue = "MaxValue", intType = "System.Int32", nope = "Appendix")
         {
@@ -144,5 +150,70 @@ public static unsafe class Host
         long disposed = Diagnostics.DisposeCount;
         ((IDisposable)c).Dispose();
         Console.WriteLine("disposed: {0}", Diagnostics.DisposeCount - disposed);
+    }
+
+    /// <summary>
+    /// Binds a vector variable of the workspace to a ListBox and a matrix to a DataGridView, changes
+    /// each from a side, and hosts a control in a TelsalinControlContainer. Needs a display (Xvfb).
+    /// </summary>
+    static void Binding()
+    {
+        var ws = TelsalinInterpreter.Default.Load("host");
+        ws.Set("Names", new object[] { "Ann", "Bob", "Cy" });
+        ws.Set("Scores", new object[,] { { "Ann", 10 }, { "Bob", 20 } });
+        tagGCHANDLE* names, scores;
+        int token;
+        fixed (char* n = "Names", sc = "Scores")
+        {
+            var info = new DATA_HANDLER_INFO { id = ws.Bind("Names", out token), name = n };
+            info.token = token;
+            Service<del_NewDataBoundHandler>("NewDataBoundHandler")(null, s, &info);
+            names = info.handler;
+            info = new DATA_HANDLER_INFO { id = ws.Bind("Scores", out token), name = sc, kind = 1, columns = Slot(new object[] { "Name", "Score" }) };
+            info.token = token;
+            Service<del_NewDataBoundHandler>("NewDataBoundHandler")(null, s, &info);
+            scores = info.handler;
+        }
+        var list = (System.ComponentModel.IBindingList)Module1.GetSavedObject(names);
+        int changes = 0;
+        list.ListChanged += (o, e) => changes++;
+        var form = new System.Windows.Forms.Form { Width = 500, Height = 400 };
+        var box = new System.Windows.Forms.ListBox { DataSource = list, Top = 0, Height = 80 };
+        var grid = new System.Windows.Forms.DataGridView { DataSource = Module1.GetSavedObject(scores), Top = 90, Width = 300, Height = 120 };
+        tagGCHANDLE* button;
+        tagGCHANDLE* container;
+        fixed (char* type = "System.Windows.Forms.Button")
+            container = Service<del_NetControlLoad>("NetControlLoad")(null, s, null, type, Slot(), &button);
+        var holder = (System.Windows.Forms.Control)Module1.GetSavedObject(container);
+        holder.Top = 220;
+        form.Controls.AddRange(new[] { box, grid, holder });
+        form.Show();
+        System.Windows.Forms.Application.DoEvents();
+        Console.WriteLine("ListBox shows: {0}", string.Join(", ", box.Items.Cast<object>()));
+        Console.WriteLine("DataGridView shows: {0}", Grid(grid));
+
+        list[1] = "Bea";
+        Console.WriteLine("ListBox item 1 set to Bea; the APL variable Names is now: {0}", string.Join(", ", (object[])ws.Get("Names", typeof(object[]))));
+
+        ws.Set("Names", new object[] { "Ann", "Bea", "Dan" });
+        var update = new DATA_HANDLER_UPDATE { reason = DATA_UPDATE_REASON.UPD_CHANGED, index = -1, count = -1 };
+        Service<del_DataBoundSendChanged>("DataBoundSendChanged")(null, s, names, &update);
+        ws.Set("Scores", new object[,] { { "Ann", 10 }, { "Bob", 25 } });
+        update.index = 1;
+        Service<del_DataBoundSendChanged>("DataBoundSendChanged")(null, s, scores, &update);
+        System.Windows.Forms.Application.DoEvents();
+        Console.WriteLine("APL assigned Names ({0} ListChanged); ListBox shows: {1}", changes, string.Join(", ", box.Items.Cast<object>()));
+        Console.WriteLine("APL set Scores[2;2] to 25; DataGridView shows: {0}", Grid(grid));
+
+        holder.Size = new System.Drawing.Size(240, 60);
+        var inner = (System.Windows.Forms.Control)Module1.GetSavedObject(button);
+        Console.WriteLine("container {0} holds {1} of size {2}", holder.Size, inner.GetType().Name, inner.Size);
+        form.Close();
+    }
+
+    static string Grid(System.Windows.Forms.DataGridView grid)
+    {
+        return string.Join("; ", grid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(r => !r.IsNewRow)
+            .Select(r => string.Join(" ", r.Cells.Cast<System.Windows.Forms.DataGridViewCell>().Select(c => c.Value))));
     }
 }

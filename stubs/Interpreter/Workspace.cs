@@ -37,6 +37,50 @@ namespace Telsalin.Interpreter
     /// </summary>
     internal readonly List<string> ClassNames = new List<string>();
 
+    /// <summary>
+    /// The data index: what each bound id refers to, a variable or a namespace (whose members
+    /// are the variables named with its name and a dot), and the handlers bound to it.
+    /// </summary>
+    internal readonly List<DataEntry> Data = new List<DataEntry>();
+
+    internal class DataEntry
+    {
+      internal string Variable;
+      internal int Token;
+      internal Type RowType;
+      internal readonly List<object> Handlers = new List<object>();
+    }
+
+    /// <summary>
+    /// Puts the variable in the data index, giving its id; the token is checked on each use.
+    /// </summary>
+    internal int Bind(string variable, out int token)
+    {
+      token = Data.Count + 1000;
+      Data.Add(new DataEntry { Variable = variable, Token = token });
+      return Data.Count - 1;
+    }
+
+    internal DataEntry Entry(int id, int token)
+    {
+      if (id < 0 || id >= Data.Count || Data[id].Token != token)
+        throw new ArgumentException("No data bound as " + id + "/" + token);
+      return Data[id];
+    }
+
+    internal object Get(string variable, Type type)
+    {
+      IntPtr p;
+      if (!Variables.TryGetValue(variable, out p))
+        throw new MissingFieldException("VALUE ERROR: " + variable);
+      return Module1.PockToType(Interfaces, (Pocket*)p, -1, type);
+    }
+
+    internal void Set(string variable, object value)
+    {
+      Keep(Variables, variable, Module1.ObjectToPock(Interfaces, value));
+    }
+
     internal class Instance
     {
       internal string ClassName;

@@ -19,7 +19,18 @@ namespace Telsalin.Data {
         internal override Object Tag() {
             return new DataBoundNamespaceReference(_id, _token);
         }
-        public DataBoundNamespace() { }
+        /// <summary>
+        /// Sizes the cache from MyProperties, every column dirty, as RowInit does for a row.
+        /// </summary>
+        public DataBoundNamespace() {
+            TelsalinRowPropertyDescriptor props = MyProperties();
+            if (props != null) {
+                _prop_dirty = new bool[props._prop_names.Length];
+                _prop_value = new object[props._prop_names.Length];
+                for (int ii = 0; ii < props._prop_names.Length; ii++)
+                    _prop_dirty[ii] = true;
+            }
+        }
 
         public DataBoundNamespaceReference @ref() {
             return new DataBoundNamespaceReference(_id, _token);

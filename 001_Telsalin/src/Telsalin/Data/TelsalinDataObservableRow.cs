@@ -237,9 +237,21 @@ namespace Telsalin.Data
             }
         }
 
-        public virtual object GetItem(int col, string name, Type type)
+        /// <summary>
+        /// The cell of this row's column col, read from the collection when the column is dirty and
+        /// cached until it is marked dirty again.
+        /// </summary>
+        public virtual unsafe object GetItem(int col, string name, Type type)
         {
-            throw new NotImplementedException();
+            if (_prop_dirty[col])
+            {
+                int* pick = stackalloc int[2];
+                pick[0] = _row;
+                pick[1] = col;
+                _prop_value[col] = ((DataBoundHandler)_collection).HandlerGetCell(pick, 2, type);
+                _prop_dirty[col] = false;
+            }
+            return _prop_value[col];
         }
     }
 }
