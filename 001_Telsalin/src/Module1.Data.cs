@@ -60,7 +60,8 @@ internal static unsafe partial class Module1
 		if (action == DATA_HANDLER_INFO.TYPE_XML_COLLECTION)
 		{
 			int tok, bound = ws.Bind(name, out tok);
-			value = NewHandler(sdyalog, bound, tok, ws.Get(name, null) is Array && ((Array)ws.Get(name, null)).Rank == 2 ? 1 : 0, null, name, null);
+			var a = ws.Get(name, null) as Array;
+			value = NewHandler(sdyalog, bound, tok, a != null && a.Rank == 2 ? 1 : 0, null, name, null);
 			return 1;
 		}
 		if (action == DATA_HANDLER_INFO.TYPE_GET_DELEGATE)
@@ -172,7 +173,10 @@ internal static unsafe partial class Module1
 		else
 		{
 			e.RowType = kind == 1 ? DataType(TelsalinDatabindAssembly.GetRowAssembly(), typeof(TelsalinDataObservableRow), columns, null) : null;
-			h = (DataBoundHandler)Activator.CreateInstance(DataType(TelsalinDatabindAssembly.GetHandlerAssembly(), typeof(DataBoundListHandler), null, e.RowType));
+			// A list's handler type is the same for every list; a matrix's describes its own rows.
+			Type handlerType = e.RowType != null ? DataType(TelsalinDatabindAssembly.GetHandlerAssembly(), typeof(DataBoundListHandler), null, e.RowType)
+				: listHandlerType ?? (listHandlerType = DataType(TelsalinDatabindAssembly.GetHandlerAssembly(), typeof(DataBoundListHandler), null, null));
+			h = (DataBoundHandler)Activator.CreateInstance(handlerType);
 		}
 		h.HandlerInit(sdyalog, parent, id, token, kind == 2 ? 0 : Count(ws, e.Variable), columns == null ? 0 : columns.Length, name);
 		e.Handlers.Add(h);
@@ -181,6 +185,7 @@ internal static unsafe partial class Module1
 
 	static readonly Dictionary<AssemblyBuilder, ModuleBuilder> modules = new Dictionary<AssemblyBuilder, ModuleBuilder>();
 	static int dataTypes;
+	static Type listHandlerType;
 
 	/// <summary>
 	/// A type built in one of TelsalinDatabindAssembly's assemblies: a row or a namespace with a
