@@ -36,18 +36,27 @@ internal static unsafe partial class Module1
 
 		public object Invoke(object[] args)
 		{
-			Pocket* a = ObjectToPock(Ws.Interfaces, args);
-			Pocket* r = null;
-			try
-			{
-				r = Ws.Call(Function, Instance, a);
-				return Result == typeof(void) ? null : PockToType(Ws.Interfaces, r, -1, Result);
-			}
-			finally
-			{
-				FreePock(a);
-				FreePock(r);
-			}
+			return CallApl(Ws, Function, Instance, args, Result);
+		}
+	}
+
+	/// <summary>
+	/// Calls the APL function fn for instance with the arguments as one nested vector, and gives its
+	/// result as type result (nothing for void).
+	/// </summary>
+	internal static object CallApl(Workspace ws, string fn, int instance, object[] args, Type result)
+	{
+		Pocket* a = ObjectToPock(ws.Interfaces, args);
+		Pocket* r = null;
+		try
+		{
+			r = ws.Call(fn, instance, a);
+			return result == typeof(void) ? null : PockToType(ws.Interfaces, r, -1, result);
+		}
+		finally
+		{
+			FreePock(a);
+			FreePock(r);
 		}
 	}
 

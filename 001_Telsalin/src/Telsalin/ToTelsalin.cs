@@ -150,23 +150,7 @@ namespace Telsalin
     /// </summary>
     public object Invoke(int idx, string name, object[] args, Type result)
     {
-      Pocket* a = Module1.ObjectToPock(_ws.Interfaces, args);
-      try
-      {
-        Pocket* r = _ws.Call(name, idx, a);
-        try
-        {
-          return Module1.PockToType(_ws.Interfaces, r, -1, result);
-        }
-        finally
-        {
-          Module1.FreePock(r);
-        }
-      }
-      finally
-      {
-        Module1.FreePock(a);
-      }
+      return Module1.CallApl(_ws, name, idx, args, result);
     }
   }
 
