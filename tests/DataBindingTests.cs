@@ -96,6 +96,8 @@ public unsafe class DataBindingTests
         object[] deep = row.ItemArray(true);
         Assert.Equal("a", deep[0]);
         Assert.Equal(new object[,] { { 1, 2 }, { 3, 4 } }, deep[1]);
+        TypeDescriptor.GetProperties(row)["Label"].SetValue(row, "b");
+        Assert.Equal("b", ((object[,])ws.Get("Sheet", typeof(object[,])))[0, 0]);
     }
 
     [Fact]

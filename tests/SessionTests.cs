@@ -62,6 +62,15 @@ public unsafe class SessionTests
         byte* ascii = stackalloc byte[8];
         Assert.Equal(7, Service<del_GetExceptionMessage>("GetExceptionMessage")(null, ws.Interfaces, Module1.SaveObject(new Exception("LENGTH ERROR")), (char*)ascii, 1, 8));
         Assert.Equal("LENGTH ", new string((sbyte*)ascii));
+        // With the interpreter's table a character is written as its place in it, '?' where absent.
+        char* table = stackalloc char[256];
+        for (int i = 0; i < 256; i++)
+            table[i] = (char)i;
+        table['E'] = '⍴';
+        Service<del_SetUnicodeTable>("SetUnicodeTable")(null, ws.Interfaces, table);
+        Service<del_GetExceptionMessage>("GetExceptionMessage")(null, ws.Interfaces, Module1.SaveObject(new Exception("⍴ ERROR")), (char*)ascii, 1, 8);
+        Module1.UnicodeTable = null;
+        Assert.Equal("E ?RROR", new string((sbyte*)ascii));
     }
 
     [Fact]

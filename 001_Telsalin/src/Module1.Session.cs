@@ -226,7 +226,15 @@ internal static unsafe partial class Module1
 			return CopyString(m, cp, mlen);
 		int n = Math.Min(m.Length, mlen - 1);
 		for (int i = 0; i < n; i++)
-			((byte*)cp)[i] = m[i] < 256 ? (byte)m[i] : (byte)'?';
+		{
+			// The character's place in the interpreter's table, where it gave one.
+			int c = m[i];
+			if (UnicodeTable != null)
+				c = UnicodeTable.IndexOf(m[i]);
+			if (c < 0 || c > 255)
+				c = '?';
+			((byte*)cp)[i] = (byte)c;
+		}
 		((byte*)cp)[n] = 0;
 		return n;
 	}
@@ -368,7 +376,8 @@ internal static unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// The 256 characters of the interpreter's classic character set, in order.
+	/// The 256 characters of the interpreter's classic character set, in order; the 1-byte text
+	/// of GetExceptionMessage is written in it.
 	/// </summary>
 	internal static string UnicodeTable;
 

@@ -195,10 +195,14 @@ public static unsafe class Host
         list[1] = "Bea";
         Console.WriteLine("ListBox item 1 set to Bea; the APL variable Names is now: {0}", string.Join(", ", (object[])ws.Get("Names", typeof(object[]))));
 
+        grid.Rows[0].Cells[1].Value = 15;
+        var m = (object[,])ws.Get("Scores", typeof(object[,]));
+        Console.WriteLine("DataGridView cell [0,1] set to 15; the APL variable Scores is now: {0} {1}; {2} {3}", m[0, 0], m[0, 1], m[1, 0], m[1, 1]);
+
         ws.Set("Names", new object[] { "Ann", "Bea", "Dan" });
         var update = new DATA_HANDLER_UPDATE { reason = DATA_UPDATE_REASON.UPD_CHANGED, index = -1, count = -1 };
         Service<del_DataBoundSendChanged>("DataBoundSendChanged")(null, s, names, &update);
-        ws.Set("Scores", new object[,] { { "Ann", 10 }, { "Bob", 25 } });
+        ws.Set("Scores", new object[,] { { "Ann", 15 }, { "Bob", 25 } });
         update.index = 1;
         Service<del_DataBoundSendChanged>("DataBoundSendChanged")(null, s, scores, &update);
         System.Windows.Forms.Application.DoEvents();

@@ -253,5 +253,18 @@ namespace Telsalin.Data
             }
             return _prop_value[col];
         }
+
+        /// <summary>
+        /// Writes the cell of this row's column col through the collection and caches the value.
+        /// </summary>
+        public virtual unsafe void SetItem(int col, string name, object value)
+        {
+            int* pick = stackalloc int[2];
+            pick[0] = _row;
+            pick[1] = col;
+            ((DataBoundHandler)_collection).HandlerSetCell(pick, 2, value);
+            _prop_value[col] = value;
+            _prop_dirty[col] = false;
+        }
     }
 }
