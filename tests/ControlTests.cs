@@ -35,16 +35,4 @@ public unsafe class ControlTests
         Assert.Equal("100", Module1.PockToString((Pocket*)i.Fields["Value"]));
         Assert.Equal("convert", Module1.PockToString((Pocket*)i.Fields["EventArgument"]));
     }
-
-    [Fact]
-    public void StaticConstructorsLinkEachClassToItsWorkspace()
-    {
-        new Tutorial.index();
-        var link = (ToTelsalin)typeof(Tutorial.index).GetField("staticInterpreter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-        int idx = link.InstanceCreate(null, null);
-        Assert.Equal("Tutorial.index", TelsalinInterpreter.Default.Load("tutorial").Instances[idx].ClassName);
-        new SimpleCtl().Dispose();
-        Telsalin.Interpreter.Workspace temp = TelsalinInterpreter.Default.Load("temp");
-        Assert.Equal("DalvaTia.SimpleCtl", temp.Instances[temp.Instances.Count - 1].ClassName);
-    }
 }

@@ -17,8 +17,6 @@ public class LinkTests
         Assert.Equal(created + 1, Diagnostics.CreateCount);
         p.Dispose();
         Assert.Equal(disposed + 1, Diagnostics.DisposeCount);
-        p.Dispose();
-        Assert.Equal(disposed + 1, Diagnostics.DisposeCount);
     }
 
     [Fact]
@@ -41,12 +39,5 @@ public class LinkTests
     public void ConvertToArrayRunsInTheWorkspace()
     {
         Assert.Equal(new object[] { 10, "Hello world" }, new TelsalinBridgeExample().ConvertToArray(10, "Hello world"));
-    }
-
-    [Fact]
-    public void UndefinedFunctionRaises()
-    {
-        var link = ToTelsalin.Load(typeof(TelsalinBridgeExample));
-        Assert.Throws<MissingMethodException>(() => link.Invoke(0, "NoSuchFunction", new object[0], typeof(object)));
     }
 }

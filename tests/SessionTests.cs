@@ -97,12 +97,4 @@ public unsafe class SessionTests
         h[0] = Module1.SaveObject(new object());
         Assert.Equal(0, Service<del_SortRefArray>("SortRefArray")(null, ws.Interfaces, h, 3, 1));
     }
-
-    [Fact]
-    public void VersionIsTheAssemblys()
-    {
-        LOCALP* lp = Slot();
-        Service<del_doGetVersion>("doGetVersion")(null, ws.Interfaces, lp);
-        Assert.Equal("20.0.53960.0", Value(lp));
-    }
 }

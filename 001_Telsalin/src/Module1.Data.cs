@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.InteropServices;
@@ -33,8 +32,16 @@ internal static unsafe partial class Module1
 	static List<object> Items(Workspace ws, string v)
 	{
 		object o = ws.Get(v, null);
+		var items = new List<object>();
 		var a = o as Array;
-		return o == null ? new List<object>() : a == null ? new List<object> { o } : a.Cast<object>().ToList();
+		if (a != null)
+		{
+			foreach (object x in a)
+				items.Add(x);
+		}
+		else if (o != null)
+			items.Add(o);
+		return items;
 	}
 
 	static object Plain(Workspace ws, object value)
@@ -46,7 +53,9 @@ internal static unsafe partial class Module1
 	static int Count(Workspace ws, string v)
 	{
 		var a = ws.Get(v, null) as Array;
-		return a == null ? 0 : a.Rank == 2 ? a.GetLength(0) : a.Length;
+		if (a == null)
+			return 0;
+		return a.Rank == 2 ? a.GetLength(0) : a.Length;
 	}
 
 	/// <summary>
@@ -66,7 +75,7 @@ internal static unsafe partial class Module1
 		}
 		if (action == DATA_HANDLER_INFO.TYPE_GET_DELEGATE)
 		{
-			value = CallbackDelegate(t, new AplCallback { Ws = ws, Function = name, Instance = -1 });
+			value = CallbackDelegate(t, new AplCallback(ws, name, -1));
 			return 1;
 		}
 		Workspace.DataEntry e = ws.Entry(id, token);
@@ -75,7 +84,12 @@ internal static unsafe partial class Module1
 		switch (action)
 		{
 			case 0:
-				value = index < 0 ? ws.Get(v, t) : e.RowType != null ? Row(e, index) : Items(ws, v)[index];
+				if (index < 0)
+					value = ws.Get(v, t);
+				else if (e.RowType != null)
+					value = Row(e, index);
+				else
+					value = Items(ws, v)[index];
 				return 1;
 			case 1:
 				items = Items(ws, v);
@@ -85,8 +99,7 @@ internal static unsafe partial class Module1
 				return at;
 			case 2:
 				items = Items(ws, v);
-				object found = value;
-				int gone = index >= 0 ? index : items.FindIndex(x => Equals(x, found));
+				int gone = index >= 0 ? index : items.IndexOf(value);
 				if (gone < 0 || gone >= items.Count)
 					return -1;
 				items.RemoveAt(gone);
@@ -103,8 +116,7 @@ internal static unsafe partial class Module1
 				ws.Set(v, items.ToArray());
 				return 1;
 			case 4:
-				object sought = value;
-				return Items(ws, v).FindIndex(x => Equals(x, sought));
+				return Items(ws, v).IndexOf(value);
 			case 5:
 				e.Handlers.Add(value);
 				return 1;
@@ -133,16 +145,30 @@ internal static unsafe partial class Module1
 				return 1;
 			case 10:
 			case 11:
-				object[] added = action == 11 ? (object[])value : null;
-				int at = action == 10 ? row : row < 0 ? rows : row;
+				int at = row;
+				if (action == 11 && row < 0)
+					at = rows;
 				if (at < 0 || at > rows || action == 10 && at == rows)
 					return -1;
+				// Row i of the new matrix is row from of m, or the added row.
 				var r = new object[action == 10 ? rows - 1 : rows + 1, cols];
 				for (int i = 0; i < r.GetLength(0); i++)
+				{
+					int from = i;
+					if (i >= at)
+						from = action == 10 ? i + 1 : i - 1;
 					for (int k = 0; k < cols; k++)
-						r[i, k] = action == 11 && i == at ? added[k] : m[i < at ? i : action == 10 ? i + 1 : i - 1, k];
+					{
+						if (action == 11 && i == at)
+							r[i, k] = ((object[])value)[k];
+						else
+							r[i, k] = m[from, k];
+					}
+				}
 				ws.Set(e.Variable, r);
-				return action == 10 ? 0 : at;
+				if (action == 10)
+					return 0;
+				return at;
 		}
 		throw new ArgumentException("Unknown data binding action " + action);
 	}
@@ -166,7 +192,11 @@ internal static unsafe partial class Module1
 		Workspace ws = Workspace.From(sdyalog);
 		Workspace.DataEntry e = ws.Entry(id, token);
 		if (kind == 1 && columns == null)
-			columns = Enumerable.Range(1, ((Array)ws.Get(e.Variable, null)).GetLength(1)).Select(i => "Column" + i).ToArray();
+		{
+			columns = new string[((Array)ws.Get(e.Variable, null)).GetLength(1)];
+			for (int i = 0; i < columns.Length; i++)
+				columns[i] = "Column" + (i + 1);
+		}
 		DataBoundHandler h;
 		if (kind == 2)
 			h = (DataBoundHandler)Activator.CreateInstance(DataType(TelsalinDatabindAssembly.GetNSAssembly(), typeof(DataBoundNamespace), columns, null));
@@ -174,8 +204,15 @@ internal static unsafe partial class Module1
 		{
 			e.RowType = kind == 1 ? DataType(TelsalinDatabindAssembly.GetRowAssembly(), typeof(TelsalinDataObservableRow), columns, null) : null;
 			// A list's handler type is the same for every list; a matrix's describes its own rows.
-			Type handlerType = e.RowType != null ? DataType(TelsalinDatabindAssembly.GetHandlerAssembly(), typeof(DataBoundListHandler), null, e.RowType)
-				: listHandlerType ?? (listHandlerType = DataType(TelsalinDatabindAssembly.GetHandlerAssembly(), typeof(DataBoundListHandler), null, null));
+			Type handlerType;
+			if (e.RowType != null)
+				handlerType = DataType(TelsalinDatabindAssembly.GetHandlerAssembly(), typeof(DataBoundListHandler), null, e.RowType);
+			else
+			{
+				if (listHandlerType == null)
+					listHandlerType = DataType(TelsalinDatabindAssembly.GetHandlerAssembly(), typeof(DataBoundListHandler), null, null);
+				handlerType = listHandlerType;
+			}
 			h = (DataBoundHandler)Activator.CreateInstance(handlerType);
 		}
 		h.HandlerInit(sdyalog, parent, id, token, kind == 2 ? 0 : Count(ws, e.Variable), columns == null ? 0 : columns.Length, name);
@@ -250,7 +287,14 @@ internal static unsafe partial class Module1
 		}
 		Type t = tb.CreateType();
 		if (columns != null)
-			t.GetField("$props").SetValue(null, new TelsalinRowPropertyDescriptor { _prop_names = columns, _prop_types = columns.Select(c => typeof(object)).ToArray() });
+		{
+			var descriptor = new TelsalinRowPropertyDescriptor();
+			descriptor._prop_names = columns;
+			descriptor._prop_types = new Type[columns.Length];
+			for (int col = 0; col < columns.Length; col++)
+				descriptor._prop_types[col] = typeof(object);
+			t.GetField("$props").SetValue(null, descriptor);
+		}
 		return t;
 	}
 
@@ -279,7 +323,12 @@ internal static unsafe partial class Module1
 			table.Columns.Add();
 		table.Rows.Clear();
 		for (int i = 0; i < m.GetLength(0); i++)
-			table.Rows.Add(Enumerable.Range(0, m.GetLength(1)).Select(k => m[i, k]).ToArray());
+		{
+			var cells = new object[m.GetLength(1)];
+			for (int k = 0; k < cells.Length; k++)
+				cells[k] = m[i, k];
+			table.Rows.Add(cells);
+		}
 		return m.GetLength(0);
 	}
 

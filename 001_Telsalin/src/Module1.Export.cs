@@ -13,7 +13,11 @@ internal static unsafe partial class Module1
 {
 	internal static tagGCHANDLE* _NewWorkspace(sTelsalinInterfaces* sdyalog, WORKSPACEINFO* info, long ptrs)
 	{
-		var tw = new TelsalinWorkspace { sdyalog = sdyalog, _ptrs = ptrs, _flags = info->flags, _NamespaceDictionary = new Hashtable() };
+		var tw = new TelsalinWorkspace();
+		tw.sdyalog = sdyalog;
+		tw._ptrs = ptrs;
+		tw._flags = info->flags;
+		tw._NamespaceDictionary = new Hashtable();
 		tw._File = info->file == null ? null : Path.GetFullPath(new string(info->file));
 		if (info->verinfo != null && *(Pocket**)info->verinfo != null)
 		{
@@ -44,14 +48,23 @@ internal static unsafe partial class Module1
 	internal static tagGCHANDLE* _NewNamespace(tagGCHANDLE* hWS, NAMESPACEINFO* info)
 	{
 		var tw = (TelsalinWorkspace)GetSavedObject(hWS);
-		var ns = new TelsalinNamespace(tw.sdyalog, info->ac)
-		{
-			_AssemblyBuilder = tw._AssemblyBuilder, _LocalBridgeLoader = tw._LocalBridgeLoader, _ptrs = (int)tw._ptrs, _idxTemplate = info->idxTemplate, _debug = info->debug,
-			_Name = new string(info->name), _nsr_flags = info->flags, _NamespaceDictionary = tw._NamespaceDictionary, _PropDictionary = new Hashtable(),
-			_InitializedInstanceFields = new ArrayList(), _InitializedSharedFields = new ArrayList(), _EventTypes = new ArrayList()
-		};
+		var ns = new TelsalinNamespace(tw.sdyalog, info->ac);
+		ns._AssemblyBuilder = tw._AssemblyBuilder;
+		ns._LocalBridgeLoader = tw._LocalBridgeLoader;
+		ns._ptrs = (int)tw._ptrs;
+		ns._idxTemplate = info->idxTemplate;
+		ns._debug = info->debug;
+		ns._Name = new string(info->name);
+		ns._nsr_flags = info->flags;
+		ns._NamespaceDictionary = tw._NamespaceDictionary;
+		ns._PropDictionary = new Hashtable();
+		ns._InitializedInstanceFields = new ArrayList();
+		ns._InitializedSharedFields = new ArrayList();
+		ns._EventTypes = new ArrayList();
 		var baseType = GetSavedObject(info->baseType) as Type;
-		ns._TypeBuilder = tw._ModuleBuilder.DefineType(ns._Name, TypeAttributes.Public | TypeAttributes.Class, baseType ?? typeof(object));
+		if (baseType == null)
+			baseType = typeof(object);
+		ns._TypeBuilder = tw._ModuleBuilder.DefineType(ns._Name, TypeAttributes.Public | TypeAttributes.Class, baseType);
 		ns._StaticToTelsalinField = ns._TypeBuilder.DefineField("$StaticToTelsalin", typeof(ToTelsalin), FieldAttributes.Private | FieldAttributes.Static);
 		ns._InstanceToTelsalinField = ns._TypeBuilder.DefineField("$ToTelsalin", typeof(ToTelsalin), FieldAttributes.Private);
 		ns._idxBuilder = ns._TypeBuilder.DefineField("$idx", typeof(int), FieldAttributes.Private);

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.InteropServices;
@@ -18,7 +17,12 @@ internal static unsafe partial class Module1
 {
 	static Module1()
 	{
-		ModuleSupport.ModuleUninitializer._ModuleUninitializer.AddHandler(delegate { _BridgeStop(); });
+		ModuleSupport.ModuleUninitializer._ModuleUninitializer.AddHandler(BridgeStop);
+	}
+
+	static void BridgeStop(object sender, EventArgs e)
+	{
+		_BridgeStop();
 	}
 
 	// callbacks into APL
@@ -33,6 +37,13 @@ internal static unsafe partial class Module1
 		internal string Function;
 		internal int Instance;
 		internal Type Result;
+
+		internal AplCallback(Workspace ws, string function, int instance)
+		{
+			Ws = ws;
+			Function = function;
+			Instance = instance;
+		}
 
 		public object Invoke(object[] args)
 		{
@@ -66,9 +77,18 @@ internal static unsafe partial class Module1
 	internal static Delegate CallbackDelegate(Type delegateType, AplCallback cb)
 	{
 		MethodInfo invoke = delegateType.GetMethod("Invoke");
-		Type[] ps = invoke.GetParameters().Select(p => p.ParameterType).ToArray();
+		ParameterInfo[] parameters = invoke.GetParameters();
+		// The callback object comes first, then the delegate's parameters.
+		var ps = new Type[parameters.Length];
+		var args = new Type[parameters.Length + 1];
+		args[0] = typeof(AplCallback);
+		for (int i = 0; i < ps.Length; i++)
+		{
+			ps[i] = parameters[i].ParameterType;
+			args[i + 1] = ps[i];
+		}
 		cb.Result = invoke.ReturnType;
-		var dm = new DynamicMethod("Callback", invoke.ReturnType, new[] { typeof(AplCallback) }.Concat(ps).ToArray(), typeof(AplCallback), true);
+		var dm = new DynamicMethod("Callback", invoke.ReturnType, args, typeof(AplCallback), true);
 		ILGenerator il = dm.GetILGenerator();
 		il.Emit(OpCodes.Ldarg_0);
 		EmitArgumentArray(il, ps);
@@ -115,7 +135,7 @@ internal static unsafe partial class Module1
 			h.Remove(n);
 		if (f == "")
 			return 1;
-		Delegate d = CallbackDelegate(e.EventHandlerType, new AplCallback { Ws = Workspace.From(sdyalog), Function = f, Instance = idx });
+		Delegate d = CallbackDelegate(e.EventHandlerType, new AplCallback(Workspace.From(sdyalog), f, idx));
 		e.AddEventHandler(o, d);
 		if (h != null)
 			h[n] = d;
@@ -166,14 +186,24 @@ internal static unsafe partial class Module1
 	internal static int _GetEventArgs(sTelsalinInterfaces* sdyalog, tagGCHANDLE* h, char* name, LOCALP* args, tagGCHANDLE** iargs, tagGCHANDLE** imethod)
 	{
 		object o = GetSavedObject(h);
-		EventInfo e = (o as Type ?? o.GetType()).GetEvent(new string(name));
+		var t = o as Type;
+		if (t == null)
+			t = o.GetType();
+		EventInfo e = t.GetEvent(new string(name));
 		if (e == null)
 			return -1;
 		MethodInfo invoke = e.EventHandlerType.GetMethod("Invoke");
 		ParameterInfo[] ps = invoke.GetParameters();
 		*imethod = SaveObject(invoke);
-		*iargs = SaveObject(ps.Select(p => p.ParameterType).ToArray());
-		ObjectToPock(sdyalog, ps.Select(p => p.Name).ToArray(), args);
+		var types = new Type[ps.Length];
+		var names = new string[ps.Length];
+		for (int i = 0; i < ps.Length; i++)
+		{
+			types[i] = ps[i].ParameterType;
+			names[i] = ps[i].Name;
+		}
+		*iargs = SaveObject(types);
+		ObjectToPock(sdyalog, names, args);
 		return ps.Length;
 	}
 
@@ -183,7 +213,7 @@ internal static unsafe partial class Module1
 	internal static int CreateTypedDelegate(sTelsalinInterfaces* sdyalog, tagGCHANDLE* t, LOCALP* lp, int flags)
 	{
 		string fn = PockToString(*(Pocket**)lp);
-		ObjectToPock(sdyalog, CallbackDelegate((Type)GetSavedObject(t), new AplCallback { Ws = Workspace.From(sdyalog), Function = fn, Instance = -1 }), lp);
+		ObjectToPock(sdyalog, CallbackDelegate((Type)GetSavedObject(t), new AplCallback(Workspace.From(sdyalog), fn, -1)), lp);
 		return 1;
 	}
 
@@ -249,7 +279,10 @@ internal static unsafe partial class Module1
 	/// </summary>
 	internal static int _GetNthStackSection(sTelsalinInterfaces* sdyalog, LOCALP* lp, int n)
 	{
-		string[] lines = (LastException == null ? "" : LastException.StackTrace ?? "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+		string stack = "";
+		if (LastException != null && LastException.StackTrace != null)
+			stack = LastException.StackTrace;
+		string[] lines = stack.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 		if (n < 0 || n >= lines.Length)
 			return 0;
 		ObjectToPock(sdyalog, lines[n].Trim(), lp);
@@ -302,7 +335,9 @@ internal static unsafe partial class Module1
 		MethodInfo lt = t.GetMethod("op_LessThan", new[] { t, t }), gt = t.GetMethod("op_GreaterThan", new[] { t, t });
 		if (lt == null || gt == null)
 			return 0;
-		var order = Enumerable.Range(0, refs.Length).Cast<object>().ToArray();
+		var order = new object[refs.Length];
+		for (int i = 0; i < order.Length; i++)
+			order[i] = i;
 		Array.Sort(order, new RefComparer(refs, up != 0 ? lt : gt, up != 0 ? gt : lt));
 		for (int i = 0; i < order.Length; i++)
 			h[i] = (tagGCHANDLE*)handles[(int)order[i]];
@@ -329,10 +364,16 @@ internal static unsafe partial class Module1
 	/// </summary>
 	internal static void _DumpObjectsToPocket(sTelsalinInterfaces* sdyalog, LOCALP* lp)
 	{
-		string[] names;
+		var names = new List<string>();
 		lock (live)
-			names = live.Select(h => { object o = GCHandle.FromIntPtr(h).Target; return o == null ? "" : o.GetType().FullName; }).ToArray();
-		ObjectToPock(sdyalog, names, lp);
+		{
+			foreach (IntPtr h in live)
+			{
+				object o = GCHandle.FromIntPtr(h).Target;
+				names.Add(o == null ? "" : o.GetType().FullName);
+			}
+		}
+		ObjectToPock(sdyalog, names.ToArray(), lp);
 	}
 
 	/// <summary>
@@ -398,11 +439,19 @@ internal static unsafe partial class Module1
 	/// </summary>
 	internal static int _CreateNetThread(sTelsalinInterfaces* sdyalog, void* map)
 	{
-		var sync = new ThreadSync { _sdyalog = sdyalog, _map = (ThreadMap*)map };
-		sync._thread = new Thread(() => Thread.Sleep(Timeout.Infinite)) { IsBackground = true };
+		var sync = new ThreadSync();
+		sync._sdyalog = sdyalog;
+		sync._map = (ThreadMap*)map;
+		sync._thread = new Thread(WaitForAbort);
+		sync._thread.IsBackground = true;
 		sync._thread.Start();
 		((ThreadMap*)map)->sync = SaveObject(sync);
 		return 1;
+	}
+
+	static void WaitForAbort()
+	{
+		Thread.Sleep(Timeout.Infinite);
 	}
 
 	/// <summary>

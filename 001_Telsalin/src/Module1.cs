@@ -181,8 +181,13 @@ internal static unsafe partial class Module1
 			for (int i = 0; i < a.Rank; i++)
 				shape[i] = (ulong)a.GetLength(i);
 			Type et = a.GetType().GetElementType();
-			ELTYPES t = et == typeof(char) ? ELTYPES.CHAR : et == typeof(double) || et == typeof(float) || et == typeof(decimal) ? ELTYPES.DOUBLE
-				: et.IsPrimitive && et != typeof(IntPtr) && et != typeof(UIntPtr) ? ELTYPES.INT32 : ELTYPES.NESTED;
+			ELTYPES t = ELTYPES.NESTED;
+			if (et == typeof(char))
+				t = ELTYPES.CHAR;
+			else if (et == typeof(double) || et == typeof(float) || et == typeof(decimal))
+				t = ELTYPES.DOUBLE;
+			else if (et.IsPrimitive && et != typeof(IntPtr) && et != typeof(UIntPtr))
+				t = ELTYPES.INT32;
 			if (t == ELTYPES.INT32)
 				foreach (object x in a)
 					if (!(ScalarOf(x) is int))
@@ -207,7 +212,12 @@ internal static unsafe partial class Module1
 			*(long*)PockData(r) = (long)SaveObject(o);
 			return r;
 		}
-		var q = NewPock(s is int ? ELTYPES.INT32 : s is double ? ELTYPES.DOUBLE : ELTYPES.CHAR, new ulong[0]);
+		ELTYPES st = ELTYPES.CHAR;
+		if (s is int)
+			st = ELTYPES.INT32;
+		else if (s is double)
+			st = ELTYPES.DOUBLE;
+		var q = NewPock(st, new ulong[0]);
 		WriteScalar(q, 0, s);
 		return q;
 	}
@@ -277,7 +287,15 @@ internal static unsafe partial class Module1
 		int rank = PockRank(p);
 		if (t != null && t.IsArray || t == null && rank > 0 && !(rank == 1 && et == ELTYPES.CHAR))
 		{
-			Type elt = t != null ? t.GetElementType() : et == ELTYPES.INT32 ? typeof(int) : et == ELTYPES.DOUBLE ? typeof(double) : et == ELTYPES.CHAR ? typeof(char) : typeof(object);
+			Type elt = typeof(object);
+			if (t != null)
+				elt = t.GetElementType();
+			else if (et == ELTYPES.INT32)
+				elt = typeof(int);
+			else if (et == ELTYPES.DOUBLE)
+				elt = typeof(double);
+			else if (et == ELTYPES.CHAR)
+				elt = typeof(char);
 			ulong[] shape = PockShape(p);
 			int r = t != null ? t.GetArrayRank() : rank;
 			if (r != rank && r != 1)

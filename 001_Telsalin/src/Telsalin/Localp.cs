@@ -2714,7 +2714,7 @@ namespace Telsalin
     }
 
     /// <summary>
-    /// Copies the array into a block of exactly its size, giving back what a shrinking resize left.
+    /// Copies the array into a new block of exactly its size and frees the old one.
     /// </summary>
     public unsafe void squeeze(ulong[] index)
     {
@@ -2748,7 +2748,7 @@ namespace Telsalin
 
     /// <summary>
     /// Gives the array a new shape, keeping its elements in ravel order as far as they go; new
-    /// elements are zero. A shrinking resize keeps the block (see squeeze).
+    /// elements are zero. The array always moves to a new block of the new size.
     /// </summary>
     public unsafe void resizearray(ulong[] els, ulong[] index)
     {

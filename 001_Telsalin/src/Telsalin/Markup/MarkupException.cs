@@ -2,10 +2,10 @@ using System;
 
 namespace Telsalin.Markup
 {
-  public class MarkupException : Exception
-  {
-    public MarkupException(string msg) : base(msg)
+    public class MarkupException : Exception
     {
+        public MarkupException(string msg) : base(msg)
+        {
+        }
     }
-  }
 }
