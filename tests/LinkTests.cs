@@ -2,6 +2,9 @@ using System;
 using Telsalin;
 using Xunit;
 
+// The create and dispose counts are global, so no two tests run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class LinkTests
 {
     public class Counter
