@@ -51,6 +51,22 @@ public unsafe class DataBindingTests
         list.Clear();
         Assert.Empty(list);
         Assert.Equal(-1, new DataBoundListHandler().IndexOf(null));
+        list.Add(null);
+        Assert.Equal(new object[] { null }, Value("Letters"));
+    }
+
+    [Fact]
+    public void ItemChangedByTheInterpreterReachesCollectionListeners()
+    {
+        tagGCHANDLE* h = Bind("Digits", new object[] { 1, 2 });
+        var list = (DataBoundListHandler)Module1.GetSavedObject(h);
+        var seen = new ArrayList();
+        list.CollectionChanged += (o, e) => seen.Add(e);
+        var update = new DATA_HANDLER_UPDATE { reason = DATA_UPDATE_REASON.UPD_CHANGED, index = 1, count = -1 };
+        Assert.Equal(1, Service<del_DataBoundSendChanged>("DataBoundSendChanged")(null, ws.Interfaces, h, &update));
+        var args = (NotifyCollectionChangedEventArgs)Assert.Single(seen);
+        Assert.Equal(NotifyCollectionChangedAction.Replace, args.Action);
+        Assert.Equal(1, args.NewStartingIndex);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.InteropServices;
 using BRIDGE;
 using Telsalin;
@@ -130,6 +131,14 @@ public unsafe class ServiceTests
             Assert.DoesNotContain("Telsalin.Diagnostics", partial);
             Assert.True(cache.ContainsNamespace("Telsalin.Data"));
             Assert.False(cache.ContainsNamespace("System"));
+            // A builder added once the caches are built has none, and searches pass it by.
+            cache.FilterDynamicAssemblies(AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Added" + suppressed), AssemblyBuilderAccess.Run), 1);
+            exact.Clear();
+            partial.Clear();
+            cache.SearchExactMatch("Telsalin.Diagnostics", exact);
+            cache.SearchPartialMatch("Telsalin.Diag", partial);
+            Assert.Equal(new[] { "Telsalin.Diagnostics" }, exact);
+            Assert.Contains("Telsalin.Diagnostics", partial);
         }
     }
 }

@@ -86,6 +86,14 @@ public unsafe class SessionTests
     }
 
     [Fact]
+    public void AbortedNetThreadIsReportedStopped()
+    {
+        var map = new ThreadMap();
+        Assert.Equal(1, Service<del_CreateNetThread>("CreateNetThread")(null, ws.Interfaces, &map));
+        Assert.Equal(0, Service<del_AbortNetThread>("AbortNetThread")(null, ws.Interfaces, &map, 1));
+    }
+
+    [Fact]
     public void SortingFollowsTheTypesOperators()
     {
         var values = new[] { 3m, -1m, 2m };

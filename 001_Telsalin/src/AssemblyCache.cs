@@ -110,10 +110,11 @@ public class AssemblyCache
   {
     InitMetaDataCache();
 
-    // Values can be null here if an assembly builder was added after initialisation.
+    // Values can be null here if an assembly builder was added after initialisation; those are
+    // skipped.
     foreach (AssemblyMetaDataCache amdc in assemblyDict.Values)
     {
-      amdc.SearchExactMatch(searchPattern, result);
+      if (amdc != null) amdc.SearchExactMatch(searchPattern, result);
     }
     System.GC.KeepAlive(this);
   }
@@ -124,7 +125,7 @@ public class AssemblyCache
 
     foreach (AssemblyMetaDataCache amdc in assemblyDict.Values)
     {
-      amdc.SearchPartialMatch(searchPattern, result);
+      if (amdc != null) amdc.SearchPartialMatch(searchPattern, result);
     }
     System.GC.KeepAlive(this);
   }

@@ -355,12 +355,18 @@ internal class TelsalinWorkspace
 	{
 		Stream stream = File.Open(new String(wsid), FileMode.Open, FileAccess.Read);
 		byte[] wsbytes;
-		int filelen = (int) stream.Length;
+		try
+		{
+			int filelen = (int) stream.Length;
 
-		wsbytes = new byte[filelen];
-		stream.Read(wsbytes, 0, filelen);
-		AddWorkspaceAttribute(_AssemblyBuilder, wsbytes);
-		stream.Close();
+			wsbytes = new byte[filelen];
+			stream.Read(wsbytes, 0, filelen);
+			AddWorkspaceAttribute(_AssemblyBuilder, wsbytes);
+		}
+		finally
+		{
+			stream.Close();
+		}
 		GC.KeepAlive(this);
 	}
 

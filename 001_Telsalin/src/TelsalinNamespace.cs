@@ -177,7 +177,7 @@ internal unsafe partial class TelsalinNamespace {
 		ConstructorInfo baseConstructor = baseType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, argTypes, modifiers);
 		if (baseConstructor != null) {
 			IL.Emit(OpCodes.Ldarg_0);
-			IL.Emit(OpCodes.Callvirt, baseConstructor);
+			IL.Emit(OpCodes.Call, baseConstructor);
 		}
 		return baseConstructor != null ? 1 : 0;
 	}

@@ -11,17 +11,18 @@ public class ThreadSync
 	public Thread _thread;
         
     /// <summary>
-    /// Returns 0 only when the state is exactly Stopped or Aborted. Combined flag values such as
-    /// AbortRequested|Stopped fall through to 1.
+    /// Returns 0 when the state has the Stopped or Aborted flag, whatever other flags (Background,
+    /// AbortRequested) it has beside them.
     /// </summary>
     public int Running(Thread thread)
     {
         int rslt;
 
-        switch (thread.ThreadState)
+        switch (thread.ThreadState & (System.Threading.ThreadState.Stopped | System.Threading.ThreadState.Aborted))
         {
             case System.Threading.ThreadState.Stopped:
             case System.Threading.ThreadState.Aborted:
+            case System.Threading.ThreadState.Stopped | System.Threading.ThreadState.Aborted:
                 rslt = 0;
                 break;
             default:

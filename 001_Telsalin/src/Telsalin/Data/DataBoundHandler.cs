@@ -91,8 +91,7 @@ namespace Telsalin.Data {
         unsafe internal int HandlerAdd(String name, int i, Object value, bool raise) {
             int r;
             DataBoundHandler h;
-            // Throws NullReferenceException when value is null.
-            if (typeof(Telsalin.Data.DataBoundHandler).IsAssignableFrom(value.GetType())) {
+            if (value != null && typeof(Telsalin.Data.DataBoundHandler).IsAssignableFrom(value.GetType())) {
                 // Support passing of data bound objects as (assumed) by value params.
                 h = (DataBoundHandler)value;
                 // A bound object is sent as an id/token reference and not as the wrapper itself.

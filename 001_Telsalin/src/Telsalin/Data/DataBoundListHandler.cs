@@ -40,8 +40,8 @@ namespace Telsalin.Data {
                     e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
                 }
                 else {
-                    // Passes the index boxed as the changed item.
-                    e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, (object)index);
+                    // Passes the index boxed as the changed item, new and old, with its position.
+                    e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, (object)index, (object)index, index);
                 }
 
                 onCollectionChanged(this, e);
@@ -232,8 +232,9 @@ namespace Telsalin.Data {
 
             if (_SupportsCopyTo) {
                 for (i = 0, size = _rows; i < size; i++) {
-                    // Passes a null name to each read; element i goes to array slot index+i.
-                    array.SetValue(HandlerGetItem(null, i), i + index);
+                    // Reads each item by the list's name, as the indexer does; element i goes to
+                    // array slot index+i.
+                    array.SetValue(HandlerGetItem(_name, i), i + index);
                 }
             }
 
