@@ -26,6 +26,9 @@ public class CodeGeneratorTests
         c.Members.Add(new CodeConstructor { Attributes = MemberAttributes.Public });
         var m = new CodeMemberMethod { Name = "Hello", ReturnType = new CodeTypeReference(typeof(string)), Attributes = MemberAttributes.Public | MemberAttributes.Final };
         m.Parameters.Add(new CodeParameterDeclarationExpression(typeof(string), "name"));
+        m.Statements.Add(new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Show", new CodePrimitiveExpression(null)));
+        m.Statements.Add(new CodeObjectCreateExpression("Box", new CodePrimitiveExpression(null)));
+        m.Statements.Add(new CodeBinaryOperatorExpression(new CodePrimitiveExpression(1), CodeBinaryOperatorType.BitwiseOr, new CodePrimitiveExpression(2)));
         m.Statements.Add(new CodeMethodReturnStatement(new CodePrimitiveExpression("it's\r\n")));
         c.Members.Add(m);
         var ns = new CodeNamespace("Demo");
@@ -42,10 +45,12 @@ public class CodeGeneratorTests
         Assert.Contains(":Namespace Demo", apl);
         Assert.Contains(":Class Greeter", apl);
         Assert.Contains(":Field", apl);
-        Assert.Contains(":Signature", apl);
+        Assert.Contains(":Signature set_Count System.Int32 value", apl);
+        Assert.Contains("(1\u22282)", apl);
         Assert.Contains("\u2207", apl);
         Assert.Contains("'it''s',(\u2395UCS 13),(\u2395UCS 10)", apl);
         Assert.Contains(":EndClass", apl);
+        Assert.Equal("Greeter", ((ICodeGenerator)new TelsalinCodeGenerator()).CreateValidIdentifier("Greeter"));
     }
 
     [Fact]
@@ -60,6 +65,10 @@ public class CodeGeneratorTests
         CompilerResults ok = compiler.CompileAssemblyFromFile(new CompilerParameters { OutputAssembly = Path.Combine(dir, "good.dll") }, good);
         Assert.False(ok.Errors.HasErrors);
         Assert.NotNull(System.Reflection.Assembly.LoadFrom(ok.PathToAssembly).GetType("Demo.Greeter"));
+        var snippet = new CodeSnippetCompileUnit(":Namespace Demo\n:Class Snip\n:EndClass\n:EndNamespace");
+        CompilerResults fromDom = compiler.CompileAssemblyFromDom(new CompilerParameters { OutputAssembly = Path.Combine(dir, "snip.dll") }, snippet);
+        Assert.False(fromDom.Errors.HasErrors);
+        Assert.NotNull(System.Reflection.Assembly.LoadFrom(fromDom.PathToAssembly).GetType("Demo.Snip"));
         CompilerResults failed = compiler.CompileAssemblyFromFile(new CompilerParameters { OutputAssembly = Path.Combine(dir, "bad.dll") }, bad);
         CompilerError e = failed.Errors.Cast<CompilerError>().First();
         Assert.Equal(bad, e.FileName);

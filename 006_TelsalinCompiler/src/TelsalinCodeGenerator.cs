@@ -70,7 +70,7 @@ namespace Telsalin.Compiler
 			if( e is CodeSnippetCompileUnit )
 			{
 				CodeSnippetCompileUnit U = e as CodeSnippetCompileUnit;
-				string fileName = U.LinePragma.FileName;
+				string fileName = U.LinePragma == null ? "" : U.LinePragma.FileName;
 
 				if( IsWorkspace(fileName) )
 					return FromFile(p,fileName);
@@ -286,8 +286,6 @@ namespace Telsalin.Compiler
 			arguments += System.Configuration.ConfigurationManager.AppSettings["TelsalinCompilerOptions"];
 			arguments += " ";
 			arguments += " ";
-			arguments += options.CompilerOptions;
-			arguments += " ";
 			if( !options.IncludeDebugInformation )
 				arguments +=" -runtime";
 			arguments += " -t:library";
@@ -372,6 +370,7 @@ namespace Telsalin.Compiler
 					}
 				};
 			}
+			output.Close();
 
 			if( !results.Errors.HasErrors && options.GenerateInMemory )
 			{
@@ -588,7 +587,7 @@ namespace Telsalin.Compiler
 				{
 					object o = ((CodePrimitiveExpression)ce).Value;
 
-					if (o.GetType()==typeof(string) )
+					if (o != null && o.GetType()==typeof(string) )
 					{
 						APLType.Write(Output, APLType.I.enclose);
 						Output.Write(QuoteSnippetString((string)o));
@@ -630,7 +629,7 @@ namespace Telsalin.Compiler
 					{
 						object o = ((CodePrimitiveExpression)p).Value;
 
-						if (o.GetType()==typeof(string))
+						if (o != null && o.GetType()==typeof(string))
 							APLType.Write(Output, APLType.I.enclose);
 					}
 				}
@@ -748,12 +747,14 @@ namespace Telsalin.Compiler
 
 		protected override void GenerateSnippetCompileUnit(CodeSnippetCompileUnit e)
 		{
-			GenerateLinePragmaStart(e.LinePragma);
+			if (e.LinePragma != null)
+				GenerateLinePragmaStart(e.LinePragma);
 
 			InsertedLineCount += 1 + CountLines(e.Value);
 			Output.WriteLine(e.Value);
 
-			GenerateLinePragmaEnd(e.LinePragma);
+			if (e.LinePragma != null)
+				GenerateLinePragmaEnd(e.LinePragma);
 		}
 
 		protected override void GenerateSnippetStatement(CodeSnippetStatement e)
@@ -1161,7 +1162,7 @@ namespace Telsalin.Compiler
 			foreach (CodeParameterDeclarationExpression x in e.Parameters)
 				cpdc.Add(x);
 
-			GenerateFnHeader("set" + e.Name, e.SetStatements, cpdc, e.Attributes, null);
+			GenerateFnHeader("set_" + e.Name, e.SetStatements, cpdc, e.Attributes, null);
 			APLType.Write(Output, ":Implements PropertySet ");
 			APLType.Write(Output, e.Name);
 
@@ -1503,13 +1504,11 @@ namespace Telsalin.Compiler
 
 		protected override string CreateEscapedIdentifier(string e)
 		{
-			OutputComment(e.ToString());
 			return e.ToString();
 		}
 
 		protected override string CreateValidIdentifier(string e)
 		{
-			OutputComment(e.ToString());
 			return e.ToString();
 		}
 
@@ -1546,7 +1545,7 @@ namespace Telsalin.Compiler
 					APLType.Write(Output, APLType.I.and);
 					break;
 				case CodeBinaryOperatorType.BitwiseOr:
-					APLType.Write(Output, APLType.I.and);
+					APLType.Write(Output, APLType.I.logic_or);
 					break;
 				case CodeBinaryOperatorType.BooleanAnd:
 					APLType.Write(Output, APLType.I.logic_and);
