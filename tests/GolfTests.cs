@@ -30,9 +30,9 @@ public class GolfTests
         Directory.CreateDirectory(folder);
         try
         {
-            string[] booked = Run(folder, "005_part.exe", "2027-03-01T09:02 Ann Bob");
+            string[] booked = Run(folder, "Booking.exe", "2027-03-01T09:02 Ann Bob");
             Assert.Equal(new[] { "True", "Ann", "Bob" }, new[] { booked[0], booked[2], booked[3] });
-            string sheet = string.Join("\n", Run(folder, "003_part.exe", "2027-03-01"));
+            string sheet = string.Join("\n", Run(folder, "StartingSheet.exe", "2027-03-01"));
             Assert.Contains("\n" + booked[1] + "\nAnn\nBob\n", sheet);
             Assert.True(File.Exists(Path.Combine(folder, "golf-bookings.txt")));
         }
