@@ -88,11 +88,11 @@ namespace Telsalin
       int j;
       int k;
       ulong[] shape_array;
-      int cast = i.Length;
-      shape_array = new ulong[cast];
+      int length = i.Length;
+      shape_array = new ulong[length];
       // Every entry must be non-negative. The first negative entry aborts with ShapeException and
       // no partial array is returned. An empty input yields an empty ulong[].
-      for (j = 0; j >= 0 && cast > j; j = j + 1)
+      for (j = 0; j < length; j = j + 1)
       {
         k = i[j];
         if (k >= 0)
@@ -510,14 +510,14 @@ namespace Telsalin
 
     public unsafe int bound()
     {
-      int cast;
+      int count;
       ulong[] ull;
       try
       {
         ull = Localp.null_index();
         // The ulong bound is cast to int unchecked, so a count above int.MaxValue wraps. Use
         // bbound for the full range.
-        cast = (int)Localp.fast_bndcalc(*this.get_pp(ull));
+        count = (int)Localp.fast_bndcalc(*this.get_pp(ull));
       }
       finally
       {
@@ -525,7 +525,7 @@ namespace Telsalin
         // The second KeepAlive repeats the first and has no further effect.
         GC.KeepAlive(this);
       }
-      return cast;
+      return count;
     }
 
     // // //
@@ -533,19 +533,19 @@ namespace Telsalin
     public unsafe int bound(int index)
     {
       ulong[] ull;
-      int cast;
+      int count;
       try
       {
         ull = new ulong[1];
         ull[0] = (ulong)index;
-        cast = (int)Localp.fast_bndcalc(*this.get_pp(ull));
+        count = (int)Localp.fast_bndcalc(*this.get_pp(ull));
       }
       finally
       {
         GC.KeepAlive(this);
         GC.KeepAlive(this);
       }
-      return cast;
+      return count;
     }
 
     // // //
@@ -553,75 +553,75 @@ namespace Telsalin
     public unsafe ulong bound(ulong index)
     {
       ulong[] ull;
-      ulong num;
+      ulong count;
       try
       {
         ull = new ulong[1];
         ull[0] = index;
-        num = Localp.fast_bndcalc(*this.get_pp(ull));
+        count = Localp.fast_bndcalc(*this.get_pp(ull));
       }
       finally
       {
         GC.KeepAlive(this);
         GC.KeepAlive(this);
       }
-      return num;
+      return count;
     }
 
     // // //
 
     public unsafe int bound(int[] index)
     {
-      ulong[] aUll;
-      int cast;
+      ulong[] ull;
+      int count;
       try
       {
-        aUll = Localp.new_shape(index);
+        ull = Localp.new_shape(index);
         // The same unchecked ulong-to-int cast as bound().
-        cast = (int)Localp.fast_bndcalc(*this.get_pp(aUll));
+        count = (int)Localp.fast_bndcalc(*this.get_pp(ull));
       }
       finally
       {
         GC.KeepAlive(this);
       }
-      return cast;
+      return count;
     }
 
     // // //
 
     public unsafe ulong bound(ulong[] index)
     {
-      ulong num;
+      ulong count;
       try
       {
         // The caller's array is used as given, so no negativity check applies.
-        num = Localp.fast_bndcalc(*this.get_pp(index));
+        count = Localp.fast_bndcalc(*this.get_pp(index));
       }
       finally
       {
         GC.KeepAlive(this);
       }
-      return num;
+      return count;
     }
 
     // // //
 
     public unsafe ulong bbound()
     {
-      ulong num;
+      ulong count;
       ulong[] ull;
       try
       {
         ull = Localp.null_index();
         // Returns the full ulong count without narrowing.
-        num = Localp.fast_bndcalc(*this.get_pp(ull));
+        count = Localp.fast_bndcalc(*this.get_pp(ull));
       }
       finally
       {
         GC.KeepAlive(this);
         GC.KeepAlive(this);
       }
-      return num;
+      return count;
     }
 
     // // //
@@ -630,15 +630,15 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, int bound)
     {
-      ulong[] aUll;
+      ulong[] shape_array;
       IntPtr intPtr;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = (ulong)bound;
+        shape_array = new ulong[1];
+        shape_array[0] = (ulong)bound;
         // The array built from bound is the shape (one dimension), and the empty index places the
         // new array at the top level.
-        intPtr = this.mkarray(eltype, aUll, Localp.null_index());
+        intPtr = this.mkarray(eltype, shape_array, Localp.null_index());
       }
       finally
       {
@@ -651,13 +651,13 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, ulong bound)
     {
-      ulong[] aUll;
+      ulong[] shape_array;
       IntPtr intPtr;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = bound;
-        intPtr = this.mkarray(eltype, aUll, Localp.null_index());
+        shape_array = new ulong[1];
+        shape_array[0] = bound;
+        intPtr = this.mkarray(eltype, shape_array, Localp.null_index());
       }
       finally
       {
@@ -670,18 +670,18 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, int bound, int index)
     {
-      ulong[] aUll;
-      ulong[] aUll2;
+      ulong[] ull;
+      ulong[] shape_array;
       IntPtr intPtr;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = (ulong)index;
-        aUll2 = new ulong[1];
-        aUll2[0] = (ulong)bound;
-        // Note the argument order in the core call: shape first (aUll2 from bound), then index
-        // (aUll). Example: bound 5, index 2 builds a 5-element vector in element 2.
-        intPtr = this.mkarray(eltype, aUll2, aUll);
+        ull = new ulong[1];
+        ull[0] = (ulong)index;
+        shape_array = new ulong[1];
+        shape_array[0] = (ulong)bound;
+        // Note the argument order in the core call: shape first (shape_array from bound), then
+        // index (ull). Example: bound 5, index 2 builds a 5-element vector in element 2.
+        intPtr = this.mkarray(eltype, shape_array, ull);
       }
       finally
       {
@@ -694,16 +694,16 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, ulong bound, ulong index)
     {
-      ulong[] aUll;
-      ulong[] aUll2;
+      ulong[] ull;
+      ulong[] shape_array;
       IntPtr intPtr;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = index;
-        aUll2 = new ulong[1];
-        aUll2[0] = bound;
-        intPtr = this.mkarray(eltype, aUll2, aUll);
+        ull = new ulong[1];
+        ull[0] = index;
+        shape_array = new ulong[1];
+        shape_array[0] = bound;
+        intPtr = this.mkarray(eltype, shape_array, ull);
       }
       finally
       {
@@ -716,19 +716,17 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, int bound, int[] index)
     {
-      ulong[] aUll;
-      ulong[] num;
-      ulong[] aUll1;
+      ulong[] ull;
+      ulong[] shape_array;
       IntPtr intPtr;
       try
       {
         // Both the index and the shape conversions reject negative entries.
-        aUll = Localp.new_shape(index);
-        num = aUll;
-        aUll1 = new ulong[1];
-        aUll1[0] = (ulong)bound;
-        // The argument order is shape (aUll1), then index (num).
-        intPtr = this.mkarray(eltype, aUll1, num);
+        ull = Localp.new_shape(index);
+        shape_array = new ulong[1];
+        shape_array[0] = (ulong)bound;
+        // The argument order is shape (shape_array), then index (ull).
+        intPtr = this.mkarray(eltype, shape_array, ull);
       }
       finally
       {
@@ -741,13 +739,13 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, ulong bound, ulong[] index)
     {
-      ulong[] aUll;
+      ulong[] shape_array;
       IntPtr intPtr;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = bound;
-        intPtr = this.mkarray(eltype, aUll, index);
+        shape_array = new ulong[1];
+        shape_array[0] = bound;
+        intPtr = this.mkarray(eltype, shape_array, index);
       }
       finally
       {
@@ -760,12 +758,12 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, int[] shape)
     {
-      ulong[] aUll;
+      ulong[] shape_array;
       IntPtr intPtr;
       try
       {
-        aUll = Localp.new_shape(shape);
-        intPtr = this.mkarray(eltype, aUll, Localp.null_index());
+        shape_array = Localp.new_shape(shape);
+        intPtr = this.mkarray(eltype, shape_array, Localp.null_index());
       }
       finally
       {
@@ -794,15 +792,15 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, int[] shape, int index)
     {
-      ulong[] aUll;
-      ulong[] aUll2;
+      ulong[] ull;
+      ulong[] shape_array;
       IntPtr intPtr;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = (ulong)index;
-        aUll2 = Localp.new_shape(shape);
-        intPtr = this.mkarray(eltype, aUll2, aUll);
+        ull = new ulong[1];
+        ull[0] = (ulong)index;
+        shape_array = Localp.new_shape(shape);
+        intPtr = this.mkarray(eltype, shape_array, ull);
       }
       finally
       {
@@ -815,13 +813,13 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, ulong[] shape, ulong index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       IntPtr intPtr;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = index;
-        intPtr = this.mkarray(eltype, shape, aUll);
+        ull = new ulong[1];
+        ull[0] = index;
+        intPtr = this.mkarray(eltype, shape, ull);
       }
       finally
       {
@@ -834,15 +832,15 @@ namespace Telsalin
 
     public IntPtr mkarray(Interop.ELTYPES eltype, int[] shape, int[] index)
     {
-      ulong[] aUll;
-      ulong[] aUll1;
+      ulong[] ull;
+      ulong[] shape_array;
       IntPtr intPtr;
       try
       {
         // The index is converted before the shape, so a negative index entry throws first.
-        aUll = Localp.new_shape(index);
-        aUll1 = Localp.new_shape(shape);
-        intPtr = this.mkarray(eltype, aUll1, aUll);
+        ull = Localp.new_shape(index);
+        shape_array = Localp.new_shape(shape);
+        intPtr = this.mkarray(eltype, shape_array, ull);
       }
       finally
       {
@@ -855,13 +853,13 @@ namespace Telsalin
 
     public void resizearray(int[] els, int[] index)
     {
-      ulong[] aUll;
-      ulong[] aUll1;
+      ulong[] ull;
+      ulong[] shape_array;
       // This overload has no try/finally; a negative entry in either array throws ShapeException
       // before the resize.
-      aUll = Localp.new_shape(index);
-      aUll1 = Localp.new_shape(els);
-      this.resizearray(aUll1, aUll);
+      ull = Localp.new_shape(index);
+      shape_array = Localp.new_shape(els);
+      this.resizearray(shape_array, ull);
     }
 
     // // //
@@ -886,14 +884,12 @@ namespace Telsalin
 
     public void resizevector(ulong els)
     {
-      ulong[] aUll;
-      ulong[] num;
+      ulong[] shape_array;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = els;
-        num = aUll;
-        this.resizearray(num, Localp.null_index());
+        shape_array = new ulong[1];
+        shape_array[0] = els;
+        this.resizearray(shape_array, Localp.null_index());
       }
       finally
       {
@@ -905,15 +901,15 @@ namespace Telsalin
 
     public void resizevector(int els, int index)
     {
-      ulong[] aUll;
-      ulong[] aUll2;
+      ulong[] ull;
+      ulong[] shape_array;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = (ulong)index;
-        aUll2 = new ulong[1];
-        aUll2[0] = (ulong)els;
-        this.resizearray(aUll2, aUll);
+        ull = new ulong[1];
+        ull[0] = (ulong)index;
+        shape_array = new ulong[1];
+        shape_array[0] = (ulong)els;
+        this.resizearray(shape_array, ull);
       }
       finally
       {
@@ -925,17 +921,15 @@ namespace Telsalin
 
     public void resizevector(ulong els, ulong index)
     {
-      ulong[] aUll;
-      ulong[] aUll2;
-      ulong[] num;
+      ulong[] ull;
+      ulong[] shape_array;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = index;
-        aUll2 = new ulong[1];
-        aUll2[0] = els;
-        num = aUll2;
-        this.resizearray(num, aUll);
+        ull = new ulong[1];
+        ull[0] = index;
+        shape_array = new ulong[1];
+        shape_array[0] = els;
+        this.resizearray(shape_array, ull);
       }
       finally
       {
@@ -947,14 +941,14 @@ namespace Telsalin
 
     public void resizevector(int els, int[] index)
     {
-      ulong[] aUll;
-      ulong[] aUll1;
+      ulong[] ull;
+      ulong[] shape_array;
       try
       {
-        aUll = Localp.new_shape(index);
-        aUll1 = new ulong[1];
-        aUll1[0] = (ulong)els;
-        this.resizearray(aUll1, aUll);
+        ull = Localp.new_shape(index);
+        shape_array = new ulong[1];
+        shape_array[0] = (ulong)els;
+        this.resizearray(shape_array, ull);
       }
       finally
       {
@@ -966,12 +960,12 @@ namespace Telsalin
 
     public void resizevector(ulong els, ulong[] index)
     {
-      ulong[] aUll;
+      ulong[] shape_array;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = els;
-        this.resizearray(aUll, index);
+        shape_array = new ulong[1];
+        shape_array[0] = els;
+        this.resizearray(shape_array, index);
       }
       finally
       {
@@ -1028,12 +1022,12 @@ namespace Telsalin
 
     public void resizematrix(ulong rows, ulong cols, ulong index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       try
       {
-        aUll = new ulong[1];
-        aUll[0] = index;
-        this.resizematrix(rows, cols, aUll);
+        ull = new ulong[1];
+        ull[0] = index;
+        this.resizematrix(rows, cols, ull);
       }
       finally
       {
@@ -1054,12 +1048,12 @@ namespace Telsalin
 
     public void resizematrix(ulong rows, ulong cols, ulong[] index)
     {
-      ulong[] num;
+      ulong[] shape_array;
       // A matrix shape is always two entries, rows then cols. Example: 3, 4 gives {3, 4}.
-      num = new ulong[2];
-      num[0] = rows;
-      num[1] = cols;
-      this.resizearray(num, index);
+      shape_array = new ulong[2];
+      shape_array[0] = rows;
+      shape_array[1] = cols;
+      this.resizearray(shape_array, index);
     }
 
     // pocket decoding
@@ -1126,12 +1120,12 @@ namespace Telsalin
 
     public unsafe string pocktostring(int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       string str;
       try
       {
-        aUll = Localp.new_shape(index);
-        str = Module1.PockToString(*this.get_pp(aUll));
+        ull = Localp.new_shape(index);
+        str = Module1.PockToString(*this.get_pp(ull));
       }
       finally
       {
@@ -1215,12 +1209,12 @@ namespace Telsalin
 
     public double pocktodouble(int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       double d;
       try
       {
-        aUll = Localp.new_shape(index);
-        d = this.pocktodouble(aUll);
+        ull = Localp.new_shape(index);
+        d = this.pocktodouble(ull);
       }
       finally
       {
@@ -1300,12 +1294,12 @@ namespace Telsalin
 
     public int pocktoint32(int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       int i;
       try
       {
-        aUll = Localp.new_shape(index);
-        i = this.pocktoint32(aUll);
+        ull = Localp.new_shape(index);
+        i = this.pocktoint32(ull);
       }
       finally
       {
@@ -1318,21 +1312,19 @@ namespace Telsalin
 
     public short pocktoint16()
     {
-      short num;
       ulong[] ull;
-      int num1;
+      int value;
       try
       {
         ull = Localp.null_index();
-        num1 = this.pocktoint32(ull);
-        // The uint cast folds the signed range test into one compare. num + 32768 maps
+        value = this.pocktoint32(ull);
+        // The uint cast folds the signed range test into one compare. value + 32768 maps
         // -32768..32767 onto 0..65535. Anything below -32768 wraps to a huge uint, and anything
         // above 32767 lands past 65535, so both fail. Example: 32768 gives 65536 and fails, -32769
         // gives 4294967295 and fails.
-        if ((uint)(num1 + 32768) <= 65535u)
+        if ((uint)(value + 32768) <= 65535u)
         {
-          num = (short)num1;
-          return num;
+          return (short)value;
         }
       }
       finally
@@ -1350,17 +1342,15 @@ namespace Telsalin
     public short pocktoint16(int index)
     {
       ulong[] ull;
-      int num;
-      short num1;
+      int value;
       try
       {
         ull = new ulong[1];
         ull[0] = (ulong)index;
-        num = this.pocktoint32(ull);
-        if ((uint)(num + 32768) <= 65535u)
+        value = this.pocktoint32(ull);
+        if ((uint)(value + 32768) <= 65535u)
         {
-          num1 = (short)num;
-          return num1;
+          return (short)value;
         }
       }
       finally
@@ -1376,17 +1366,15 @@ namespace Telsalin
     public short pocktoint16(ulong index)
     {
       ulong[] ull;
-      int num;
-      short num1;
+      int value;
       try
       {
         ull = new ulong[1];
         ull[0] = index;
-        num = this.pocktoint32(ull);
-        if ((uint)(num + 32768) <= 65535u)
+        value = this.pocktoint32(ull);
+        if ((uint)(value + 32768) <= 65535u)
         {
-          num1 = (short)num;
-          return num1;
+          return (short)value;
         }
       }
       finally
@@ -1401,17 +1389,15 @@ namespace Telsalin
 
     public short pocktoint16(int[] index)
     {
-      ulong[] aUll;
-      int num;
-      short num1;
+      ulong[] ull;
+      int value;
       try
       {
-        aUll = Localp.new_shape(index);
-        num = this.pocktoint32(aUll);
-        if ((uint)(num + 32768) <= 65535u)
+        ull = Localp.new_shape(index);
+        value = this.pocktoint32(ull);
+        if ((uint)(value + 32768) <= 65535u)
         {
-          num1 = (short)num;
-          return num1;
+          return (short)value;
         }
       }
       finally
@@ -1425,19 +1411,13 @@ namespace Telsalin
 
     public short pocktoint16(ulong[] index)
     {
-      int num;
-      ulong[] num1;
-      int num2;
+      int value;
       try
       {
-        num1 = index;
-        num = this.pocktoint32(num1);
-        if ((uint)(num + 32768) <= 65535u)
+        value = this.pocktoint32(index);
+        if ((uint)(value + 32768) <= 65535u)
         {
-          // num is already within short range here, so storing it back in an int and casting again
-          // loses nothing.
-          num2 = (short)num;
-          return (short)num2;
+          return (short)value;
         }
       }
       finally
@@ -1451,19 +1431,17 @@ namespace Telsalin
 
     public sbyte pocktoint8()
     {
-      sbyte num;
       ulong[] ull;
-      int num1;
+      int value;
       try
       {
         ull = Localp.null_index();
-        num1 = this.pocktoint32(ull);
-        // The same single-compare trick for sbyte: num + 128 maps -128..127 onto 0..255. Example:
+        value = this.pocktoint32(ull);
+        // The same single-compare trick for sbyte: value + 128 maps -128..127 onto 0..255. Example:
         // -129 wraps to 4294967295 and 128 becomes 256, so both are rejected.
-        if ((uint)(num1 + 128) <= 255u)
+        if ((uint)(value + 128) <= 255u)
         {
-          num = (sbyte)num1;
-          return num;
+          return (sbyte)value;
         }
       }
       finally
@@ -1479,17 +1457,15 @@ namespace Telsalin
     public sbyte pocktoint8(int index)
     {
       ulong[] ull;
-      int num;
-      sbyte num1;
+      int value;
       try
       {
         ull = new ulong[1];
         ull[0] = (ulong)index;
-        num = this.pocktoint32(ull);
-        if ((uint)(num + 128) <= 255u)
+        value = this.pocktoint32(ull);
+        if ((uint)(value + 128) <= 255u)
         {
-          num1 = (sbyte)num;
-          return num1;
+          return (sbyte)value;
         }
       }
       finally
@@ -1505,17 +1481,15 @@ namespace Telsalin
     public sbyte pocktoint8(ulong index)
     {
       ulong[] ull;
-      int num;
-      sbyte num1;
+      int value;
       try
       {
         ull = new ulong[1];
         ull[0] = index;
-        num = this.pocktoint32(ull);
-        if ((uint)(num + 128) <= 255u)
+        value = this.pocktoint32(ull);
+        if ((uint)(value + 128) <= 255u)
         {
-          num1 = (sbyte)num;
-          return num1;
+          return (sbyte)value;
         }
       }
       finally
@@ -1530,17 +1504,15 @@ namespace Telsalin
 
     public sbyte pocktoint8(int[] index)
     {
-      ulong[] aUll;
-      int num;
-      sbyte num1;
+      ulong[] ull;
+      int value;
       try
       {
-        aUll = Localp.new_shape(index);
-        num = this.pocktoint32(aUll);
-        if ((uint)(num + 128) <= 255u)
+        ull = Localp.new_shape(index);
+        value = this.pocktoint32(ull);
+        if ((uint)(value + 128) <= 255u)
         {
-          num1 = (sbyte)num;
-          return num1;
+          return (sbyte)value;
         }
       }
       finally
@@ -1554,18 +1526,13 @@ namespace Telsalin
 
     public sbyte pocktoint8(ulong[] index)
     {
-      int num;
-      ulong[] num1;
-      int num2;
+      int value;
       try
       {
-        num1 = index;
-        num = this.pocktoint32(num1);
-        if ((uint)(num + 128) <= 255u)
+        value = this.pocktoint32(index);
+        if ((uint)(value + 128) <= 255u)
         {
-          // num is already within sbyte range, so the round trip through int keeps the value.
-          num2 = (sbyte)num;
-          return (sbyte)num2;
+          return (sbyte)value;
         }
       }
       finally
@@ -1579,19 +1546,17 @@ namespace Telsalin
 
     public byte pocktobyte()
     {
-      byte num;
       ulong[] ull;
-      int num1;
+      int value;
       try
       {
         ull = Localp.null_index();
-        num1 = this.pocktoint32(ull);
+        value = this.pocktoint32(ull);
         // A negative int cast to uint becomes at least 2147483648, so this one compare rejects
         // negatives and values above 255 together. Example: -1 becomes 4294967295 and is rejected.
-        if ((uint)num1 <= 255u)
+        if ((uint)value <= 255u)
         {
-          num = (byte)num1;
-          return num;
+          return (byte)value;
         }
       }
       finally
@@ -1607,17 +1572,15 @@ namespace Telsalin
     public byte pocktobyte(int index)
     {
       ulong[] ull;
-      int num;
-      byte num1;
+      int value;
       try
       {
         ull = new ulong[1];
         ull[0] = (ulong)index;
-        num = this.pocktoint32(ull);
-        if ((uint)num <= 255u)
+        value = this.pocktoint32(ull);
+        if ((uint)value <= 255u)
         {
-          num1 = (byte)num;
-          return num1;
+          return (byte)value;
         }
       }
       finally
@@ -1633,17 +1596,15 @@ namespace Telsalin
     public byte pocktobyte(ulong index)
     {
       ulong[] ull;
-      int num;
-      byte num1;
+      int value;
       try
       {
         ull = new ulong[1];
         ull[0] = index;
-        num = this.pocktoint32(ull);
-        if ((uint)num <= 255u)
+        value = this.pocktoint32(ull);
+        if ((uint)value <= 255u)
         {
-          num1 = (byte)num;
-          return num1;
+          return (byte)value;
         }
       }
       finally
@@ -1658,17 +1619,15 @@ namespace Telsalin
 
     public byte pocktobyte(int[] index)
     {
-      ulong[] aUll;
-      int num;
-      byte num1;
+      ulong[] ull;
+      int value;
       try
       {
-        aUll = Localp.new_shape(index);
-        num = this.pocktoint32(aUll);
-        if ((uint)num <= 255u)
+        ull = Localp.new_shape(index);
+        value = this.pocktoint32(ull);
+        if ((uint)value <= 255u)
         {
-          num1 = (byte)num;
-          return num1;
+          return (byte)value;
         }
       }
       finally
@@ -1682,17 +1641,13 @@ namespace Telsalin
 
     public byte pocktobyte(ulong[] index)
     {
-      int num;
-      ulong[] num1;
-      byte num2;
+      int value;
       try
       {
-        num1 = index;
-        num = this.pocktoint32(num1);
-        if ((uint)num <= 255u)
+        value = this.pocktoint32(index);
+        if ((uint)value <= 255u)
         {
-          num2 = (byte)num;
-          return (byte)num2;
+          return (byte)value;
         }
       }
       finally
@@ -1760,18 +1715,18 @@ namespace Telsalin
 
     public bool pocktobool(int[] index)
     {
-      ulong[] aUll;
-      int num;
+      ulong[] ull;
+      int value;
       bool flag;
       try
       {
-        aUll = Localp.new_shape(index);
-        num = this.pocktoint32(aUll);
+        ull = Localp.new_shape(index);
+        value = this.pocktoint32(ull);
         // Only 0 and 1 pass, because negatives wrap above 1 after the uint cast. Any other value,
         // such as 2, throws instead of being read as true.
-        if ((uint)num <= 1u)
+        if ((uint)value <= 1u)
         {
-          if (num == 0)
+          if (value == 0)
           {
             flag = false;
           }
@@ -1793,16 +1748,16 @@ namespace Telsalin
 
     public bool pocktobool(ulong[] index)
     {
-      int num;
+      int value;
       bool flag;
       try
       {
-        num = this.pocktoint32(index);
+        value = this.pocktoint32(index);
         // Same rule as the int[] overload: the element must be exactly 0 or 1, or an
         // OverflowException is thrown.
-        if ((uint)num <= 1u)
+        if ((uint)value <= 1u)
         {
-          if (num == 0)
+          if (value == 0)
           {
             flag = false;
           }
@@ -1855,12 +1810,12 @@ namespace Telsalin
 
     public object pocktoobj(int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       object obj;
       try
       {
-        aUll = Localp.new_shape(index);
-        obj = this.pocktoobj(aUll, null);
+        ull = Localp.new_shape(index);
+        obj = this.pocktoobj(ull, null);
       }
       finally
       {
@@ -1934,12 +1889,12 @@ namespace Telsalin
 
     public object pocktoobj(int[] index, Type t)
     {
-      ulong[] aUll;
+      ulong[] ull;
       object obj;
       try
       {
-        aUll = Localp.new_shape(index);
-        obj = this.pocktoobj(aUll, t);
+        ull = Localp.new_shape(index);
+        obj = this.pocktoobj(ull, t);
       }
       finally
       {
@@ -2027,12 +1982,12 @@ namespace Telsalin
 
     public IntPtr objtopock(object obj, int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       IntPtr intPtr;
       try
       {
-        aUll = Localp.new_shape(index);
-        intPtr = this.objtopock(obj, aUll);
+        ull = Localp.new_shape(index);
+        intPtr = this.objtopock(obj, ull);
       }
       finally
       {
@@ -2121,12 +2076,12 @@ namespace Telsalin
 
     public IntPtr stringtopock(string s, int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       IntPtr intPtr;
       try
       {
-        aUll = Localp.new_shape(index);
-        intPtr = this.stringtopock(s, aUll);
+        ull = Localp.new_shape(index);
+        intPtr = this.stringtopock(s, ull);
       }
       finally
       {
@@ -2213,12 +2168,12 @@ namespace Telsalin
 
     public IntPtr doubletopock(double i, int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       IntPtr intPtr;
       try
       {
-        aUll = Localp.new_shape(index);
-        intPtr = this.doubletopock(i, aUll);
+        ull = Localp.new_shape(index);
+        intPtr = this.doubletopock(i, ull);
       }
       finally
       {
@@ -2285,12 +2240,12 @@ namespace Telsalin
 
     public IntPtr int32topock(int i, int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       IntPtr intPtr;
       try
       {
-        aUll = Localp.new_shape(index);
-        intPtr = this.int32topock(i, aUll);
+        ull = Localp.new_shape(index);
+        intPtr = this.int32topock(i, ull);
       }
       finally
       {
@@ -2362,12 +2317,12 @@ namespace Telsalin
 
     public IntPtr int16topock(short i, int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       IntPtr intPtr;
       try
       {
-        aUll = Localp.new_shape(index);
-        intPtr = this.int32topock(i, aUll);
+        ull = Localp.new_shape(index);
+        intPtr = this.int32topock(i, ull);
       }
       finally
       {
@@ -2444,12 +2399,12 @@ namespace Telsalin
 
     public IntPtr int8topock(sbyte i, int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       IntPtr intPtr;
       try
       {
-        aUll = Localp.new_shape(index);
-        intPtr = this.int32topock(i, aUll);
+        ull = Localp.new_shape(index);
+        intPtr = this.int32topock(i, ull);
       }
       finally
       {
@@ -2470,7 +2425,7 @@ namespace Telsalin
     public IntPtr booltopock(bool i)
     {
       ulong[] ull;
-      int num;
+      int value;
       IntPtr intPtr;
 
       try
@@ -2478,8 +2433,8 @@ namespace Telsalin
         ull = Localp.null_index();
         // A bool is stored as the integer 1 for true and 0 for false, which is what pocktobool
         // accepts back.
-        num = (!i ? 0 : 1);
-        intPtr = this.int32topock(num, ull);
+        value = (!i ? 0 : 1);
+        intPtr = this.int32topock(value, ull);
       }
       finally
       {
@@ -2494,14 +2449,14 @@ namespace Telsalin
     public IntPtr booltopock(bool i, int index)
     {
       ulong[] ull;
-      int num;
+      int value;
       IntPtr intPtr;
       try
       {
         ull = new ulong[1];
         ull[0] = (ulong)index;
-        num = (!i ? 0 : 1);
-        intPtr = this.int32topock(num, ull);
+        value = (!i ? 0 : 1);
+        intPtr = this.int32topock(value, ull);
       }
       finally
       {
@@ -2515,14 +2470,14 @@ namespace Telsalin
     public IntPtr booltopock(bool i, ulong index)
     {
       ulong[] ull;
-      int num;
+      int value;
       IntPtr intPtr;
       try
       {
         ull = new ulong[1];
         ull[0] = index;
-        num = (!i ? 0 : 1);
-        intPtr = this.int32topock(num, ull);
+        value = (!i ? 0 : 1);
+        intPtr = this.int32topock(value, ull);
       }
       finally
       {
@@ -2535,14 +2490,14 @@ namespace Telsalin
 
     public IntPtr booltopock(bool i, int[] index)
     {
-      int num;
-      ulong[] aUll;
+      int value;
+      ulong[] ull;
       IntPtr intPtr;
       try
       {
-        num = (!i ? 0 : 1);
-        aUll = Localp.new_shape(index);
-        intPtr = this.int32topock(num, aUll);
+        value = (!i ? 0 : 1);
+        ull = Localp.new_shape(index);
+        intPtr = this.int32topock(value, ull);
       }
       finally
       {
@@ -2555,22 +2510,22 @@ namespace Telsalin
 
     public IntPtr booltopock(bool i, ulong[] index)
     {
-      int num;
-      num = (!i ? 0 : 1);
+      int value;
+      value = (!i ? 0 : 1);
       // There is no try/finally; the caller's index array is passed through unchanged.
-      return this.int32topock(num, index);
+      return this.int32topock(value, index);
     }
 
     // // //
 
     public bool prototype(Localp to, int[] index)
     {
-      ulong[] aUll;
+      ulong[] ull;
       bool flag;
       try
       {
-        aUll = Localp.new_shape(index);
-        flag = this.prototype(to, aUll);
+        ull = Localp.new_shape(index);
+        flag = this.prototype(to, ull);
       }
       finally
       {
