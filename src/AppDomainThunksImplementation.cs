@@ -46,36 +46,36 @@ public unsafe partial class AppDomainThunksImplementation {
     return 0;
   }
   static int RemoveAllEvents(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* events) {
-    var o = Module1.GetSavedObject(handle);
-    var h = Module1.GetSavedObject(events) as Hashtable;
-    Module1._RemoveAllEvents(o, h);
+    var o = BridgeModule.GetSavedObject(handle);
+    var h = BridgeModule.GetSavedObject(events) as Hashtable;
+    BridgeModule._RemoveAllEvents(o, h);
     return 1;
   }
 
   static long GetControlHandle(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle) {
-    return Module1.WinFormsGetControlHandle(Module1.GetSavedObject(handle));
+    return BridgeModule.WinFormsGetControlHandle(BridgeModule.GetSavedObject(handle));
   }
   static int SenseSearch(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* ac, LOCALP* lp, char* quns, char* cp) {
-    return Module1._SenseSearch(sdyalog, ac, lp, quns, cp);
+    return BridgeModule._SenseSearch(sdyalog, ac, lp, quns, cp);
   }
 
   static int GetMembers(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* type, LOCALP* lp, int classes, int NonPublic, char* cp) {
-    return Module1._GetMembers(sdyalog, handle, type, lp, classes, NonPublic, cp);
+    return BridgeModule._GetMembers(sdyalog, handle, type, lp, classes, NonPublic, cp);
   }
   /// <summary>
   /// The result goes back through lp. This wrapper always returns 0, whatever the result of the
   /// lookup.
   /// </summary>
   static int GetDefaultProperty(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* type, LOCALP* lp) {
-    var o = Module1.GetSavedObject(handle);
-    var t = Module1.GetSavedType(o, type);
-    Module1._GetDefaultProperty(sdyalog, o, t, lp);
+    var o = BridgeModule.GetSavedObject(handle);
+    var t = BridgeModule.GetSavedType(o, type);
+    BridgeModule._GetDefaultProperty(sdyalog, o, t, lp);
     return 0;
   }
   static int SetDefaultProperty(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* type, LOCALP* lp) {
-    var o = Module1.GetSavedObject(handle);
-    var t = Module1.GetSavedType(o, type);
-    Module1._SetDefaultProperty(sdyalog, o, t, lp);
+    var o = BridgeModule.GetSavedObject(handle);
+    var t = BridgeModule.GetSavedType(o, type);
+    BridgeModule._SetDefaultProperty(sdyalog, o, t, lp);
     return 0;
   }
   /// <summary>
@@ -83,21 +83,21 @@ public unsafe partial class AppDomainThunksImplementation {
   /// example with the default property's target.
   /// </summary>
   static tagGCHANDLE* FindNetDefaultProp(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE** handle, tagGCHANDLE* type, uint* fnsyn) {
-    var o = Module1.GetSavedObject(*handle);
-    var t = Module1.GetSavedType(o, type);
-    return Module1._FindNetDefaultProp(sdyalog, o, t, handle, fnsyn);
+    var o = BridgeModule.GetSavedObject(*handle);
+    var t = BridgeModule.GetSavedType(o, type);
+    return BridgeModule._FindNetDefaultProp(sdyalog, o, t, handle, fnsyn);
   }
   static tagGCHANDLE* GetMyType(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* ptype, tagGCHANDLE* ac, char* name) {
-    return Module1._GetMyType(sdyalog, ptype, ac, name);
+    return BridgeModule._GetMyType(sdyalog, ptype, ac, name);
   }
   static int GetClassTree(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* type, LOCALP* rslt) {
-    return Module1._GetClassTree(sdyalog, handle, type, rslt);
+    return BridgeModule._GetClassTree(sdyalog, handle, type, rslt);
   }
   static uint GetMemberFlags(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, char* name, ulong len) {
-    return Module1._GetMemberFlags(handle, name, len);
+    return BridgeModule._GetMemberFlags(handle, name, len);
   }
   static uint FindOverrideTargets(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* type, tagGCHANDLE* asms, LOCALP* Fn) {
-    return Module1._FindOverrideTargets(sdyalog, type, asms, Fn);
+    return BridgeModule._FindOverrideTargets(sdyalog, type, asms, Fn);
   }
   /// <summary>
   /// These callbacks do nothing and report 0, or a null-pointer code, so their table slots hold
@@ -108,37 +108,37 @@ public unsafe partial class AppDomainThunksImplementation {
   }
   [return: MarshalAs(UnmanagedType.U1)]
   static bool ClassImplementsMember(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* cType, tagGCHANDLE* iType, char* name, ulong n_len) {
-    return 0 != Module1._ClassImplementsMember(cType, iType, name, n_len);
+    return 0 != BridgeModule._ClassImplementsMember(cType, iType, name, n_len);
   }
   static tagGCHANDLE* NetControlLoad(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* ac, char* name, LOCALP* args, tagGCHANDLE** Inner) {
-    return Module1._NetControlLoad(sdyalog, ac, name, args, Inner);
+    return BridgeModule._NetControlLoad(sdyalog, ac, name, args, Inner);
   }
   static int NetControlGetIUnknown(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, IUnknown** ptr) {
-    return Module1._NetControlGetIUnknown(sdyalog, handle, ptr);
+    return BridgeModule._NetControlGetIUnknown(sdyalog, handle, ptr);
   }
   static int SetDataTableContents(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, LOCALP* data, LOCALP* flags) {
-    return Module1._SetDataTableContents(sdyalog, handle, data, flags);
+    return BridgeModule._SetDataTableContents(sdyalog, handle, data, flags);
   }
   static int GetDataTableContents(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, LOCALP* data, LOCALP* flags) {
-    return Module1._GetDataTableContents(sdyalog, handle, data, flags);
+    return BridgeModule._GetDataTableContents(sdyalog, handle, data, flags);
   }
   static int NewDataBoundHandler(void* pThis, sTelsalinInterfaces* sdyalog, DATA_HANDLER_INFO* info) {
-    return Module1._NewDataBoundHandler(sdyalog, info);
+    return BridgeModule._NewDataBoundHandler(sdyalog, info);
   }
   static int DataBoundSendChanged(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handler, DATA_HANDLER_UPDATE* info) {
-    return Module1._DataBoundSendChanged(sdyalog, handler, info);
+    return BridgeModule._DataBoundSendChanged(sdyalog, handler, info);
   }
   static int GetMethodDisplayForm(void* pThis, sTelsalinInterfaces* sdyalog, GetMethodDisplayFormArgs* args) {
-    return Module1._GetMethodDisplayForm(sdyalog, args);
+    return BridgeModule._GetMethodDisplayForm(sdyalog, args);
   }
 
   static tagGCHANDLE* GetAppDomainHandle(void* pThis, sTelsalinInterfaces* sdyalog) {
     // Each call saves the current domain into a new handle. The caller owns that handle and
     // releases it through Destroy.
-    return Module1.SaveObject(AppDomain.CurrentDomain);
+    return BridgeModule.SaveObject(AppDomain.CurrentDomain);
   }
   static int CallDispose(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE** handles, ulong n) {
-    return Module1._CallDispose(sdyalog, handles, n);
+    return BridgeModule._CallDispose(sdyalog, handles, n);
   }
   static int ReleaseSemaphore(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle) {
     return 0;
@@ -152,28 +152,28 @@ public unsafe partial class AppDomainThunksImplementation {
   }
 
   static int CallBaseConstructor(void* pThis, sTelsalinInterfaces* sdyalog, ExecuteMethodArgs* args) {
-    return Module1._CallBaseConstructor(sdyalog, args);
+    return BridgeModule._CallBaseConstructor(sdyalog, args);
   }
   static tagGCHANDLE* GetConstructors(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* type, int* flags) {
-    return Module1._GetConstructors(type, flags);
+    return BridgeModule._GetConstructors(type, flags);
   }
   static tagGCHANDLE* Load(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* ac, char* name, tagGCHANDLE* type, LOCALP* Args) {
-    return Module1._Load(sdyalog, ac, name, type, Args, 0);
+    return BridgeModule._Load(sdyalog, ac, name, type, Args, 0);
   }
   static int ExecuteMethod(void* pThis, sTelsalinInterfaces* sdyalog, ExecuteMethodArgs* args) {
-    return Module1._ExecuteMethod(sdyalog, args);
+    return BridgeModule._ExecuteMethod(sdyalog, args);
   }
   static int GetProperty(void* pThis, sTelsalinInterfaces* sdyalog, AccessPropertyArgs* args) {
-    return Module1._GetProperty(sdyalog, args);
+    return BridgeModule._GetProperty(sdyalog, args);
   }
   static int SetProperty(void* pThis, sTelsalinInterfaces* sdyalog, AccessPropertyArgs* args) {
-    return Module1._SetProperty(sdyalog, args);
+    return BridgeModule._SetProperty(sdyalog, args);
   }
   static int GetField(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* method, LOCALP* args) {
-    return Module1._GetField(sdyalog, handle, method, args, 0);
+    return BridgeModule._GetField(sdyalog, handle, method, args, 0);
   }
   static int SetField(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* method, LOCALP* args) {
-    return Module1._SetField(sdyalog, handle, method, args, 0);
+    return BridgeModule._SetField(sdyalog, handle, method, args, 0);
   }
   /// <summary>
   /// Wires an event handler only when the handle still refers to a live object. A null object
@@ -182,16 +182,16 @@ public unsafe partial class AppDomainThunksImplementation {
   /// </summary>
   static int SetEventHandlerWeak(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, int idx, tagGCHANDLE* events, WEAK_REFERENCE space, WEAK_REFERENCE classdef,
                                  byte* name, byte* fn) {
-    var o = Module1.GetSavedObject(handle);
+    var o = BridgeModule.GetSavedObject(handle);
     if (o != null) {
       var t = o.GetType();
-      var h = Module1.GetSavedObject(events) as Hashtable;
-      return Module1._SetEventHandlerWeak(sdyalog, t, o, idx, h, space, classdef, name, fn);
+      var h = BridgeModule.GetSavedObject(events) as Hashtable;
+      return BridgeModule._SetEventHandlerWeak(sdyalog, t, o, idx, h, space, classdef, name, fn);
     } else
       return 0;
   }
   static int GetEventHandler(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, int idx, tagGCHANDLE* events, char* name) {
-    return Module1._GetEventHandler(sdyalog, handle, idx, events, name);
+    return BridgeModule._GetEventHandler(sdyalog, handle, idx, events, name);
   }
 
   /// <summary>
@@ -203,7 +203,7 @@ public unsafe partial class AppDomainThunksImplementation {
   static bool IsInterfaceMethod(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* type, char* name) {
     var found = false;
     try {
-      var m = Module1.GetSavedObject(type);
+      var m = BridgeModule.GetSavedObject(type);
       var n = new string(name);
       found = (((System.Type)m).GetMethod(n) != null);
     } catch (Exception e) {
@@ -216,13 +216,13 @@ public unsafe partial class AppDomainThunksImplementation {
   /// member lookup writes its results through fnsyn and list.
   /// </summary>
   static int IsMember(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* type, char* name, int* fnsyn, tagGCHANDLE** list, int flags) {
-    var m = Module1.GetSavedObject(handle);
-    var t = Module1.GetSavedType(m, type);
+    var m = BridgeModule.GetSavedObject(handle);
+    var t = BridgeModule.GetSavedType(m, type);
     if (t == null) {
       return 0;
     }
 
-    return Module1._IsMember(t, m, name, fnsyn, list, flags);
+    return BridgeModule._IsMember(t, m, name, fnsyn, list, flags);
   }
 
   /// <summary>
@@ -230,9 +230,9 @@ public unsafe partial class AppDomainThunksImplementation {
   /// resolved from the object together with the optional type handle.
   /// </summary>
   static int NameIsEvent(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* type, char* name) {
-    var t = Module1.GetSavedObject(handle);
+    var t = BridgeModule.GetSavedObject(handle);
     if (t != null)
-      return Module1._IsEvent(Module1.GetSavedType(t, type), name);
+      return BridgeModule._IsEvent(BridgeModule.GetSavedType(t, type), name);
     else
       return 0;
   }
@@ -243,7 +243,7 @@ public unsafe partial class AppDomainThunksImplementation {
   /// throws.
   /// </summary>
   static uint GetTypeFlags(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle) {
-    var type = (System.Type)Module1.GetSavedObject(handle);
+    var type = (System.Type)BridgeModule.GetSavedObject(handle);
     uint result = 0;
     if (type != null) {
       if (type.IsInterface)
@@ -255,7 +255,7 @@ public unsafe partial class AppDomainThunksImplementation {
   }
 
   static tagGCHANDLE* GetTypeBuilder(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle) {
-    return Module1.SaveObject(Module1._GetTypeBuilder(handle));
+    return BridgeModule.SaveObject(BridgeModule._GetTypeBuilder(handle));
   }
 
   /// <summary>
@@ -263,11 +263,11 @@ public unsafe partial class AppDomainThunksImplementation {
   /// asked for.
   /// </summary>
   static int Destroy(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, int dispose) {
-    return Module1.DestroyHandle(handle);
+    return BridgeModule.DestroyHandle(handle);
   }
 
   static int GetDesc(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* type, char* cp, int len, int full) {
-    return Module1._GetDesc(handle, type, cp, len, full);
+    return BridgeModule._GetDesc(handle, type, cp, len, full);
   }
 
   /// <summary>
@@ -276,40 +276,40 @@ public unsafe partial class AppDomainThunksImplementation {
   /// pointers. The return value is 1 if the type was found and 0 if not.
   /// </summary>
   static int IsType(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* ac, char* cp, tagGCHANDLE** handle) {
-    var t = Module1._IsType(ac, cp);
+    var t = BridgeModule._IsType(ac, cp);
 
     if (handle != null) {
       if (t == null)
         *(long*)handle = 0;
       else
-        *(long*)handle = (long)Module1.SaveObject(t);
+        *(long*)handle = (long)BridgeModule.SaveObject(t);
     }
     return (t != null) ? 1 : 0;
   }
 
   static int doToString(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* type, LOCALP* lp) {
-    return Module1._doToString(sdyalog, handle, type, lp);
+    return BridgeModule._doToString(sdyalog, handle, type, lp);
   }
 
   static int doGetVersion(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* lp) {
-    return Module1._doGetVersion(sdyalog, lp);
+    return BridgeModule._doGetVersion(sdyalog, lp);
   }
 
   static tagGCHANDLE* CreateTelsalinException(void* pThis, sTelsalinInterfaces* sdyalog, int error, char* msg, char* stack, char* source, tagGCHANDLE* inner) {
-    return Module1._CreateTelsalinException(error, msg, stack, source, inner);
+    return BridgeModule._CreateTelsalinException(error, msg, stack, source, inner);
   }
   static tagGCHANDLE* CreateException(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* lp) {
-    return Module1._CreateException(lp);
+    return BridgeModule._CreateException(lp);
   }
 
 
   static int BridgeStop(void* pThis, sTelsalinInterfaces* sdyalog) {
-    Module1._BridgeStop();
+    BridgeModule._BridgeStop();
     return 1;
   }
 
   static int LoadAssembly(void* pThis, sTelsalinInterfaces* sdyalog, char* file, int read, char* ebuf, ulong elen) {
-    return Module1._LoadAssembly(sdyalog, file, read, ebuf, elen);
+    return BridgeModule._LoadAssembly(sdyalog, file, read, ebuf, elen);
   }
   /// <summary>
   /// Any exception from loading is swallowed and a null handle is returned. The first failure is
@@ -319,59 +319,59 @@ public unsafe partial class AppDomainThunksImplementation {
   static tagGCHANDLE* LoadAssemblies(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* domain, tagGCHANDLE* ac, char* names) {
     tagGCHANDLE* r = (tagGCHANDLE*)0;
     try {
-      r = Module1._LoadAssemblies(sdyalog, domain, ac, names);
+      r = BridgeModule._LoadAssemblies(sdyalog, domain, ac, names);
     } catch (Exception e) {
       if (failed == 0) {
-        Module1._DisplayException(sdyalog, e, 0);
+        BridgeModule._DisplayException(sdyalog, e, 0);
         failed = 1;
       }
     }
     return r;
   }
   static tagGCHANDLE* Cast(void* pThis, sTelsalinInterfaces* sdyalog, int code, tagGCHANDLE* type, tagGCHANDLE* handle, LOCALP* args) {
-    return Module1._Cast(sdyalog, code, type, handle, args);
+    return BridgeModule._Cast(sdyalog, code, type, handle, args);
   }
 
   static int DisplayException(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, int debug) {
-    Module1._DisplayException(sdyalog, Module1.GetSavedObject(handle) as Exception, debug);
+    BridgeModule._DisplayException(sdyalog, BridgeModule.GetSavedObject(handle) as Exception, debug);
     return 1;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   static bool IsNamespace(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* ac, char* name) {
-    return Module1._IsNamespace(sdyalog, ac, name);
+    return BridgeModule._IsNamespace(sdyalog, ac, name);
   }
 
   static int IsTypeOrNamespace(void* pThis, sTelsalinInterfaces* sdyalog, char* list) {
-    return Module1._IsTypeOrNamespace(new string(list));
+    return BridgeModule._IsTypeOrNamespace(new string(list));
   }
 
   static int Compact(void* pThis, sTelsalinInterfaces* sdyalog) {
-    return Module1._Compact();
+    return BridgeModule._Compact();
   }
   static int ListAllMetaData(void* pThis, sTelsalinInterfaces* sdyalog) {
-    return Module1._ListAllMetaData(sdyalog);
+    return BridgeModule._ListAllMetaData(sdyalog);
   }
   static int InstallMetaDataForType(void* pThis, sTelsalinInterfaces* sdyalog, char* type) {
-    return Module1._InstallMetaDataForType(sdyalog, new string(type));
+    return BridgeModule._InstallMetaDataForType(sdyalog, new string(type));
   }
   static int SameReference(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* id1, tagGCHANDLE* id2) {
-    return Module1._SameReference(id1, id2);
+    return BridgeModule._SameReference(id1, id2);
   }
   static Pocket* ReadUnicodeFile(void* pThis, sTelsalinInterfaces* sdyalog, char* file, int bytes_to_read) {
-    return Module1._ReadUnicodeFile(sdyalog, new string(file), bytes_to_read);
+    return BridgeModule._ReadUnicodeFile(sdyalog, new string(file), bytes_to_read);
   }
   /// <summary>
   /// Returns a second handle to the same object. Each handle must be destroyed on its own.
   /// </summary>
   static tagGCHANDLE* DupHandle(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle) {
-    return Module1.DupSavedObject(handle);
+    return BridgeModule.DupSavedObject(handle);
   }
   /// <summary>
   /// Only the code is forwarded; err is ignored. The call always reports 1.
   /// </summary>
   static int InSysError(void* pThis, sTelsalinInterfaces* sdyalog, int code, int err) {
-    Module1._InSysError(sdyalog, code);
+    BridgeModule._InSysError(sdyalog, code);
     return 1;
   }
   /// <summary>
@@ -383,77 +383,77 @@ public unsafe partial class AppDomainThunksImplementation {
     return 1;
   }
   static int SortRefArray(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE** handles, ulong len, int up) {
-    return Module1._SortRefArray(sdyalog, handles, len, up);
+    return BridgeModule._SortRefArray(sdyalog, handles, len, up);
   }
   static int InUse(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle) {
-    return (int)Module1.IsAllocated(handle);
+    return (int)BridgeModule.IsAllocated(handle);
   }
 
   static tagGCHANDLE* NewWorkspace(void* pThis, sTelsalinInterfaces* sdyalog, WORKSPACEINFO* info, long ptrs) {
-    return Module1._NewWorkspace(sdyalog, info, ptrs);
+    return BridgeModule._NewWorkspace(sdyalog, info, ptrs);
   }
   static int NewCoreExe(void* pThis, sTelsalinInterfaces* sdyalog, WORKSPACEINFO* info, long ptrs) {
     return 0;
   }
   static int EmitFunction(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* ws, tagGCHANDLE* ns, char* name, LOCALP* Info) {
-    return Module1._EmitFunction(ws, ns, name, Info);
+    return BridgeModule._EmitFunction(ws, ns, name, Info);
   }
   static int EmitField(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* ws, tagGCHANDLE* ns, NETFIELDINFO* fld) {
-    return Module1._EmitField(ws, ns, fld);
+    return BridgeModule._EmitField(ws, ns, fld);
   }
   static int EmitEvent(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* ws, tagGCHANDLE* ns, LOCALP* event_t) {
-    return Module1._EmitEvent(ws, ns, event_t);
+    return BridgeModule._EmitEvent(ws, ns, event_t);
   }
   static int RaiseEvent(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, char* name, LOCALP* args) {
-    return Module1._RaiseEvent(sdyalog, handle, name, args);
+    return BridgeModule._RaiseEvent(sdyalog, handle, name, args);
   }
 
   static int GetEventArgs(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, char* name, LOCALP* args, tagGCHANDLE** iargs, tagGCHANDLE** imethod) {
-    return Module1._GetEventArgs(sdyalog, handle, name, args, iargs, imethod);
+    return BridgeModule._GetEventArgs(sdyalog, handle, name, args, iargs, imethod);
   }
 
   static tagGCHANDLE* NewNamespace(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* hWS, NAMESPACEINFO* info) {
-    return Module1._NewNamespace(hWS, info);
+    return BridgeModule._NewNamespace(hWS, info);
   }
 
   static tagGCHANDLE* FinalizeWorkspace(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* hEmit, WORKSPACEINFO* info) {
-    return Module1._FinalizeWorkspace(hEmit, info);
+    return BridgeModule._FinalizeWorkspace(hEmit, info);
   }
   static int FinalizeNamespace(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* hEmit, NAMESPACEINFO* info) {
-    return Module1._FinalizeNamespace(hEmit, info);
+    return BridgeModule._FinalizeNamespace(hEmit, info);
   }
   /// <summary>
   /// Releases the emit handle that NewWorkspace or NewNamespace returned. Call this after
   /// finalizing.
   /// </summary>
   static void EmitDestroy(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* hEmit) {
-    Module1.DestroyHandle(hEmit);
+    BridgeModule.DestroyHandle(hEmit);
   }
 
   static tagGCHANDLE* EnumeratorCreate(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle) {
-    return Module1._EnumeratorCreate(handle);
+    return BridgeModule._EnumeratorCreate(handle);
   }
   static int EnumeratorGetNext(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, LOCALP* lp) {
-    return Module1._EnumeratorGetNext(sdyalog, handle, lp);
+    return BridgeModule._EnumeratorGetNext(sdyalog, handle, lp);
   }
   static int EnumeratorGetAll(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, LOCALP* lp) {
-    return Module1._EnumeratorGetAll(sdyalog, handle, lp);
+    return BridgeModule._EnumeratorGetAll(sdyalog, handle, lp);
   }
   static int _Sync(void* pThis, sTelsalinInterfaces* sdyalog, void* s) {
     return 0;
   }
 
   static tagGCHANDLE* GetBaseImplementation(void* pThis, sTelsalinInterfaces* sdyalog, tagGCHANDLE* handle, tagGCHANDLE* type) {
-    return Module1._GetBaseImplementation(sdyalog, handle, type);
+    return BridgeModule._GetBaseImplementation(sdyalog, handle, type);
   }
 
   static int ClearAppDomain(void* pThis, sTelsalinInterfaces* sdyalog) {
-    Module1._EmitClearAppDomain();
+    BridgeModule._EmitClearAppDomain();
     return 1;
   }
 
   static int GetNthStackSection(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* lp, int n) {
-    return Module1._GetNthStackSection(sdyalog, lp, n);
+    return BridgeModule._GetNthStackSection(sdyalog, lp, n);
   }
 
   /// <summary>
@@ -462,14 +462,14 @@ public unsafe partial class AppDomainThunksImplementation {
   /// returned in either case.
   /// </summary>
   static int delObjectToPock(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* lp, tagGCHANDLE* handle, int destroy) {
-    int result = Module1.ObjectToPock(sdyalog, Module1.GetSavedObject(handle), lp);
+    int result = BridgeModule.ObjectToPock(sdyalog, BridgeModule.GetSavedObject(handle), lp);
     if (destroy != 0) {
-      Module1.DestroyHandle(handle);
+      BridgeModule.DestroyHandle(handle);
     }
     return result;
   }
   static void WinForms_InitInDomain() {
-    Module1.WinForms_Init();
+    BridgeModule.WinForms_Init();
   }
 
   static long GetThunksAndStick() {
@@ -477,22 +477,22 @@ public unsafe partial class AppDomainThunksImplementation {
   }
 
   static int FindMethodMatch(void* pThis, sTelsalinInterfaces* sdyalog, NET_FROM_APL* from_apl) {
-    return Module1._FindMethodMatch(sdyalog, from_apl);
+    return BridgeModule._FindMethodMatch(sdyalog, from_apl);
   }
 
   static int FindBaseConstructorMatch(void* pThis, sTelsalinInterfaces* sdyalog, NET_FROM_APL* from_apl) {
-    return Module1._FindBaseConstructorMatch(sdyalog, from_apl);
+    return BridgeModule._FindBaseConstructorMatch(sdyalog, from_apl);
   }
 
   static int FindPropMatch(void* pThis, sTelsalinInterfaces* sdyalog, NET_FROM_APL* from_apl) {
-    return Module1._FindPropMatch(sdyalog, from_apl);
+    return BridgeModule._FindPropMatch(sdyalog, from_apl);
   }
 
   static int CreateNetThread(void* pThis, sTelsalinInterfaces* sdyalog, void* map) {
-    return Module1._CreateNetThread(sdyalog, map);
+    return BridgeModule._CreateNetThread(sdyalog, map);
   }
   static int AbortNetThread(void* pThis, sTelsalinInterfaces* sdyalog, void* map, int del) {
-    return Module1._AbortNetThread(map, del);
+    return BridgeModule._AbortNetThread(map, del);
   }
 
   /// <summary>
@@ -514,18 +514,18 @@ public unsafe partial class AppDomainThunksImplementation {
   }
 
   static int DumpObjectsToPocket(void* pThis, sTelsalinInterfaces* sdyalog, LOCALP* lp) {
-    Module1._DumpObjectsToPocket(sdyalog, lp);
+    BridgeModule._DumpObjectsToPocket(sdyalog, lp);
     return 0;
   }
 
   /// <summary>
   /// Fills the delegate holder and passes every delegate, in a fixed positional order, to
-  /// Module1.bgv, which returns the table address kept in Thunks. The order of arguments in the bgv
+  /// BridgeModule.bgv, which returns the table address kept in Thunks. The order of arguments in the bgv
   /// call is the contract with the native side, so any new callback must go into the same slot on
   /// both sides, and the final 0 argument must stay last.
   /// </summary>
   static void InternalSetThunks() {
-    var AppDomainThunks = (AppDomainThunksNative*)Module1.@new(1);
+    var AppDomainThunks = (AppDomainThunksNative*)BridgeModule.@new(1);
     Fns.doGetVersion = doGetVersion;
     Fns.MakeGenericType = MakeGenericType;
     Fns.SendOutput = SendOutput;
@@ -632,7 +632,7 @@ public unsafe partial class AppDomainThunksImplementation {
     Fns.GetBridgeInfo = GetBridgeInfo;
     // Thunks holds the address that bgv returns. GetThunksAndStick hands out the same value, and
     // unload_domain writes through it, so it must stay a valid address until the domain unloads.
-    Thunks = Module1.bgv(AppDomainThunks, 0, Fns.GetBridgeInfo, Fns.Load, Fns.NameIsEvent, Fns.GetTypeFlags, Fns.GetTypeBuilder, Fns.IsMember, Fns.IsInterfaceMethod, Fns.Destroy, Fns.GetDesc, Fns.GetProperty,
+    Thunks = BridgeModule.bgv(AppDomainThunks, 0, Fns.GetBridgeInfo, Fns.Load, Fns.NameIsEvent, Fns.GetTypeFlags, Fns.GetTypeBuilder, Fns.IsMember, Fns.IsInterfaceMethod, Fns.Destroy, Fns.GetDesc, Fns.GetProperty,
                          Fns.SetProperty, Fns.SetEventHandlerWeak, Fns.GetEventHandler, Fns.GetField, Fns.SetField, Fns.IsType,
                          Fns.IsNamespace, Fns.IsTypeOrNamespace, Fns.NewWorkspace, Fns.NewCoreExe, Fns.NewNamespace, Fns.EmitFunction, Fns.EmitField, Fns.EmitEvent, Fns.RaiseEvent, Fns.GetEventArgs, Fns.FinalizeNamespace, Fns.FinalizeWorkspace, Fns.CreateTelsalinException, Fns.CreateException, Fns.CallBaseConstructor, Fns.GetMethodDisplayForm, Fns.ExecuteMethod, Fns.BridgeStop, Fns.LoadAssembly, Fns.LoadAssemblies, Fns.Cast,
                          Fns.Compact, Fns.ListAllMetaData, Fns.InstallMetaDataForType, Fns.InUse, Fns.DisplayException, Fns.GetExceptionMessage, Fns.SameReference, Fns.GetTypeOf, Fns.ReadUnicodeFile, Fns.DupHandle,

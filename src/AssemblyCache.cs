@@ -154,7 +154,7 @@ public class AssemblyCache
       List<Assembly> xlist = new List<Assembly>();
       foreach (Assembly key in assemblyDict.Keys)
       {
-        if (Module1.AssemblyCodeBase(key) == null)
+        if (BridgeModule.AssemblyCodeBase(key) == null)
         {
           xlist.Add(key);
         }

@@ -49,7 +49,7 @@ internal unsafe partial class TelsalinNamespace {
 	public TelsalinNamespace(sTelsalinInterfaces* _telsalin, tagGCHANDLE* hac) {
 		_NamespaceDictionary = new Hashtable();
 		sdyalog = _telsalin;
-		_AssemblyCache = Module1.beu(hac, null, 1u);
+		_AssemblyCache = BridgeModule.beu(hac, null, 1u);
 	}
 
 	public uint IsInterface() {
@@ -102,11 +102,11 @@ internal unsafe partial class TelsalinNamespace {
 	/// empty name gives tDefault, and an unknown one an error when x is non-zero.
 	/// </summary>
 	public Type GetActiveType(Hashtable _NamespaceDictionary, Pocket* p, ulong flags, Type tDefault, char* desc, int x) {
-		string name = p == null ? "" : Module1.PockToString(p);
+		string name = p == null ? "" : BridgeModule.PockToString(p);
 		if (name.Length == 0)
 			return tDefault;
 		TelsalinNamespace ns = _NamespaceDictionary[name] as TelsalinNamespace;
-		Type t = ns != null ? ns._TypeBuilder : Module1._IsType(_AssemblyCache, name);
+		Type t = ns != null ? ns._TypeBuilder : BridgeModule._IsType(_AssemblyCache, name);
 		if (t == null && x != 0)
 			throw new TypeLoadException("Unknown type \"" + name + "\" for " + new string(desc));
 		return t ?? tDefault;
@@ -420,7 +420,7 @@ internal unsafe partial class TelsalinNamespace {
 		int lastDot = name.LastIndexOf('.');
 		string interfaceName = name.Substring(0, lastDot);
 		string methodName = GetPropertyAccessorName(name, flags, false);
-		Type interfaceType = Module1._IsType(_AssemblyCache, interfaceName);
+		Type interfaceType = BridgeModule._IsType(_AssemblyCache, interfaceName);
 		if (interfaceType != null) {
 			MethodInfo interfaceMethod = interfaceType.GetMethod(methodName, ArgTypes);
 			if (interfaceMethod != null) {

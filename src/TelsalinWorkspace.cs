@@ -108,7 +108,7 @@ internal class TelsalinWorkspace
 		// one bad entry does not stop the rest.
 		if (null == constructor)
 		{
-			Module1.OutputStatusString(sdyalog, 0, ("Could not find a constructor for CustomAttribute \""+ t.Name + "\" that accepts a single string parameter.\nCustom attributes that require different constructor parameters should be specified in the assembly's APL code rather than the Version Information Dialog.\nThis attribute has been omitted."), 4);
+			BridgeModule.OutputStatusString(sdyalog, 0, ("Could not find a constructor for CustomAttribute \""+ t.Name + "\" that accepts a single string parameter.\nCustom attributes that require different constructor parameters should be specified in the assembly's APL code rather than the Version Information Dialog.\nThis attribute has been omitted."), 4);
 		}
 		else
 		{
@@ -186,7 +186,7 @@ internal class TelsalinWorkspace
 
 			if (null == t)
 			{
-				Module1.OutputStatusString(sdyalog, 0, ("CustomAttribute type \"" + vikey + "\" could not be found in any of the referenced assemblies. Omitted."), 4);
+				BridgeModule.OutputStatusString(sdyalog, 0, ("CustomAttribute type \"" + vikey + "\" could not be found in any of the referenced assemblies. Omitted."), 4);
 			}
 			else
 			{
@@ -240,7 +240,7 @@ internal class TelsalinWorkspace
 						errMsg = errMsg + "\": ";
 						errMsg = errMsg + (String) (caught.Message) + "\n";
 						errMsg = errMsg + "Version set to \"0.0.0.0\"";
-						Module1.OutputStatusString(sdyalog, 0, errMsg, 4);
+						BridgeModule.OutputStatusString(sdyalog, 0, errMsg, 4);
 					}
 					break;
 				}					
@@ -278,8 +278,8 @@ internal class TelsalinWorkspace
 
 		nreflength = (0 == sreflength ? 0 : 1);
 
-		Module1.ber(64, sreflength, 1);
-		pfn_str = Module1.bes(64, nreflength, 1);
+		BridgeModule.ber(64, sreflength, 1);
+		pfn_str = BridgeModule.bes(64, nreflength, 1);
 
 		Type[] mi_2_param = new Type[2];
 

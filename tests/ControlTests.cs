@@ -32,7 +32,7 @@ public unsafe class ControlTests
         Telsalin.Interpreter.Workspace ws = TelsalinInterpreter.Default.Load("temp");
         Telsalin.Interpreter.Workspace.Instance i = ws.Instances[ws.Instances.Count - 1];
         Assert.Equal("DalvaTia.TemperatureConverterCtl2", i.ClassName);
-        Assert.Equal("100", Module1.PockToString((Pocket*)i.Fields["Value"]));
-        Assert.Equal("convert", Module1.PockToString((Pocket*)i.Fields["EventArgument"]));
+        Assert.Equal("100", BridgeModule.PockToString((Pocket*)i.Fields["Value"]));
+        Assert.Equal("convert", BridgeModule.PockToString((Pocket*)i.Fields["EventArgument"]));
     }
 }

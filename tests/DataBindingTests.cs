@@ -32,7 +32,7 @@ public unsafe class DataBindingTests
     [Fact]
     public void BoundListWritesTheVariableAndTellsItsListeners()
     {
-        var list = (DataBoundListHandler)Module1.GetSavedObject(Bind("Letters", new object[] { "a", "b" }));
+        var list = (DataBoundListHandler)BridgeModule.GetSavedObject(Bind("Letters", new object[] { "a", "b" }));
         var changes = new ArrayList();
         list.ListChanged += (o, e) => changes.Add(e.ListChangedType);
         list.CollectionChanged += (o, e) => changes.Add(e.Action);
@@ -59,7 +59,7 @@ public unsafe class DataBindingTests
     public void ItemChangedByTheInterpreterReachesCollectionListeners()
     {
         tagGCHANDLE* h = Bind("Digits", new object[] { 1, 2 });
-        var list = (DataBoundListHandler)Module1.GetSavedObject(h);
+        var list = (DataBoundListHandler)BridgeModule.GetSavedObject(h);
         var seen = new ArrayList();
         list.CollectionChanged += (o, e) => seen.Add(e);
         var update = new DATA_HANDLER_UPDATE { reason = DATA_UPDATE_REASON.UPD_CHANGED, index = 1, count = -1 };
@@ -75,7 +75,7 @@ public unsafe class DataBindingTests
         ws.Set("Cfg.Width", 3);
         ws.Set("Cfg.Title", "box");
         tagGCHANDLE* h = Bind("Cfg", null, 2, new[] { "Width", "Title" });
-        object ns = Module1.GetSavedObject(h);
+        object ns = BridgeModule.GetSavedObject(h);
         PropertyDescriptor width = TypeDescriptor.GetProperties(ns)["Width"];
         Assert.Equal(3, width.GetValue(ns));
         ws.Set("Cfg.Width", 4);
@@ -94,9 +94,9 @@ public unsafe class DataBindingTests
     public void ElementChangedReachesTheNearestSubscribedParentWithThePath()
     {
         tagGCHANDLE* outer = Bind("Outer", new object[] { 1 });
-        var inner = (DataBoundListHandler)Module1.GetSavedObject(Bind("Inner", new object[] { 2 }, 0, null, outer));
+        var inner = (DataBoundListHandler)BridgeModule.GetSavedObject(Bind("Inner", new object[] { 2 }, 0, null, outer));
         var seen = new ArrayList();
-        ((DataBoundHandler)Module1.GetSavedObject(outer)).ElementChanged += (o, e) => seen.Add(e);
+        ((DataBoundHandler)BridgeModule.GetSavedObject(outer)).ElementChanged += (o, e) => seen.Add(e);
         inner.Add(3);
         var args = (ElementChangedEventArgs)Assert.Single(seen);
         Assert.Equal(new object[] { "Inner", "Outer" }, args.Path);
@@ -106,8 +106,8 @@ public unsafe class DataBindingTests
     [Fact]
     public void DeepItemArrayTurnsANestedCollectionIntoAMatrix()
     {
-        object inner = Module1.GetSavedObject(Bind("Cells", new object[,] { { 1, 2 }, { 3, 4 } }, 1));
-        var rows = (IList)Module1.GetSavedObject(Bind("Sheet", new object[,] { { "a", inner } }, 1, new[] { "Label", "Cells" }));
+        object inner = BridgeModule.GetSavedObject(Bind("Cells", new object[,] { { 1, 2 }, { 3, 4 } }, 1));
+        var rows = (IList)BridgeModule.GetSavedObject(Bind("Sheet", new object[,] { { "a", inner } }, 1, new[] { "Label", "Cells" }));
         var row = (ITelsalinRow)rows[0];
         object[] deep = row.ItemArray(true);
         Assert.Equal("a", deep[0]);

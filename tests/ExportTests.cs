@@ -20,10 +20,10 @@ public unsafe class ExportTests
             ws.ClassNames.Add("Shapes.Box");
             ws.Functions["Scale"] = (w, i, args) =>
             {
-                var a = (object[])Module1.PockToType(w.Interfaces, args, -1, typeof(object[]));
-                return Module1.ObjectToPock(w.Interfaces, (int)a[0] * (int)a[1]);
+                var a = (object[])BridgeModule.PockToType(w.Interfaces, args, -1, typeof(object[]));
+                return BridgeModule.ObjectToPock(w.Interfaces, (int)a[0] * (int)a[1]);
             };
-            Telsalin.Interpreter.Workspace.Keep(ws.FieldDefaults, "Shapes.Box.Label", Module1.StringToPock(ws.Interfaces, "box"));
+            Telsalin.Interpreter.Workspace.Keep(ws.FieldDefaults, "Shapes.Box.Label", BridgeModule.StringToPock(ws.Interfaces, "box"));
         }
         fixed (char* name = assembly, f = file, cls = "Shapes.Box", scale = "Scale", label = "Label", width = "Width")
         {
@@ -38,7 +38,7 @@ public unsafe class ExportTests
             Service<del_EmitField>("EmitField")(null, ws.Interfaces, hws, hns, &fi);
             Service<del_EmitEvent>("EmitEvent")(null, ws.Interfaces, hws, hns, Slot(new object[] { "Resized", "System.EventHandler" }));
             Service<del_FinalizeNamespace>("FinalizeNamespace")(null, ws.Interfaces, hns, &ni);
-            var a = (Assembly)Module1.GetSavedObject(Service<del_FinalizeWorkspace>("FinalizeWorkspace")(null, ws.Interfaces, hws, &wi));
+            var a = (Assembly)BridgeModule.GetSavedObject(Service<del_FinalizeWorkspace>("FinalizeWorkspace")(null, ws.Interfaces, hws, &wi));
             return a.GetType("Shapes.Box");
         }
     }

@@ -77,12 +77,12 @@ public unsafe class PocketTests
     {
         long table = AppDomainThunksImplementation.Thunks;
         Assert.NotEqual(0, table);
-        tagGCHANDLE* h = Module1.SaveObject(new object());
-        Assert.Equal(1, Module1.IsAllocated(h));
+        tagGCHANDLE* h = BridgeModule.SaveObject(new object());
+        Assert.Equal(1, BridgeModule.IsAllocated(h));
         // Destroy is the eighth slot, as in tagDelegates.
         var destroy = (del_Destroy)Marshal.GetDelegateForFunctionPointer(((IntPtr*)table)[7], typeof(del_Destroy));
         Assert.Equal(1, destroy(null, null, h, 0));
-        Assert.Equal(0, Module1.IsAllocated(h));
+        Assert.Equal(0, BridgeModule.IsAllocated(h));
         Assert.Equal(0, destroy(null, null, h, 0));
     }
 }

@@ -15,15 +15,15 @@ public unsafe class ServiceTests
 {
     static readonly sTelsalinInterfaces* s = TelsalinInterpreter.Default.Load("ServiceTests").Interfaces;
 
-    static object Value(LOCALP* lp, Type t = null) { return Module1.PockToType(s, *(Pocket**)lp, -1, t); }
+    static object Value(LOCALP* lp, Type t = null) { return BridgeModule.PockToType(s, *(Pocket**)lp, -1, t); }
 
     static object Call(object target, string name, params object[] args)
     {
         fixed (char* n = name)
         {
-            var a = new ExecuteMethodArgs { handle = Module1.SaveObject(target), name = n, args = Slot(args), result = Slot() };
+            var a = new ExecuteMethodArgs { handle = BridgeModule.SaveObject(target), name = n, args = Slot(args), result = Slot() };
             if (Service<del_ExecuteMethod>("ExecuteMethod")(null, s, &a) == 0)
-                throw (Exception)Module1.GetSavedObject(a.exception);
+                throw (Exception)BridgeModule.GetSavedObject(a.exception);
             return Value(a.result);
         }
     }
@@ -35,7 +35,7 @@ public unsafe class ServiceTests
         fixed (char* name = "System.Text.StringBuilder")
             Assert.Equal(1, Service<del_IsType>("IsType")(null, s, null, name, &type));
         tagGCHANDLE* sb = Service<del_Load>("Load")(null, s, null, null, type, Slot("APL"));
-        var o = Module1.GetSavedObject(sb);
+        var o = BridgeModule.GetSavedObject(sb);
         Call(o, "Append", 42);
         Call(o, "Append", '!');
         LOCALP* text = Slot();
@@ -70,14 +70,14 @@ public unsafe class ServiceTests
         var o = new Overloads();
         fixed (char* number = "Number", none = "None")
         {
-            var a = new AccessPropertyArgs { handle = Module1.SaveObject(o), name = number, value = Slot(7) };
+            var a = new AccessPropertyArgs { handle = BridgeModule.SaveObject(o), name = number, value = Slot(7) };
             Assert.Equal(1, Service<del_SetProperty>("SetProperty")(null, s, &a));
             a.value = Slot();
             Assert.Equal(1, Service<del_GetProperty>("GetProperty")(null, s, &a));
             Assert.Equal(7, Value(a.value));
             a.name = none;
             Assert.Equal(0, Service<del_GetProperty>("GetProperty")(null, s, &a));
-            Assert.IsType<MissingMemberException>(Module1.GetSavedObject(a.exception));
+            Assert.IsType<MissingMemberException>(BridgeModule.GetSavedObject(a.exception));
         }
     }
 
@@ -88,7 +88,7 @@ public unsafe class ServiceTests
         {
             fixed (char* n = name)
             {
-                var a = new AccessPropertyArgs { type = Module1.SaveObject(typeof(Diagnostics)), name = n, value = Slot() };
+                var a = new AccessPropertyArgs { type = BridgeModule.SaveObject(typeof(Diagnostics)), name = n, value = Slot() };
                 Assert.Equal(1, Service<del_GetProperty>("GetProperty")(null, s, &a));
                 return Value(a.value);
             }
@@ -105,7 +105,7 @@ public unsafe class ServiceTests
     [Fact]
     public void OperatorsBetweenTwoValues()
     {
-        tagGCHANDLE* l = Module1.SaveObject(TimeSpan.FromMinutes(90)), r = Module1.SaveObject(TimeSpan.FromMinutes(30));
+        tagGCHANDLE* l = BridgeModule.SaveObject(TimeSpan.FromMinutes(90)), r = BridgeModule.SaveObject(TimeSpan.FromMinutes(30));
         LOCALP* res = Slot();
         Assert.Equal(1, Service<del_RunOperator>("RunOperator")(null, s, null, l, r, res, 0));
         Assert.Equal(TimeSpan.FromHours(2), Value(res));
@@ -113,7 +113,7 @@ public unsafe class ServiceTests
         Assert.Equal(0, Value(res));
         Assert.Equal(1, Service<del_RunmOperator>("RunmOperator")(null, s, res, r, 0));
         Assert.Equal(TimeSpan.FromMinutes(-30), Value(res));
-        Assert.Equal(0, Service<del_RunOperator>("RunOperator")(null, s, null, l, Module1.SaveObject(new object()), res, 0));
+        Assert.Equal(0, Service<del_RunOperator>("RunOperator")(null, s, null, l, BridgeModule.SaveObject(new object()), res, 0));
     }
 
     [Fact]

@@ -12,7 +12,7 @@ public unsafe class SessionTests
 {
     static readonly Telsalin.Interpreter.Workspace ws = TelsalinInterpreter.Default.Load("SessionTests");
 
-    static object Value(LOCALP* lp) { return Module1.PockToType(ws.Interfaces, *(Pocket**)lp, -1, null); }
+    static object Value(LOCALP* lp) { return BridgeModule.PockToType(ws.Interfaces, *(Pocket**)lp, -1, null); }
 
     public class Source
     {
@@ -26,12 +26,12 @@ public unsafe class SessionTests
         var calls = new List<object[]>();
         ws.Functions["OnChanged"] = (w, i, args) =>
         {
-            calls.Add((object[])Module1.PockToType(w.Interfaces, args, -1, typeof(object[])));
+            calls.Add((object[])BridgeModule.PockToType(w.Interfaces, args, -1, typeof(object[])));
             return null;
         };
         var source = new Source();
         var events = new Hashtable();
-        tagGCHANDLE* h = Module1.SaveObject(source), he = Module1.SaveObject(events);
+        tagGCHANDLE* h = BridgeModule.SaveObject(source), he = BridgeModule.SaveObject(events);
         fixed (byte* name = Encoding.ASCII.GetBytes("Changed\0"), fn = Encoding.ASCII.GetBytes("OnChanged\0"))
             Assert.Equal(1, Service<del_SetEventHandlerWeak>("SetEventHandlerWeak")(null, ws.Interfaces, h, -1, he, new WEAK_REFERENCE(), new WEAK_REFERENCE(), name, fn));
         source.Fire("Width");
@@ -50,17 +50,17 @@ public unsafe class SessionTests
     [Fact]
     public void ExceptionFromAplCarriesNumberMessageAndInner()
     {
-        tagGCHANDLE* inner = Module1.SaveObject(new FormatException("bad"));
+        tagGCHANDLE* inner = BridgeModule.SaveObject(new FormatException("bad"));
         fixed (char* msg = "DOMAIN ERROR", stack = "Fn[2]", source = "ws")
         {
-            var e = (TelsalinException)Module1.GetSavedObject(Service<del_CreateTelsalinException>("CreateTelsalinException")(null, ws.Interfaces, 11, msg, stack, source, inner));
+            var e = (TelsalinException)BridgeModule.GetSavedObject(Service<del_CreateTelsalinException>("CreateTelsalinException")(null, ws.Interfaces, 11, msg, stack, source, inner));
             Assert.Equal(11, e.ErrorNumber);
             Assert.Equal("DOMAIN ERROR", e.Message);
             Assert.Equal("Fn[2]", e.StackTrace);
             Assert.IsType<FormatException>(e.InnerException);
         }
         byte* ascii = stackalloc byte[8];
-        Assert.Equal(7, Service<del_GetExceptionMessage>("GetExceptionMessage")(null, ws.Interfaces, Module1.SaveObject(new Exception("LENGTH ERROR")), (char*)ascii, 1, 8));
+        Assert.Equal(7, Service<del_GetExceptionMessage>("GetExceptionMessage")(null, ws.Interfaces, BridgeModule.SaveObject(new Exception("LENGTH ERROR")), (char*)ascii, 1, 8));
         Assert.Equal("LENGTH ", new string((sbyte*)ascii));
         // With the interpreter's table a character is written as its place in it, '?' where absent.
         char* table = stackalloc char[256];
@@ -68,15 +68,15 @@ public unsafe class SessionTests
             table[i] = (char)i;
         table['E'] = '⍴';
         Service<del_SetUnicodeTable>("SetUnicodeTable")(null, ws.Interfaces, table);
-        Service<del_GetExceptionMessage>("GetExceptionMessage")(null, ws.Interfaces, Module1.SaveObject(new Exception("⍴ ERROR")), (char*)ascii, 1, 8);
-        Module1.UnicodeTable = null;
+        Service<del_GetExceptionMessage>("GetExceptionMessage")(null, ws.Interfaces, BridgeModule.SaveObject(new Exception("⍴ ERROR")), (char*)ascii, 1, 8);
+        BridgeModule.UnicodeTable = null;
         Assert.Equal("E ?RROR", new string((sbyte*)ascii));
     }
 
     [Fact]
     public void EnumeratingAListGivesAllItemsThenEnd()
     {
-        tagGCHANDLE* en = Service<del_EnumeratorCreate>("EnumeratorCreate")(null, ws.Interfaces, Module1.SaveObject(new List<int> { 4, 5, 6 }));
+        tagGCHANDLE* en = Service<del_EnumeratorCreate>("EnumeratorCreate")(null, ws.Interfaces, BridgeModule.SaveObject(new List<int> { 4, 5, 6 }));
         LOCALP* item = Slot();
         var seen = new List<object>();
         while (Service<del_EnumeratorGetNext>("EnumeratorGetNext")(null, ws.Interfaces, en, item) != 0)
@@ -99,10 +99,10 @@ public unsafe class SessionTests
         var values = new[] { 3m, -1m, 2m };
         tagGCHANDLE** h = stackalloc tagGCHANDLE*[3];
         for (int i = 0; i < 3; i++)
-            h[i] = Module1.SaveObject(values[i]);
+            h[i] = BridgeModule.SaveObject(values[i]);
         Assert.Equal(1, Service<del_SortRefArray>("SortRefArray")(null, ws.Interfaces, h, 3, 0));
-        Assert.Equal(new object[] { 3m, 2m, -1m }, new[] { Module1.GetSavedObject(h[0]), Module1.GetSavedObject(h[1]), Module1.GetSavedObject(h[2]) });
-        h[0] = Module1.SaveObject(new object());
+        Assert.Equal(new object[] { 3m, 2m, -1m }, new[] { BridgeModule.GetSavedObject(h[0]), BridgeModule.GetSavedObject(h[1]), BridgeModule.GetSavedObject(h[2]) });
+        h[0] = BridgeModule.SaveObject(new object());
         Assert.Equal(0, Service<del_SortRefArray>("SortRefArray")(null, ws.Interfaces, h, 3, 1));
     }
 }

@@ -24,12 +24,12 @@ namespace Telsalin
 	{
 		public static long CreateCount
 		{
-			get { return Module1.ToTelsalinCreateCount(); }
+			get { return BridgeModule.ToTelsalinCreateCount(); }
 		}
 
 		public static long DisposeCount
 		{
-			get { return Module1.ToTelsalinDisposeCount(); }
+			get { return BridgeModule.ToTelsalinDisposeCount(); }
 		}
 		/// <summary>
 		/// Returns the extreme finite doubles so a round trip can be checked for loss of range.

@@ -2,7 +2,7 @@ namespace Telsalin
 {
   /// <summary>
   /// Element types of a pocket. Each element of a NESTED pocket is a Pocket*, and each element of
-  /// an OBJECT pocket is a handle (Module1.SaveObject), 0 for null.
+  /// an OBJECT pocket is a handle (BridgeModule.SaveObject), 0 for null.
   /// </summary>
   public class Interop
   {

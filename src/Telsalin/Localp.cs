@@ -1066,7 +1066,7 @@ namespace Telsalin
       {
         ull = Localp.null_index();
         // Decodes the pocket currently at the top level of this array.
-        str = Module1.PockToString(*this.get_pp(ull));
+        str = BridgeModule.PockToString(*this.get_pp(ull));
       }
       finally
       {
@@ -1086,7 +1086,7 @@ namespace Telsalin
       {
         ull = new ulong[1];
         ull[0] = (ulong)index;
-        str = Module1.PockToString(*this.get_pp(ull));
+        str = BridgeModule.PockToString(*this.get_pp(ull));
       }
       finally
       {
@@ -1106,7 +1106,7 @@ namespace Telsalin
       {
         ull = new ulong[1];
         ull[0] = index;
-        str = Module1.PockToString(*this.get_pp(ull));
+        str = BridgeModule.PockToString(*this.get_pp(ull));
       }
       finally
       {
@@ -1125,7 +1125,7 @@ namespace Telsalin
       try
       {
         ull = Localp.new_shape(index);
-        str = Module1.PockToString(*this.get_pp(ull));
+        str = BridgeModule.PockToString(*this.get_pp(ull));
       }
       finally
       {
@@ -1142,7 +1142,7 @@ namespace Telsalin
       string str;
       try
       {
-        str = Module1.PockToString(*this.get_pp(index));
+        str = BridgeModule.PockToString(*this.get_pp(index));
       }
       finally
       {
@@ -1913,7 +1913,7 @@ namespace Telsalin
       {
         pocketPointer = *this.get_pp(index);
         // A null t is passed through when no target type is given.
-        obj = Module1.PockToType(this.sdyalog, pocketPointer, -1, t);
+        obj = BridgeModule.PockToType(this.sdyalog, pocketPointer, -1, t);
       }
       finally
       {
@@ -2008,7 +2008,7 @@ namespace Telsalin
         // before the conversion.
         this.get_pp(index);
         // The new pocket is built from obj and then installed at the same index.
-        pocketPointer = Module1.ObjectToPock(this.sdyalog, obj);
+        pocketPointer = BridgeModule.ObjectToPock(this.sdyalog, obj);
         intPtr = this.install(pocketPointer, index);
       }
       finally
@@ -2100,7 +2100,7 @@ namespace Telsalin
       {
         this.get_pp(index);
         // The same order as objtopock: resolve the index, convert the string, then install it.
-        pocketPointer = Module1.StringToPock(this.sdyalog, s);
+        pocketPointer = BridgeModule.StringToPock(this.sdyalog, s);
         intPtr = this.install(pocketPointer, index);
       }
       finally
@@ -2610,7 +2610,7 @@ namespace Telsalin
       {
         throw new AccessException();
       }
-      return Module1.PockBound(p);
+      return BridgeModule.PockBound(p);
     }
 
     internal unsafe Pocket** get_pp(ulong[] index)
@@ -2620,11 +2620,11 @@ namespace Telsalin
       {
         Pocket* p = *pp;
         // Only an element of a nested array can be stepped into, and only within its bound.
-        if (p == null || Module1.PockType(p) != Interop.ELTYPES.NESTED || i >= Module1.PockBound(p))
+        if (p == null || BridgeModule.PockType(p) != Interop.ELTYPES.NESTED || i >= BridgeModule.PockBound(p))
         {
           throw new AccessException();
         }
-        pp = (Pocket**)Module1.PockData(p) + i;
+        pp = (Pocket**)BridgeModule.PockData(p) + i;
       }
       GC.KeepAlive(this);
       return pp;
@@ -2635,7 +2635,7 @@ namespace Telsalin
       Pocket** pp = this.get_pp(index);
       if (*pp != p)
       {
-        Module1.FreePock(*pp);
+        BridgeModule.FreePock(*pp);
         *pp = p;
       }
       GC.KeepAlive(this);
@@ -2660,7 +2660,7 @@ namespace Telsalin
       {
         throw new AccessException();
       }
-      return Module1.PockShape(p);
+      return BridgeModule.PockShape(p);
     }
 
     public unsafe bool isnull(ulong[] index)
@@ -2678,9 +2678,9 @@ namespace Telsalin
       {
         return;
       }
-      Pocket* q = Module1.NewPock(Module1.PockType(p), Module1.PockShape(p));
-      ulong n = Module1.PockBound(p) * (ulong)Module1.ElementSize(Module1.PockType(p));
-      Buffer.MemoryCopy(Module1.PockData(p), Module1.PockData(q), n, n);
+      Pocket* q = BridgeModule.NewPock(BridgeModule.PockType(p), BridgeModule.PockShape(p));
+      ulong n = BridgeModule.PockBound(p) * (ulong)BridgeModule.ElementSize(BridgeModule.PockType(p));
+      Buffer.MemoryCopy(BridgeModule.PockData(p), BridgeModule.PockData(q), n, n);
       *this.get_pp(index) = q;
       Marshal.FreeHGlobal((IntPtr)p);
     }
@@ -2692,13 +2692,13 @@ namespace Telsalin
       {
         throw new AccessException();
       }
-      return (IntPtr)Module1.PockData(p);
+      return (IntPtr)BridgeModule.PockData(p);
     }
 
     public unsafe IntPtr mkarray(Interop.ELTYPES eltype, ulong[] shape, ulong[] index)
     {
       this.get_pp(index);
-      return this.install(Module1.NewPock(eltype, shape), index);
+      return this.install(BridgeModule.NewPock(eltype, shape), index);
     }
 
     /// <summary>
@@ -2713,25 +2713,25 @@ namespace Telsalin
       {
         throw new AccessException();
       }
-      Interop.ELTYPES t = Module1.PockType(p);
-      ulong had = Module1.PockBound(p);
-      Pocket* q = Module1.NewPock(t, els);
-      ulong keep = Math.Min(had, Module1.PockBound(q));
-      ulong size = (ulong)Module1.ElementSize(t);
-      Buffer.MemoryCopy(Module1.PockData(p), Module1.PockData(q), keep * size, keep * size);
+      Interop.ELTYPES t = BridgeModule.PockType(p);
+      ulong had = BridgeModule.PockBound(p);
+      Pocket* q = BridgeModule.NewPock(t, els);
+      ulong keep = Math.Min(had, BridgeModule.PockBound(q));
+      ulong size = (ulong)BridgeModule.ElementSize(t);
+      Buffer.MemoryCopy(BridgeModule.PockData(p), BridgeModule.PockData(q), keep * size, keep * size);
       // Nested elements and handles past the new end are released with the old block.
       for (ulong j = 0; j < keep && (t == Interop.ELTYPES.NESTED || t == Interop.ELTYPES.OBJECT); j++)
       {
-        ((long*)Module1.PockData(p))[j] = 0;
+        ((long*)BridgeModule.PockData(p))[j] = 0;
       }
       *pp = q;
-      Module1.FreePock(p);
+      BridgeModule.FreePock(p);
     }
 
     private unsafe Pocket* scalar(ulong[] index)
     {
       Pocket* p = *this.get_pp(index);
-      if (p == null || Module1.PockBound(p) != 1)
+      if (p == null || BridgeModule.PockBound(p) != 1)
       {
         throw new AccessException();
       }
@@ -2741,12 +2741,12 @@ namespace Telsalin
     public unsafe double pocktodouble(ulong[] index)
     {
       Pocket* p = this.scalar(index);
-      switch (Module1.PockType(p))
+      switch (BridgeModule.PockType(p))
       {
         case Interop.ELTYPES.INT32:
-          return *(int*)Module1.PockData(p);
+          return *(int*)BridgeModule.PockData(p);
         case Interop.ELTYPES.DOUBLE:
-          return *(double*)Module1.PockData(p);
+          return *(double*)BridgeModule.PockData(p);
       }
       throw new InvalidCastException();
     }
@@ -2754,9 +2754,9 @@ namespace Telsalin
     public unsafe int pocktoint32(ulong[] index)
     {
       Pocket* p = this.scalar(index);
-      if (Module1.PockType(p) == Interop.ELTYPES.INT32)
+      if (BridgeModule.PockType(p) == Interop.ELTYPES.INT32)
       {
-        return *(int*)Module1.PockData(p);
+        return *(int*)BridgeModule.PockData(p);
       }
       double d = this.pocktodouble(index);
       // A whole number in range converts; a fraction can't be an integer.
@@ -2770,16 +2770,16 @@ namespace Telsalin
     public unsafe IntPtr doubletopock(double d, ulong[] index)
     {
       this.get_pp(index);
-      Pocket* p = Module1.NewPock(Interop.ELTYPES.DOUBLE, Localp.null_index());
-      *(double*)Module1.PockData(p) = d;
+      Pocket* p = BridgeModule.NewPock(Interop.ELTYPES.DOUBLE, Localp.null_index());
+      *(double*)BridgeModule.PockData(p) = d;
       return this.install(p, index);
     }
 
     public unsafe IntPtr int32topock(int i, ulong[] index)
     {
       this.get_pp(index);
-      Pocket* p = Module1.NewPock(Interop.ELTYPES.INT32, Localp.null_index());
-      *(int*)Module1.PockData(p) = i;
+      Pocket* p = BridgeModule.NewPock(Interop.ELTYPES.INT32, Localp.null_index());
+      *(int*)BridgeModule.PockData(p) = i;
       return this.install(p, index);
     }
 
@@ -2791,19 +2791,19 @@ namespace Telsalin
     public unsafe bool prototype(Localp to, ulong[] index)
     {
       Pocket* p = *this.get_pp(index);
-      while (p != null && Module1.PockType(p) == Interop.ELTYPES.NESTED && Module1.PockBound(p) > 0)
+      while (p != null && BridgeModule.PockType(p) == Interop.ELTYPES.NESTED && BridgeModule.PockBound(p) > 0)
       {
-        p = *(Pocket**)Module1.PockData(p);
+        p = *(Pocket**)BridgeModule.PockData(p);
       }
       if (p == null)
       {
         return false;
       }
-      Interop.ELTYPES t = Module1.PockType(p);
-      Pocket* q = Module1.NewPock(t == Interop.ELTYPES.NESTED ? Interop.ELTYPES.INT32 : t, Localp.null_index());
+      Interop.ELTYPES t = BridgeModule.PockType(p);
+      Pocket* q = BridgeModule.NewPock(t == Interop.ELTYPES.NESTED ? Interop.ELTYPES.INT32 : t, Localp.null_index());
       if (t == Interop.ELTYPES.CHAR)
       {
-        *(char*)Module1.PockData(q) = ' ';
+        *(char*)BridgeModule.PockData(q) = ' ';
       }
       to.install(q);
       GC.KeepAlive(this);

@@ -74,7 +74,7 @@ namespace Telsalin
       i.Disposed = true;
       foreach (IntPtr p in i.Fields.Values)
       {
-        Module1.FreePock((Pocket*)p);
+        BridgeModule.FreePock((Pocket*)p);
       }
       i.Fields.Clear();
       Interlocked.Increment(ref DisposeCount);
@@ -99,7 +99,7 @@ namespace Telsalin
       FieldInfo f = type.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
       object value = this.Initial(name, f.FieldType);
       f.SetValue(null, value);
-      Workspace.Keep(_ws.SharedFields, Workspace.Key(_className, name), Module1.ObjectToPock(_ws.Interfaces, value));
+      Workspace.Keep(_ws.SharedFields, Workspace.Key(_className, name), BridgeModule.ObjectToPock(_ws.Interfaces, value));
     }
 
     private object Initial(string name, Type type)
@@ -109,7 +109,7 @@ namespace Telsalin
       {
         return type.IsValueType ? Activator.CreateInstance(type) : null;
       }
-      return Module1.PockToType(_ws.Interfaces, (Pocket*)p, -1, type);
+      return BridgeModule.PockToType(_ws.Interfaces, (Pocket*)p, -1, type);
     }
 
     /// <summary>
@@ -134,14 +134,14 @@ namespace Telsalin
       {
         return this.Initial(name, type);
       }
-      return Module1.PockToType(_ws.Interfaces, (Pocket*)p, -1, type);
+      return BridgeModule.PockToType(_ws.Interfaces, (Pocket*)p, -1, type);
     }
 
     public void SetTriggeredField(int idx, string name, object value, Type type)
     {
       string key;
       Dictionary<string, IntPtr> fields = this.FieldsOf(idx, name, out key);
-      Workspace.Keep(fields, key, Module1.ObjectToPock(_ws.Interfaces, value));
+      Workspace.Keep(fields, key, BridgeModule.ObjectToPock(_ws.Interfaces, value));
     }
 
     /// <summary>
@@ -150,7 +150,7 @@ namespace Telsalin
     /// </summary>
     public object Invoke(int idx, string name, object[] args, Type result)
     {
-      return Module1.CallApl(_ws, name, idx, args, result);
+      return BridgeModule.CallApl(_ws, name, idx, args, result);
     }
   }
 

@@ -26,19 +26,19 @@ public static unsafe class Host
         var lp = (LOCALP*)Marshal.AllocHGlobal(sizeof(LOCALP));
         *lp = new LOCALP();
         if (value != null)
-            Module1.ObjectToPock(s, value, lp);
+            BridgeModule.ObjectToPock(s, value, lp);
         return lp;
     }
 
     static object Value(LOCALP* lp)
     {
-        object v = Module1.PockToType(s, *(Pocket**)lp, -1, null);
-        return v is Array ? string.Join(" ", (object[])Module1.PockToType(s, *(Pocket**)lp, -1, typeof(object[]))) : v;
+        object v = BridgeModule.PockToType(s, *(Pocket**)lp, -1, null);
+        return v is Array ? string.Join(" ", (object[])BridgeModule.PockToType(s, *(Pocket**)lp, -1, typeof(object[]))) : v;
     }
 
     static string Error(tagGCHANDLE* exception)
     {
-        return ((Exception)Module1.GetSavedObject(exception)).Message;
+        return ((Exception)BridgeModule.GetSavedObject(exception)).Message;
     }
 
     static void Main(string[] args)
@@ -56,7 +56,7 @@ public static unsafe class Host
 
             tagGCHANDLE* type;
             Service<del_IsType>("IsType")(null, s, ac, sb, &type);
-            Console.WriteLine("type found: {0}", Module1.GetSavedObject(type));
+            Console.WriteLine("type found: {0}", BridgeModule.GetSavedObject(type));
 
             tagGCHANDLE* obj = Service<del_Load>("Load")(null, s, ac, null, type, Slot("Hello"));
             var call = new ExecuteMethodArgs { handle = obj, name = append, args = Slot(", world"), result = Slot() };
@@ -95,7 +95,7 @@ public static unsafe class Host
             var list = new System.Collections.ObjectModel.ObservableCollection<int>();
             var events = new System.Collections.Hashtable();
             fixed (byte* changed = System.Text.Encoding.ASCII.GetBytes("CollectionChanged\0"), onChanged = System.Text.Encoding.ASCII.GetBytes("OnChanged\0"))
-                Service<del_SetEventHandlerWeak>("SetEventHandlerWeak")(null, s, Module1.SaveObject(list), -1, Module1.SaveObject(events), new WEAK_REFERENCE(), new WEAK_REFERENCE(), changed, onChanged);
+                Service<del_SetEventHandlerWeak>("SetEventHandlerWeak")(null, s, BridgeModule.SaveObject(list), -1, BridgeModule.SaveObject(events), new WEAK_REFERENCE(), new WEAK_REFERENCE(), changed, onChanged);
             list.Add(3);
             list.Add(1);
             list.Add(2);
@@ -109,7 +109,7 @@ public static unsafe class Host
             }
 
             // the collection enumerated
-            tagGCHANDLE* en = Service<del_EnumeratorCreate>("EnumeratorCreate")(null, s, Module1.SaveObject(list));
+            tagGCHANDLE* en = Service<del_EnumeratorCreate>("EnumeratorCreate")(null, s, BridgeModule.SaveObject(list));
             LOCALP* item = Slot();
             Console.Write("enumerated:");
             while (Service<del_EnumeratorGetNext>("EnumeratorGetNext")(null, s, en, item) != 0)
@@ -120,9 +120,9 @@ public static unsafe class Host
             var times = new[] { TimeSpan.FromHours(3), TimeSpan.FromHours(1), TimeSpan.FromHours(2) };
             tagGCHANDLE** handles = stackalloc tagGCHANDLE*[3];
             for (int i = 0; i < 3; i++)
-                handles[i] = Module1.SaveObject(times[i]);
+                handles[i] = BridgeModule.SaveObject(times[i]);
             Service<del_SortRefArray>("SortRefArray")(null, s, handles, 3, 1);
-            Console.WriteLine("sorted: {0} {1} {2}", Module1.GetSavedObject(handles[0]), Module1.GetSavedObject(handles[1]), Module1.GetSavedObject(handles[2]));
+            Console.WriteLine("sorted: {0} {1} {2}", BridgeModule.GetSavedObject(handles[0]), BridgeModule.GetSavedObject(handles[1]), BridgeModule.GetSavedObject(handles[2]));
         }
 
         // a class of the workspace exported to an assembly file, then loaded and used
@@ -174,17 +174,17 @@ public static unsafe class Host
             Service<del_NewDataBoundHandler>("NewDataBoundHandler")(null, s, &info);
             scores = info.handler;
         }
-        var list = (System.ComponentModel.IBindingList)Module1.GetSavedObject(names);
+        var list = (System.ComponentModel.IBindingList)BridgeModule.GetSavedObject(names);
         int changes = 0;
         list.ListChanged += (o, e) => changes++;
         var form = new System.Windows.Forms.Form { Width = 500, Height = 400 };
         var box = new System.Windows.Forms.ListBox { DataSource = list, Top = 0, Height = 80 };
-        var grid = new System.Windows.Forms.DataGridView { DataSource = Module1.GetSavedObject(scores), Top = 90, Width = 300, Height = 120 };
+        var grid = new System.Windows.Forms.DataGridView { DataSource = BridgeModule.GetSavedObject(scores), Top = 90, Width = 300, Height = 120 };
         tagGCHANDLE* button;
         tagGCHANDLE* container;
         fixed (char* type = "System.Windows.Forms.Button")
             container = Service<del_NetControlLoad>("NetControlLoad")(null, s, null, type, Slot(), &button);
-        var holder = (System.Windows.Forms.Control)Module1.GetSavedObject(container);
+        var holder = (System.Windows.Forms.Control)BridgeModule.GetSavedObject(container);
         holder.Top = 220;
         form.Controls.AddRange(new[] { box, grid, holder });
         form.Show();
@@ -210,7 +210,7 @@ public static unsafe class Host
         Console.WriteLine("APL set Scores[2;2] to 25; DataGridView shows: {0}", Grid(grid));
 
         holder.Size = new System.Drawing.Size(240, 60);
-        var inner = (System.Windows.Forms.Control)Module1.GetSavedObject(button);
+        var inner = (System.Windows.Forms.Control)BridgeModule.GetSavedObject(button);
         Console.WriteLine("container {0} holds {1} of size {2}", holder.Size, inner.GetType().Name, inner.Size);
         form.Close();
     }

@@ -73,12 +73,12 @@ namespace Telsalin.Interpreter
       IntPtr p;
       if (!Variables.TryGetValue(variable, out p))
         throw new MissingFieldException("VALUE ERROR: " + variable);
-      return Module1.PockToType(Interfaces, (Pocket*)p, -1, type);
+      return BridgeModule.PockToType(Interfaces, (Pocket*)p, -1, type);
     }
 
     internal void Set(string variable, object value)
     {
-      Keep(Variables, variable, Module1.ObjectToPock(Interfaces, value));
+      Keep(Variables, variable, BridgeModule.ObjectToPock(Interfaces, value));
     }
 
     internal class Instance
@@ -93,13 +93,13 @@ namespace Telsalin.Interpreter
       Name = name;
       Interfaces = (sTelsalinInterfaces*)Marshal.AllocHGlobal(sizeof(sTelsalinInterfaces));
       *Interfaces = new sTelsalinInterfaces();
-      Interfaces->interpreter = Module1.SaveObject(this);
+      Interfaces->interpreter = BridgeModule.SaveObject(this);
       Workspaces.Fill(this);
     }
 
     internal static Workspace From(sTelsalinInterfaces* sdyalog)
     {
-      return sdyalog == null ? null : Module1.GetSavedObject(sdyalog->interpreter) as Workspace;
+      return sdyalog == null ? null : BridgeModule.GetSavedObject(sdyalog->interpreter) as Workspace;
     }
 
     internal static string Key(string className, string name)
@@ -114,7 +114,7 @@ namespace Telsalin.Interpreter
     {
       IntPtr old;
       if (d.TryGetValue(key, out old))
-        Module1.FreePock((Pocket*)old);
+        BridgeModule.FreePock((Pocket*)old);
       d[key] = (IntPtr)p;
     }
 

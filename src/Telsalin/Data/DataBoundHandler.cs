@@ -35,7 +35,7 @@ namespace Telsalin.Data {
             _id = src._id;
             _token = src._token;
             object ignore = this;
-            Module1.SyncDoDataBind(_sdyalog,5/*CASE SYNC_DATABIND_ACTION.COPY_FROM */, ref _id, ref _token, null, 0, 0, null, ref ignore);
+            BridgeModule.SyncDoDataBind(_sdyalog,5/*CASE SYNC_DATABIND_ACTION.COPY_FROM */, ref _id, ref _token, null, 0, 0, null, ref ignore);
             // Keeps this alive until the native call above has returned.
             GC.KeepAlive(this);
         }
@@ -70,7 +70,7 @@ namespace Telsalin.Data {
             _SupportsCopyTo = true;
             if (parent != null) {
                 Object parentObj;
-                parentObj = (Object)Module1.GetSavedObject(parent);
+                parentObj = (Object)BridgeModule.GetSavedObject(parent);
                 _parent = (DataBoundHandler)parentObj;
                 // A child takes the parent's SupportsCopyTo flag, so CopyTo behaves the same all
                 // the way down the tree.
@@ -97,7 +97,7 @@ namespace Telsalin.Data {
                 // A bound object is sent as an id/token reference and not as the wrapper itself.
                 value = new DataBoundNamespaceReference(h._id, h._token);
             }
-            r = Module1.SyncDoDataBind(_sdyalog, 1 /*SYNC_DATABIND_ACTION.ADD*/, ref _id, ref _token, null, i, 0, null, ref value);
+            r = BridgeModule.SyncDoDataBind(_sdyalog, 1 /*SYNC_DATABIND_ACTION.ADD*/, ref _id, ref _token, null, i, 0, null, ref value);
 
             // -1 means the add failed, so the count only grows on success.
             int added = r != -1 ? 1 : 0;
@@ -114,7 +114,7 @@ namespace Telsalin.Data {
 
         unsafe internal int HandlerRemove(String name, int i, Object value, bool raise) {
             int r;
-            r = Module1.SyncDoDataBind(_sdyalog, 2 /*SYNC_DATABIND_ACTION.REMOVE*/, ref _id, ref _token, null, i, 0, null, ref value);
+            r = BridgeModule.SyncDoDataBind(_sdyalog, 2 /*SYNC_DATABIND_ACTION.REMOVE*/, ref _id, ref _token, null, i, 0, null, ref value);
 
             // -1 means nothing was removed, so the count is left as it was.
             int removed = r != -1 ? 1 : 0;
@@ -131,13 +131,13 @@ namespace Telsalin.Data {
         unsafe internal Object HandlerGetItem(String name, int i) {
             Object r = null;
             // An index of -1 reads the whole named value and not a single element.
-            Module1.SyncDoDataBind(_sdyalog, 0 /*SYNC_DATABIND_ACTION.GET_ITEM_VALUE*/, ref _id, ref _token, name, i, 0, null, ref r);
+            BridgeModule.SyncDoDataBind(_sdyalog, 0 /*SYNC_DATABIND_ACTION.GET_ITEM_VALUE*/, ref _id, ref _token, name, i, 0, null, ref r);
             GC.KeepAlive(this);
             return r;
         }
 
         unsafe internal void HandlerSetItem(String name, int i, Object value, bool raise) {
-            int r = Module1.SyncDoDataBind(_sdyalog, 3 /*SYNC_DATABIND_ACTION.SET_ITEM_VALUE*/, ref _id, ref _token, name, i, 0, null, ref value);
+            int r = BridgeModule.SyncDoDataBind(_sdyalog, 3 /*SYNC_DATABIND_ACTION.SET_ITEM_VALUE*/, ref _id, ref _token, name, i, 0, null, ref value);
             // Events are raised only when the interpreter returns nonzero.
             if (0 != r) {
                 if (raise) {
@@ -151,13 +151,13 @@ namespace Telsalin.Data {
             // A null value is never sent to the interpreter and reports not found.
             if (null == value)
                 return -1;
-            int r = Module1.SyncDoDataBind(_sdyalog, 4 /*SYNC_DATABIND_ACTION.INDEX_OF*/, ref _id, ref _token, null, -1, 0, null, ref value);
+            int r = BridgeModule.SyncDoDataBind(_sdyalog, 4 /*SYNC_DATABIND_ACTION.INDEX_OF*/, ref _id, ref _token, null, -1, 0, null, ref value);
             GC.KeepAlive(this);
             return r;
         }
 
         unsafe internal int HandlerAddRow(int row_index, int* pick, int npick, Object value) {
-            int r = Module1.SyncDoDataBind(_sdyalog, 11 /*SYNC_DATABIND_ACTION.ADDROW*/, ref _id, ref _token, row_index, pick, npick, null, ref value);
+            int r = BridgeModule.SyncDoDataBind(_sdyalog, 11 /*SYNC_DATABIND_ACTION.ADDROW*/, ref _id, ref _token, row_index, pick, npick, null, ref value);
             // A row add counts as done unless the result is -1.
             if (r != -1) {
                 _rows++;
@@ -168,7 +168,7 @@ namespace Telsalin.Data {
         unsafe internal int HandlerRemoveRow(int row_index, int* pick, int npick) {
             int r;
             Object ignore = null;
-            r = Module1.SyncDoDataBind(_sdyalog, 10 /*SYNC_DATABIND_ACTION.REMOVEROW*/, ref _id, ref _token, row_index, pick, npick, null, ref ignore);
+            r = BridgeModule.SyncDoDataBind(_sdyalog, 10 /*SYNC_DATABIND_ACTION.REMOVEROW*/, ref _id, ref _token, row_index, pick, npick, null, ref ignore);
             // A row remove counts as done only on exactly 0, which is a different rule from
             // HandlerAddRow.
             if (r == 0) {
@@ -179,13 +179,13 @@ namespace Telsalin.Data {
 
         unsafe internal Object HandlerGetCell(int* pick, int npick, Type type) {
             Object r = null;
-            Module1.SyncDoDataBind(_sdyalog, 8 /*SYNC_DATABIND_ACTION.GET_CELL*/, ref _id, ref _token, -1, pick, npick, type, ref r);
+            BridgeModule.SyncDoDataBind(_sdyalog, 8 /*SYNC_DATABIND_ACTION.GET_CELL*/, ref _id, ref _token, -1, pick, npick, type, ref r);
             GC.KeepAlive(this);
             return r;
         }
 
         unsafe internal int HandlerSetCell(int* pick, int npick, Object value) {
-            int r = Module1.SyncDoDataBind(_sdyalog, 9 /*SYNC_DATABIND_ACTION.SET_CELL*/, ref _id, ref _token, -1, pick, npick, null, ref value);
+            int r = BridgeModule.SyncDoDataBind(_sdyalog, 9 /*SYNC_DATABIND_ACTION.SET_CELL*/, ref _id, ref _token, -1, pick, npick, null, ref value);
             GC.KeepAlive(this);
             return r;
         }
@@ -263,7 +263,7 @@ namespace Telsalin.Data {
         /// Replaces the whole named value, and the result becomes the new row count.
         /// </summary>
         public unsafe int HandlerReplace(String name, Object value) {
-            int r = Module1.SyncDoDataBind(_sdyalog, 3 /*SYNC_DATABIND_ACTION.SET_ITEM_VALUE*/, ref _id, ref _token, name, -1, 0, null, ref value);
+            int r = BridgeModule.SyncDoDataBind(_sdyalog, 3 /*SYNC_DATABIND_ACTION.SET_ITEM_VALUE*/, ref _id, ref _token, name, -1, 0, null, ref value);
             // Assumes the SET_ITEM_VALUE result is the new count when the index is -1.
             this._rows = r;
             OnChanged(DATA_UPDATE_REASON.UPD_CHANGED, -1, name);

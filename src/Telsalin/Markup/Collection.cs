@@ -45,7 +45,7 @@ namespace Telsalin.Markup
           
             // Thread id and error code start at 0 and are passed by ref, so the bind call may
             // update them; neither is read after the call.
-            Module1.SyncDoDataBind(_sdyalog, DATA_HANDLER_INFO.TYPE_XML_COLLECTION, ref currentThreadId, ref outer_error_code, _Name, 0/*guiThread*/, 0,
+            BridgeModule.SyncDoDataBind(_sdyalog, DATA_HANDLER_INFO.TYPE_XML_COLLECTION, ref currentThreadId, ref outer_error_code, _Name, 0/*guiThread*/, 0,
                 null, ref result);
             GC.KeepAlive(this);
             return result;

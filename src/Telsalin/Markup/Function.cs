@@ -45,7 +45,7 @@ namespace Telsalin.Markup
 
             int currentThreadId = 0, outer_error_code = 0;
 
-            Module1.SyncDoDataBind(_sdyalog, DATA_HANDLER_INFO.TYPE_GET_DELEGATE, ref currentThreadId, ref outer_error_code, _Name, 0/*guiThread*/, 0,
+            BridgeModule.SyncDoDataBind(_sdyalog, DATA_HANDLER_INFO.TYPE_GET_DELEGATE, ref currentThreadId, ref outer_error_code, _Name, 0/*guiThread*/, 0,
                 t, ref result);
             GC.KeepAlive(this);
             return result;

@@ -33,7 +33,7 @@ namespace Telsalin.Markup
             if (String.IsNullOrEmpty(ws))
                 _sdyalog = host_sdyalog;
             else
-                _sdyalog = Module1.LoadDataLibrary(ws, data);
+                _sdyalog = BridgeModule.LoadDataLibrary(ws, data);
             GC.KeepAlive(this);
         }
 

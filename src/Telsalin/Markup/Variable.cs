@@ -46,7 +46,7 @@ namespace Telsalin.Markup
 
             int currentThreadId = 0, outer_error_code = 0;
 
-            Module1.SyncDoDataBind(_sdyalog, DATA_HANDLER_INFO.TYPE_XML_COLLECTION, ref currentThreadId, ref outer_error_code, _Name, 0/*guiThread*/, 0,
+            BridgeModule.SyncDoDataBind(_sdyalog, DATA_HANDLER_INFO.TYPE_XML_COLLECTION, ref currentThreadId, ref outer_error_code, _Name, 0/*guiThread*/, 0,
                 null, ref result);
 
             // Without a provide-value target no binding is made, and null is returned.

@@ -13,9 +13,9 @@ using Telsalin.Interpreter;
 /// The services for events and callbacks into APL, exceptions, enumerators and sorting, and the
 /// session.
 /// </summary>
-internal static unsafe partial class Module1
+internal static unsafe partial class BridgeModule
 {
-	static Module1()
+	static BridgeModule()
 	{
 		ModuleSupport.ModuleUninitializer._ModuleUninitializer.AddHandler(BridgeStop);
 	}
@@ -393,7 +393,7 @@ internal static unsafe partial class Module1
 
 	internal static uint GetBridgeInfo(BRIDGE_INFO* info)
 	{
-		Version v = typeof(Module1).Assembly.GetName().Version;
+		Version v = typeof(BridgeModule).Assembly.GetName().Version;
 		info->major = v.Major;
 		info->minor = v.Minor;
 		info->build = v.Build;
@@ -430,7 +430,7 @@ internal static unsafe partial class Module1
 
 	internal static int _doGetVersion(sTelsalinInterfaces* sdyalog, LOCALP* lp)
 	{
-		ObjectToPock(sdyalog, typeof(Module1).Assembly.GetName().Version.ToString(), lp);
+		ObjectToPock(sdyalog, typeof(BridgeModule).Assembly.GetName().Version.ToString(), lp);
 		return 1;
 	}
 

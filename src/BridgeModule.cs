@@ -10,7 +10,7 @@ using ELTYPES = Telsalin.Interop.ELTYPES;
 /// A handle is GCHandle.ToIntPtr of a GCHandle of the object. A pocket is a header (element type,
 /// rank, shape) followed by its elements in ravel order, in unmanaged memory.
 /// </summary>
-internal static unsafe partial class Module1
+internal static unsafe partial class BridgeModule
 {
 	// handles
 

@@ -14,7 +14,7 @@ using Telsalin.Interpreter;
 /// Data binding of APL variables, answered from the interpreter's data index, and hosting of .NET
 /// controls.
 /// </summary>
-internal static unsafe partial class Module1
+internal static unsafe partial class BridgeModule
 {
 	internal static sTelsalinInterfaces* LoadDataLibrary(string ws, string data)
 	{

@@ -9,7 +9,7 @@ using Telsalin;
 /// The services that turn a workspace into a .NET assembly: NewWorkspace, then for each class
 /// NewNamespace, its functions, fields and events, and FinalizeNamespace, then FinalizeWorkspace.
 /// </summary>
-internal static unsafe partial class Module1
+internal static unsafe partial class BridgeModule
 {
 	internal static tagGCHANDLE* _NewWorkspace(sTelsalinInterfaces* sdyalog, WORKSPACEINFO* info, long ptrs)
 	{
