@@ -19,7 +19,7 @@ public class AssemblyCache
 
   /// <summary>
   /// Builds caches lazily on first use, replacing every null entry with a cache from
-  /// Globals.CCCheck.
+  /// Globals.GetMetaDataCache.
   /// </summary>
   protected void InitMetaDataCache()
   { 
@@ -28,7 +28,7 @@ public class AssemblyCache
       Dictionary<Assembly,AssemblyMetaDataCache> ab = new Dictionary<Assembly,AssemblyMetaDataCache>();
       foreach (Assembly key in assemblyDict.Keys )
       {
-        ab.Add(key, Globals.CCCheck(key));
+        ab.Add(key, Globals.GetMetaDataCache(key));
       }
       metaDataCacheInitialised = true;
       // Swaps in a new dictionary because adding values while enumerating assemblyDict.Keys would
@@ -54,7 +54,7 @@ public class AssemblyCache
         }
         else
         {
-          assemblyDict.Add(assembly, Globals.CCCheck(assembly));
+          assemblyDict.Add(assembly, Globals.GetMetaDataCache(assembly));
         }
       }
     }

@@ -8,7 +8,7 @@ public class Globals {
     /// Gives one cache per assembly, creating it on first request; there is no locking, so
     /// concurrent first calls can race.
     /// </summary>
-    public static AssemblyMetaDataCache CCCheck(Assembly ass) {
+    public static AssemblyMetaDataCache GetMetaDataCache(Assembly ass) {
         AssemblyMetaDataCache cache = null;
         // Made lazily, on first use.
         if (null == createdCaches) {

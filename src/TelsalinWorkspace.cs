@@ -258,7 +258,7 @@ internal class TelsalinWorkspace
 	public unsafe void EmitBridgeLoader()
 	{
 		Type[] mi_i_param;
-		Type[] sytpa;
+		Type[] mi_int_param;
 		int sreflength;
 		char* pfn_str;
 		int nreflength;
@@ -290,8 +290,8 @@ internal class TelsalinWorkspace
 		mi_i_param = new Type[1];
 		mi_i_param[0] = typeof(string);
 
-		sytpa = new Type[1];
-		sytpa[0] = typeof(int);
+		mi_int_param = new Type[1];
+		mi_int_param[0] = typeof(int);
 
 		ILGenerator il = lbl_tb.DefineTypeInitializer().GetILGenerator();
 
@@ -302,7 +302,7 @@ internal class TelsalinWorkspace
 
 			// Strip the "file:///" prefix of the CodeBase.
 			il.Emit(OpCodes.Ldc_I4_8);
-			il.Emit(OpCodes.Call, typeof(String).GetMethod("Substring", sytpa));
+			il.Emit(OpCodes.Call, typeof(String).GetMethod("Substring", mi_int_param));
 
 			il.Emit(OpCodes.Call, typeof(System.IO.Path).GetMethod("GetDirectoryName"));
 
