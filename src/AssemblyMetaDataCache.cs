@@ -59,8 +59,10 @@ public class AssemblyMetaDataCache
   /// </summary>
   public static void GetMembers(Type t, MemberTypes mTypes, BindingFlags bFlags, string sPattern, List<string> sRetn)
   {
+    if (sPattern == null)
+      sPattern = "";
     foreach (MemberInfo m in t.GetMembers(bFlags))
-      if ((m.MemberType & mTypes) != 0 && m.Name.StartsWith(sPattern ?? "", StringComparison.Ordinal) && !sRetn.Contains(m.Name))
+      if ((m.MemberType & mTypes) != 0 && m.Name.StartsWith(sPattern, StringComparison.Ordinal) && !sRetn.Contains(m.Name))
         sRetn.Add(m.Name);
   }
 }

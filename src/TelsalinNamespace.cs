@@ -109,7 +109,9 @@ internal unsafe partial class TelsalinNamespace {
 		Type t = ns != null ? ns._TypeBuilder : BridgeModule._IsType(_AssemblyCache, name);
 		if (t == null && x != 0)
 			throw new TypeLoadException("Unknown type \"" + name + "\" for " + new string(desc));
-		return t ?? tDefault;
+		if (t == null)
+			return tDefault;
+		return t;
 	}
 
 	/// <summary>

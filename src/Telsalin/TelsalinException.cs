@@ -22,7 +22,12 @@ namespace Telsalin
 
     public override string StackTrace
     {
-      get { return _stack ?? base.StackTrace; }
+      get
+      {
+        if (_stack == null)
+          return base.StackTrace;
+        return _stack;
+      }
     }
   }
 }

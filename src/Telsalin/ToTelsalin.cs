@@ -26,7 +26,9 @@ namespace Telsalin
 
     public ToTelsalin(Assembly assembly, string workspace, string className, int debug, Type type, string s1, string s2, TelsalinInterpreter interpreter)
     {
-      _ws = (interpreter ?? TelsalinInterpreter.Default).Load(workspace);
+      if (interpreter == null)
+        interpreter = TelsalinInterpreter.Default;
+      _ws = interpreter.Load(workspace);
       _className = className;
       _debug = debug;
     }
@@ -47,7 +49,10 @@ namespace Telsalin
     /// </summary>
     public static ToTelsalin Load(Type type)
     {
-      return new ToTelsalin(type.Assembly, type.Namespace ?? type.Name, type.FullName, 0, type);
+      string workspace = type.Namespace;
+      if (workspace == null)
+        workspace = type.Name;
+      return new ToTelsalin(type.Assembly, workspace, type.FullName, 0, type);
     }
 
     sTelsalinInterfaces* ISTelsalinProvider.get_sdyalog()

@@ -70,7 +70,7 @@ namespace Telsalin.Data {
             _SupportsCopyTo = true;
             if (parent != null) {
                 Object parentObj;
-                parentObj = (Object)BridgeModule.GetSavedObject(parent);
+                parentObj = BridgeModule.GetSavedObject(parent);
                 _parent = (DataBoundHandler)parentObj;
                 // A child takes the parent's SupportsCopyTo flag, so CopyTo behaves the same all
                 // the way down the tree.
