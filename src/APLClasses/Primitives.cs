@@ -2,7 +2,7 @@ namespace APLClasses
 {
     public partial class Primitives : System.IDisposable
     {
-        // The following static constructor is used by Telsalin.CoreBridge to initialize the 
+        // The following static constructor is used by Telsalin.ToTelsalin to initialize the 
         // object - do not remove this constructor
         static Primitives()
         {

@@ -1,5 +1,5 @@
-// Stand-in for the golf booking web service (and its client class) that the starting-sheet (003)
-// and booking (005) programs call. The service can't be had here; this replacement does its work
+// Stand-in for the golf booking web service (and its client class) that the StartingSheet and
+// Booking programs call. The service can't be had here; this replacement does its work
 // locally: courses and their tee times come from GolfCourses.txt beside the program, and bookings
 // are kept in the file named by the appSetting GolfBookingsFile.
 using System;
